@@ -1,0 +1,7 @@
+using System;
+
+public class LicencaClienteResponse
+{
+    public string Chave { get; set; }
+    public DateTime ValidoAte { get; set; }
+}

@@ -1,0 +1,39 @@
+using FluentNHibernate.Mapping;
+using BRAVITRA.Entities;
+using System;
+
+namespace BRAVITRA.Mapper
+{
+    /// <summary>
+    /// Mapping for the Reserva table, for bookings of common areas.
+    /// </summary>
+    public class ReservaMap : ClassMap<Reserva>
+    {
+        public ReservaMap()
+        {
+            Table("Reserva");
+            Id(x => x.Id).GeneratedBy.Identity();
+
+            Map(x => x.Area).Not.Nullable();
+            Map(x => x.Observacao).Nullable();
+            Map(x => x.DataReserva).Not.Nullable();
+            Map(x => x.DataCriacao).Not.Nullable();
+            Map(x => x.DataAtualizacao).Nullable();
+            Map(x => x.Quantidade).Nullable();
+            Map(x => x.Ativo).Not.Nullable();
+            Map(x => x.Pago).Not.Nullable();
+
+            // Pessoa and Visitante share one UniqueKey name, so a generated schema gets a single
+            // unique constraint over (PessoaId, VisitanteId) together, not one on each column.
+            References(x => x.Pessoa)
+                .Column("PessoaId")
+                .Nullable()
+                .UniqueKey("UK_Reserva_Pessoa_Visitante"); // Nome da restrição
+
+            References(x => x.Visitante)
+                .Column("VisitanteId")
+                .Nullable()
+                .UniqueKey("UK_Reserva_Pessoa_Visitante"); // Mesmo nome para garantir unicidade
+        }
+    }
+}

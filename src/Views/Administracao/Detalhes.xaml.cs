@@ -1,0 +1,31 @@
+using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
+using BRAVITRA.Entities;
+namespace BRAVITRA.Views.Administracao
+{
+    public partial class Detalhes : MetroWindow
+    {
+        /// <summary>
+        /// The operator argument is optional, but PreencherDetalhePessoa reads it without a null
+        /// check, so passing null throws.
+        /// </summary>
+        public Detalhes(Operador operador = null)
+        {
+            InitializeComponent();
+
+            PreencherDetalhePessoa(operador);
+        }
+        private void PreencherDetalhePessoa(Operador pessoa)
+        {
+            txtEndereco.Text = pessoa.Endereco;
+            txtCidade.Text = pessoa.Cidade;
+            txtBairro.Text = pessoa.Bairro;
+            txtCep.Text = pessoa.Cep;
+            txtEstado.Text = pessoa.Estado;
+            txtDataNascimento.Text = pessoa.DataNascimento.HasValue
+            ? pessoa.DataNascimento.Value.ToString("dd/MM/yyyy")
+            : string.Empty;
+        }
+
+    }
+}

@@ -1,0 +1,174 @@
+using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
+using System.Windows.Controls;
+using System.Windows;
+using System.Net.Http;
+using System.Text.Json;
+using BRAVITRA.Infraestructure.NHibernate;
+using BRAVITRA.Views.Cadastro.Cliente;
+using BRAVITRA.Views.Cadastro.Lotes;
+using BRAVITRA.Views.Cadastro.Operadores;
+using BRAVITRA.Views.Cadastro.PrestadoresServicos;
+using BRAVITRA.Views.Cadastro.Visitantes;
+using BRAVITRA.Views.Cadastro.Visitantes.DocumentosVisitantes;
+using BRAVITRA.Views.Cadastro.Visitantes.InformacoesVisitantes;
+using BRAVITRA.Views.Cadastro.Visitantes.InformacoesVisitantes.Temporarios;
+using BRAVITRA.Entities.Configuracoes;
+using BRAVITRA.Entities.Encomendas;
+using BRAVITRA.Entities.Relacionamentos;
+using BRAVITRA.Entities.Veiculos;
+using BRAVITRA.Entities;
+using NHibernate.Linq;
+using BRAVITRA.Extensions;
+using BRAVITRA.Services;
+using BRAVITRA.Services.Encomendas;
+using BRAVITRA.Services.Veiculos;
+using BRAVITRA.Enums;
+using Newtonsoft.Json;
+using BRAVITRA.RelatoriosRDLC.Operacoes;
+using RestSharp;
+using Method = RestSharp.Method;
+using AForge.Video.DirectShow;
+using System.Security.Cryptography;
+using BRAVITRA.RelatoriosRDLC.Cadastros;
+using BRAVITRA.RelatoriosRDLC.Cadastros.Visitantes;
+using BRAVITRA.Views.Cadastro.Visitantes.Faciais;
+using System.Drawing.Imaging;
+using BRAVITRA.Infraestructure.Provider;
+using BRAVITRA.Infraestructure.NHibernateMaps.Configuracoes;
+using BRAVITRA.Entities.Autorizacoes;
+using BRAVITRA.Infraestructure.NHibernateMaps.Cadastro;
+using BRAVITRA.Infraestructure.NHibernateMaps.Operacao;
+using BRAVITRA.Services.Administracao;
+using BRAVITRA.Views.Main;
+using BRAVITRA.Views.Cadastro.Atividades;
+using BRAVITRA.Views.Cadastro.Autorizacao;
+using BRAVITRA.Views.Cadastro.Grupos;
+using BRAVITRA.Views.Cadastro.Veiculos;
+using BRAVITRA.Views.Configuracao.BancoDeDados;
+using BRAVITRA.Views.Configuracao.IdFace;
+using BRAVITRA.Views.Configuracao.Sistema;
+using BRAVITRA.Views.FaceID;
+using NHibernate;
+using BRAVITRA.Services.Geral;
+using BRAVITRA.Views.Cadastro.Maquina;
+
+namespace BRAVITRA.Views.Configuracao
+{
+    public partial class Configuracoes : MetroWindow
+    {
+        /// <summary>
+        /// Static fields keep at most one open window per menu entry across every Configuracoes
+        /// instance; each Closed handler resets its field to null so the next click builds a new
+        /// window.
+        /// </summary>
+        private static Clientes _clienteWindowInstance;
+        private static ConfiguracoesBD _configuracaoBDWindowInstance;
+        private static IdFace.IdFace _idFaceWindowInstance;
+        private static SistemaConfig _idSistemaWindowInstance;
+        public Configuracoes()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Handles both ItemClick and OptionsItemClick. Labels are compared as literal strings, so
+        /// renaming a menu item in the XAML without changing the matching check here stops that
+        /// window from opening.
+        /// </summary>
+        private void HamburgerMenuControl_OnItemClick(object sender, ItemClickEventArgs e)
+        {
+            // Permission is checked again here, apart from the login screen: admins, special
+            // admins and the operators named exactly "ADMINISTRADOR" or "OPERADOR" get through.
+            // The names are compared case-sensitively.
+            if(!SessionContext.OperadorAdmEspecial && !SessionContext.OperadorAdm 
+                && SessionContext.OperadorNome != "ADMINISTRADOR" 
+                && SessionContext.OperadorNome != "OPERADOR")
+            {
+                MessageBox.Show($"Operador não possui permissão.", "Sem Permissão", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            if (e.ClickedItem is HamburgerMenuIconItem item)
+            {
+                if (item.Label == "Cliente")
+                {
+                    // A window that was created but is no longer visible is treated as gone and
+                    // replaced, instead of being reactivated.
+                    if (_clienteWindowInstance == null || !_clienteWindowInstance.IsVisible)
+                    {
+                        _clienteWindowInstance = new Clientes();
+
+                        _clienteWindowInstance.Closed += (s, args) =>
+                        {
+                            _clienteWindowInstance = null;
+                        };
+
+                        _clienteWindowInstance.Show();
+                    }
+                    else
+                    {
+                        _clienteWindowInstance.Activate();
+                    }
+                }
+
+                if (item.Label == "Banco de Dados")
+                {
+                    if (_configuracaoBDWindowInstance == null || !_configuracaoBDWindowInstance.IsVisible)
+                    {
+                        _configuracaoBDWindowInstance = new ConfiguracoesBD();
+
+                        _configuracaoBDWindowInstance.Closed += (s, args) =>
+                        {
+                            _configuracaoBDWindowInstance = null;
+                        };
+
+                        _configuracaoBDWindowInstance.Show();
+                    }
+                    else
+                    {
+                        _configuracaoBDWindowInstance.Activate();
+                    }
+                }
+
+                if (item.Label == "Id Face")
+                {
+                    if (_idFaceWindowInstance == null || !_idFaceWindowInstance.IsVisible)
+                    {
+                        _idFaceWindowInstance = new IdFace.IdFace();
+
+                        _idFaceWindowInstance.Closed += (s, args) =>
+                        {
+                            _idFaceWindowInstance = null;
+                        };
+
+                        _idFaceWindowInstance.Show();
+                    }
+                    else
+                    {
+                        _idFaceWindowInstance.Activate();
+                    }
+                }
+
+                if (item.Label == "Sistema")
+                {
+                    if (_idSistemaWindowInstance == null || !_idSistemaWindowInstance.IsVisible)
+                    {
+                        _idSistemaWindowInstance = new SistemaConfig();
+
+                        _idSistemaWindowInstance.Closed += (s, args) =>
+                        {
+                            _idSistemaWindowInstance = null;
+                        };
+
+                        _idSistemaWindowInstance.Show();
+                    }
+                    else
+                    {
+                        _idSistemaWindowInstance.Activate();
+                    }
+                }
+            }
+        }
+    }
+}
