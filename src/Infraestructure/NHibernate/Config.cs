@@ -25,11 +25,13 @@ namespace BRAVITRA.Infraestructure.NHibernate
             {
                 // A new session factory is configured and built on every call, so each call
                 // repeats mapping and connection setup.
+                var conexao = ConfigurationManager.ConnectionStrings["Conectionstrings"];
                 return Fluently.Configure()
-                    .Database(
-                        MsSqlConfiguration.MsSql2012
+                    .Database(conexao.ProviderName == "Npgsql"
+                        ? PostgreSQLConfiguration.PostgreSQL82.ConnectionString(conexao.ConnectionString).ShowSql()
+                        : (IPersistenceConfigurer)MsSqlConfiguration.MsSql2012
                         .Driver<MicrosoftDataSqlClientDriver>()
-                        .ConnectionString(ConfigurationManager.ConnectionStrings["Conectionstrings"].ConnectionString)
+                        .ConnectionString(conexao.ConnectionString)
                         .ShowSql()
                     )
                     .Mappings(m => m.FluentMappings.AddFromAssemblyOf<Operador>())

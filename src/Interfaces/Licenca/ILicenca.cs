@@ -17,7 +17,7 @@ namespace BRAVITRA.Interfaces.Licenca
         /// Verifica o status da licença
         /// </summary>
         /// <param name="clienteId">Id do cliente.</param>
-        (StatusLicenca status, int diasRestantes) VerificarStatusLicenca(long clienteId, string idMaquina);
+        (StatusLicenca Status, int mesesAtraso) VerificarStatusLicenca(long clienteId, string idMaquina);
         /// <summary>
         /// A client can hold more than one licence key, so a list is returned.
         /// </summary>
@@ -30,7 +30,7 @@ namespace BRAVITRA.Interfaces.Licenca
         /// <param name="clienteId">Id do cliente.</param>
         /// <param name="idMaquina">ID único da máquina.</param>
         /// <returns>Tupla com status da licença e dias restantes até expiração.</returns>
-        Task<(StatusLicenca status, int diasRestantes)> VerificarStatusLicencaHibrido(
+        Task<(StatusLicenca Status, int MesesAtraso)> VerificarStatusLicencaHibrido(
             long clienteId,
             string idMaquina);
     }

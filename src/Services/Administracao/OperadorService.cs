@@ -10,7 +10,7 @@ namespace BRAVITRA.Services.Administracao
         public OperadorService(ISession session) : base(session)
         {
         }
-        public Operador ObterOperador(string cpf, string senha)
+        public Operador ObterOperador(string cpf, string senha = null)
         {
            var obj =_session.Query<Operador>().Where(x => x.CPF == cpf && x.Ativo).FirstOrDefault();
 

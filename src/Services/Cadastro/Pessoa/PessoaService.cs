@@ -13,6 +13,10 @@ using System.Linq;
 
 namespace BRAVITRA.Services.Cadastro.Pessoa
 {
+    using Reserva = BRAVITRA.Entities.Reserva;
+    using Veiculo = BRAVITRA.Entities.Veiculo;
+    using Visitante = BRAVITRA.Entities.Visitante;
+
     public class PessoaService : GestaoService<Entities.Pessoa>, IPessoa
     {
         public PessoaService(ISession session) : base(session)

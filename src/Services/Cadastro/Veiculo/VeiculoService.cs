@@ -12,6 +12,9 @@ using BRAVITRA.Entities.DTO;
 
 namespace BRAVITRA.Services.Cadastro.Veiculo
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+    using Visitante = BRAVITRA.Entities.Visitante;
+
     public class VeiculoService : GestaoService<Entities.Veiculo>, IVeiculo
     {
         public VeiculoService(ISession session) : base(session)

@@ -14,6 +14,10 @@ using System.Security.Cryptography;
 
 namespace BRAVITRA.Services.Cadastro.Visitante
 {
+    using Reserva = BRAVITRA.Entities.Reserva;
+    using Veiculo = BRAVITRA.Entities.Veiculo;
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     /// <summary>
     /// Keeps visitors in step with the face-recognition terminals. Each write opens its own
     /// transaction on the shared session. Database changes roll back on failure, but calls already
@@ -549,7 +553,7 @@ namespace BRAVITRA.Services.Cadastro.Visitante
             var pessoa = _session.Get<Entities.Visitante>(id);
             if (pessoa != null)
             {
-                Cards[] cartoes = idfaceProvider.ObterCartao(pessoa.Id);
+                var cartoes = idfaceProvider.ObterCartao(pessoa.Id);
                 foreach (var cartao in cartoes)
                 {
                     if (cartao != null)
