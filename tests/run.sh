@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds the program and the tests, starts a throwaway PostgreSQL on 127.0.0.1:55433 with
-# src/Database/schema.sql applied, runs the tests under Mono, prints "N passed, N failed" and
+# src/Database/schema.sql applied and the stand-ins in stubs/, runs the tests under Mono, prints "N passed, N failed" and
 # stops what it started. Installs mono-devel and postgresql with apt-get when they are missing.
 set -u
 cd "$(dirname "$0")/.."
@@ -32,6 +32,11 @@ psql -q -h 127.0.0.1 -p 55433 -U bravitra -d postgres -c "create database bravit
 psql -q -h 127.0.0.1 -p 55433 -U bravitra -d bravitra_test -v ON_ERROR_STOP=1 -f src/Database/schema.sql >/dev/null || exit 1
 
 dotnet build src/BRAVITRA.csproj -nologo -v q || exit 1
+dotnet build stubs/LicencaServidor/LicencaServidor.csproj -nologo -v q || exit 1
+
+# The licence-server stand-in (refuses every request) where src/licenca.json points.
+dotnet stubs/LicencaServidor/bin/Debug/net10.0/LicencaServidor.dll http://127.0.0.1:8090/ >/dev/null &
+pids+=($!)
 
 out=$(mktemp)
 dotnet test tests/BRAVITRA.Tests.csproj -nologo 2>&1 | tee "$out"

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using BRAVITRA.Entities;
 using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.NHibernate;
@@ -18,10 +17,10 @@ namespace BRAVITRA.Views.Administracao
         /// The form either edits the operator passed to the constructor or fills a new one;
         /// _isUpdate chooses between Editar and Salvar when saving.
         /// </summary>
-        private Operador _operador;
+        private Entities.Operador _operador;
         private bool _isUpdate;
         public event Action OnOperadorSalvo;
-        public CriarOperador(Operador operador = null)
+        public CriarOperador(Entities.Operador operador = null)
         {
 
             InitializeComponent();
@@ -57,7 +56,7 @@ namespace BRAVITRA.Views.Administracao
             }
             else
             {
-                _operador = new Operador();
+                _operador = new Entities.Operador();
                 _isUpdate = false;
             }
 

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using BRAVITRA.Entities;
 namespace BRAVITRA.Views.Administracao
 {
@@ -9,13 +8,13 @@ namespace BRAVITRA.Views.Administracao
         /// The operator argument is optional, but PreencherDetalhePessoa reads it without a null
         /// check, so passing null throws.
         /// </summary>
-        public Detalhes(Operador operador = null)
+        public Detalhes(Entities.Operador operador = null)
         {
             InitializeComponent();
 
             PreencherDetalhePessoa(operador);
         }
-        private void PreencherDetalhePessoa(Operador pessoa)
+        private void PreencherDetalhePessoa(Entities.Operador pessoa)
         {
             txtEndereco.Text = pessoa.Endereco;
             txtCidade.Text = pessoa.Cidade;
