@@ -33,6 +33,11 @@ psql -q -h 127.0.0.1 -p 55433 -U bravitra -d bravitra_test -v ON_ERROR_STOP=1 -f
 
 dotnet build src/BRAVITRA.csproj -nologo -v q || exit 1
 dotnet build stubs/LicencaServidor/LicencaServidor.csproj -nologo -v q || exit 1
+dotnet build stubs/IdFace/IdFace.csproj -nologo -v q || exit 1
+
+# The iDFace terminal stand-in, where tests/App.config's IdFaceUri and the tests' Equipamento IP point.
+dotnet stubs/IdFace/bin/Debug/net10.0/IdFace.dll http://127.0.0.1:18081/ admin admin >/dev/null &
+pids+=($!)
 
 # The licence-server stand-in (refuses every request) where src/licenca.json points.
 dotnet stubs/LicencaServidor/bin/Debug/net10.0/LicencaServidor.dll http://127.0.0.1:8090/ >/dev/null &
