@@ -162,6 +162,7 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
             email.Port = int.Parse(txtPorta.Text);
             email.UserName = txtUser.Text;
 
+            email.Id = smtpExistente.Id;
             service.Editar(email, smtpExistente.Id);
             MessageBox.Show("SMTP editado com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
           }

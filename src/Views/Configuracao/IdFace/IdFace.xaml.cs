@@ -344,7 +344,18 @@ namespace BRAVITRA.Views.Configuracao.IdFace
 
         private void btnCartoes_Click(object sender, RoutedEventArgs e)
         {
-
+            if (!ValidarConexao())
+            {
+                return;
+            }
+            try
+            {
+                AddLog(_faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"cards\"}", this.session));
+            }
+            catch (Exception ex)
+            {
+                AddLog(ex.Message);
+            }
         }
 
         private void btnListarProcessados_Click(object sender, RoutedEventArgs e)

@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Windows.Controls;
 using System.Windows;
@@ -7,7 +6,6 @@ using BRAVITRA.Entities;
 using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services.Administracao;
-using BRAVITRA.Views.Main;
 using NHibernate;
 using System.Text.RegularExpressions;
 

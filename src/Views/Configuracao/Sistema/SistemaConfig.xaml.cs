@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Controls;
 using System.Windows;
 using System.Net.Http;
@@ -7,49 +6,24 @@ using System.Text.Json;
 using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Views.Cadastro.Cliente;
-using BRAVITRA.Views.Cadastro.Lotes;
-using BRAVITRA.Views.Cadastro.Operadores;
-using BRAVITRA.Views.Cadastro.PrestadoresServicos;
-using BRAVITRA.Views.Cadastro.Visitantes;
-using BRAVITRA.Views.Cadastro.Visitantes.DocumentosVisitantes;
-using BRAVITRA.Views.Cadastro.Visitantes.InformacoesVisitantes;
-using BRAVITRA.Views.Cadastro.Visitantes.InformacoesVisitantes.Temporarios;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using BRAVITRA.Entities.Configuracoes;
-using BRAVITRA.Entities.Encomendas;
-using BRAVITRA.Entities.Relacionamentos;
-using BRAVITRA.Entities.Veiculos;
 using BRAVITRA.Entities;
 using NHibernate.Linq;
 using System.Data;
 using BRAVITRA.Services;
-using BRAVITRA.Services.Cadastros.Cliente;
-using BRAVITRA.Services.Cadastros.Lote;
-using BRAVITRA.Services.Cadastros.PrestadoresServicos;
-using BRAVITRA.Services.Cadastros.Visitantes;
-using BRAVITRA.Services.Encomendas;
-using BRAVITRA.Services.Veiculos;
 using RestSharp;
 using Method = RestSharp.Method;
 using BRAVITRA.Enums;
 using Newtonsoft.Json;
-using BRAVITRA.Services.Cadastros.Operadores;
 using System.Security.Cryptography;
-using BRAVITRA.RelatoriosRDLC.Cadastros;
-using BRAVITRA.RelatoriosRDLC.Cadastros.Visitantes;
-using BRAVITRA.Views.Cadastro.Visitantes.Faciais;
 using AForge.Video.DirectShow;
 using System.Drawing.Imaging;
 using BRAVITRA.Infraestructure.Provider;
 using System.ComponentModel;
-using BRAVITRA.Infraestructure.NHibernateMaps.Configuracoes;
-using BRAVITRA.Entities.Autorizacoes;
-using BRAVITRA.Infraestructure.NHibernateMaps.Cadastro;
-using BRAVITRA.Infraestructure.NHibernateMaps.Operacao;
 using BRAVITRA.Services.Administracao;
-using BRAVITRA.Views.Main;
 using NHibernate;
 
 namespace BRAVITRA.Views.Configuracao.Sistema
@@ -365,9 +339,8 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                         var equipamentos = new GestaoService<Equipamento>(session);
                         if (MessageBox.Show("Excluir Equipamento?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
-                            // The check blocks deletion whenever any visitor link refers to any
-                            // device, not only to the device being deleted.
-                            if (session.Query<PessoaVisitanteEquipamento>().Any(x => x.Equipamento != null))
+                            // Deletion is blocked while a person or visitor is linked to this device.
+                            if (session.Query<PessoaVisitanteEquipamento>().Any(x => x.Equipamento.Id == item.Id))
                             {
                                 MessageBox.Show("Equipamento não pode ser excluído porque existem informações de cadastros associados a ele.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
