@@ -1,16 +1,10 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using BRAVITRA.Entities;
-using BRAVITRA.Entities.CadastroDTO;
 using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Entities.DTO;
-using BRAVITRA.Entities.UnitOfWork.Interfaces;
-using BRAVITRA.Infraestructure.Exceptions;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Infraestructure.Provider;
 using BRAVITRA.Services;
-using BRAVITRA.Views.Login;
-using BRAVITRA.Views.RelatorioGeralEventos;
 using NHibernate;
 using NHibernate.Util;
 using System;

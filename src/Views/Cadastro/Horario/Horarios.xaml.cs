@@ -190,10 +190,10 @@ namespace BRAVITRA.Views.Cadastro.Horario
                         // A null combo selection throws here and is reported by the catch below.
                         idfaceProvider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
                         // Order matters: user links are cleared first, then spans, then the time
-                        // zone. All three calls take the span Id, not TimeZoneId.
-                        idfaceProvider.DeletarHorarioDosUsuarios(selectedItem.Id);
-                        idfaceProvider.DeletarTimeSpans(selectedItem.Id);
-                        idfaceProvider.DeletarTimeZone(selectedItem.Id);
+                        // zone. All three calls take the time zone's Id.
+                        idfaceProvider.DeletarHorarioDosUsuarios(selectedItem.TimeZoneId);
+                        idfaceProvider.DeletarTimeSpans(selectedItem.TimeZoneId);
+                        idfaceProvider.DeletarTimeZone(selectedItem.TimeZoneId);
 
                         MessageBox.Show("Horário: " + selectedItem.Nome + " deletada com sucesso.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
