@@ -1,10 +1,13 @@
 -- PostgreSQL schema for the NHibernate mappings in src/Mapper (written by NHibernate's SchemaExport
--- for the PostgreSQL dialect; photos are bytea).
+-- for the PostgreSQL dialect; photos are bytea). Text columns are citext, so that comparisons ignore
+-- case as under SQL Server's default collation (see NpgsqlCitextDriver).
+
+create extension if not exists citext;
 
 create table Cartao (
         Id  bigserial,
-       Codigo varchar(255),
-       NumeroCartao varchar(255),
+       Codigo citext,
+       NumeroCartao citext,
        PessoaId int8,
        VisitanteId int8,
        primary key (Id)
@@ -21,29 +24,29 @@ create table CartaoPessoaVisitanteEquipamento (
 
 create table Cliente (
         Id  bigserial,
-       Nome varchar(255) not null,
-       Endereco varchar(255),
+       Nome citext not null,
+       Endereco citext,
        DataCriacao timestamp not null,
        DataAtualizacao timestamp,
-       Cidade varchar(255),
-       Estado varchar(255),
-       Bairro varchar(255),
-       Cep varchar(255),
-       Documento varchar(255),
-       Email varchar(255),
-       Telefone varchar(255),
+       Cidade citext,
+       Estado citext,
+       Bairro citext,
+       Cep citext,
+       Documento citext,
+       Email citext,
+       Telefone citext,
        Ativo boolean not null,
        primary key (Id)
     );
 
 create table Empresa (
         Id  bigserial,
-       Nome varchar(255) not null,
+       Nome citext not null,
        Ativo boolean not null,
-       Observacoes varchar(255),
-       CNPJ varchar(20),
-       Telefone varchar(20),
-       Email varchar(100),
+       Observacoes citext,
+       CNPJ citext,
+       Telefone citext,
+       Email citext,
        DataCadastro timestamp not null,
        DataAtualizacao timestamp,
        primary key (Id)
@@ -51,11 +54,11 @@ create table Empresa (
 
 create table Entrega (
         Id  bigserial,
-       Codigo varchar(255) not null,
-       Descricao varchar(255),
-       Empresa varchar(255) not null,
-       Responsavel varchar(255) not null,
-       ConfirmadoPor varchar(255),
+       Codigo citext not null,
+       Descricao citext,
+       Empresa citext not null,
+       Responsavel citext not null,
+       ConfirmadoPor citext,
        MoradorRecebeu boolean,
        DataEntrega timestamp,
        DataAtualizacao timestamp,
@@ -66,12 +69,12 @@ create table Entrega (
 
 create table Equipamento (
         Id  bigserial,
-       Descricao varchar(255) not null,
-       Facial varchar(255),
-       IP varchar(255) not null,
-       Porta varchar(255) not null,
-       Usuario varchar(255) not null,
-       Senha varchar(255) not null,
+       Descricao citext not null,
+       Facial citext,
+       IP citext not null,
+       Porta citext not null,
+       Usuario citext not null,
+       Senha citext not null,
        Ativo boolean not null,
        primary key (Id)
     );
@@ -86,10 +89,10 @@ create table PessoaEquipamento (
 
 create table Licenca (
         Id  bigserial,
-       Chave varchar(255) not null unique,
+       Chave citext not null unique,
        DataValidade timestamp not null,
        ClienteId int8 not null,
-       IdMaquina varchar(255),
+       IdMaquina citext,
        UltimaValidacaoOnline timestamp,
        Ativa boolean not null,
        primary key (Id)
@@ -97,57 +100,57 @@ create table Licenca (
 
 create table Operador (
         Id  bigserial,
-       Nome varchar(255) not null,
+       Nome citext not null,
        Ativo boolean not null,
-       Telefone varchar(255),
-       Email varchar(255),
-       CPF varchar(255) not null,
+       Telefone citext,
+       Email citext,
+       CPF citext not null,
        DataAtualizacao timestamp,
        DataCadastro timestamp not null,
-       Endereco varchar(255) not null,
+       Endereco citext not null,
        Administrador boolean not null,
        AdministradorEspecial boolean,
-       Senha varchar(255) not null,
-       ConfirmaSenha varchar(255) not null,
-       Salt varchar(255),
+       Senha citext not null,
+       ConfirmaSenha citext not null,
+       Salt citext,
        DataNascimento timestamp,
-       Cidade varchar(255),
-       Bairro varchar(255),
-       Estado varchar(255),
-       Cep varchar(255),
+       Cidade citext,
+       Bairro citext,
+       Estado citext,
+       Cep citext,
        primary key (Id)
     );
 
 create table Pessoa (
         Id  bigserial,
-       Nome varchar(255),
-       RG varchar(255),
-       CPF varchar(255),
-       Email varchar(255),
-       Telefone varchar(255),
-       Observacoes varchar(255),
+       Nome citext,
+       RG citext,
+       CPF citext,
+       Email citext,
+       Telefone citext,
+       Observacoes citext,
        Ativo boolean,
-       Bloco varchar(255),
-       Numero varchar(255),
-       Andar varchar(255),
+       Bloco citext,
+       Numero citext,
+       Andar citext,
        InicioLiberacao timestamp,
        FimLiberacao timestamp,
        DataCadastro timestamp,
        DataAtualizacao timestamp,
        Foto bytea,
-       NumeroTag varchar(255),
+       NumeroTag citext,
        EmpresaId int8,
        primary key (Id)
     );
 
 create table Reserva (
         Id  bigserial,
-       Area varchar(255) not null,
-       Observacao varchar(255),
+       Area citext not null,
+       Observacao citext,
        DataReserva timestamp not null,
        DataCriacao timestamp not null,
        DataAtualizacao timestamp,
-       Quantidade varchar(255),
+       Quantidade citext,
        Ativo boolean not null,
        Pago boolean not null,
        PessoaId int8,
@@ -158,10 +161,10 @@ create table Reserva (
 
 create table SMTP (
         Id  bigserial,
-       Host varchar(255) not null,
+       Host citext not null,
        Port int4 not null,
-       UserName varchar(255) not null,
-       Password varchar(255) not null,
+       UserName citext not null,
+       Password citext not null,
        primary key (Id)
     );
 
@@ -180,10 +183,10 @@ create table Toogle (
 
 create table Veiculo (
         Id  bigserial,
-       Marca varchar(255),
-       Modelo varchar(255),
-       Cor varchar(255),
-       Placa varchar(255),
+       Marca citext,
+       Modelo citext,
+       Cor citext,
+       Placa citext,
        DataCadastro timestamp,
        DataAtualizacao timestamp,
        PessoaId int8,
@@ -194,19 +197,19 @@ create table Veiculo (
 
 create table Visitante (
         Id  bigserial,
-       Nome varchar(255) not null,
-       RG varchar(255),
-       CPF varchar(255),
-       Telefone varchar(255),
-       Email varchar(255),
-       Observacoes varchar(255),
+       Nome citext not null,
+       RG citext,
+       CPF citext,
+       Telefone citext,
+       Email citext,
+       Observacoes citext,
        Ativo boolean not null,
        DataCadastro timestamp not null,
        DataAtualizacao timestamp,
        InicioLiberacao timestamp,
        FimLiberacao timestamp,
        Foto bytea,
-       NumeroTag varchar(255),
+       NumeroTag citext,
        EmpresaId int8,
        ResponsavelId int8,
        primary key (Id)

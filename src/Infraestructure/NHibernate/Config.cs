@@ -28,7 +28,7 @@ namespace BRAVITRA.Infraestructure.NHibernate
                 var conexao = ConfigurationManager.ConnectionStrings["Conectionstrings"];
                 return Fluently.Configure()
                     .Database(conexao.ProviderName == "Npgsql"
-                        ? PostgreSQLConfiguration.PostgreSQL82.ConnectionString(conexao.ConnectionString).ShowSql()
+                        ? PostgreSQLConfiguration.PostgreSQL82.Driver<NpgsqlCitextDriver>().ConnectionString(conexao.ConnectionString).ShowSql()
                         : (IPersistenceConfigurer)MsSqlConfiguration.MsSql2012
                         .Driver<MicrosoftDataSqlClientDriver>()
                         .ConnectionString(conexao.ConnectionString)

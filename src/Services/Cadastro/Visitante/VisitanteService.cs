@@ -14,6 +14,7 @@ using System.Security.Cryptography;
 
 namespace BRAVITRA.Services.Cadastro.Visitante
 {
+    using Empresa = BRAVITRA.Entities.Empresa;
     using Reserva = BRAVITRA.Entities.Reserva;
     using Veiculo = BRAVITRA.Entities.Veiculo;
     using Pessoa = BRAVITRA.Entities.Pessoa;

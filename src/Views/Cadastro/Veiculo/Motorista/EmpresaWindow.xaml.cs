@@ -7,6 +7,8 @@ using System.Windows;
 
 namespace BRAVITRA.Views.Cadastro.Veiculo.Motorista
 {
+    using Empresa = BRAVITRA.Entities.Empresa;
+
     /// <summary>
     /// Interaction logic for EmpresaWindow.xaml
     /// </summary>

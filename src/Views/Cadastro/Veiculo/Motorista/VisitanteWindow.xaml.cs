@@ -2,7 +2,6 @@ using MahApps.Metro.Controls;
 using BRAVITRA.Entities;
 using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Extensions;
-using BRAVITRA.Helpers;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services.Cadastro.Visitante;
 using System;
