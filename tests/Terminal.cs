@@ -1,4 +1,9 @@
+using BRAVITRA.Entities.Configuracoes;
+using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Infraestructure.Provider;
+using BRAVITRA.Services;
+using System.Linq;
+using System.Net.Http;
 
 namespace BRAVITRA.Tests
 {
@@ -12,6 +17,32 @@ namespace BRAVITRA.Tests
         public const string Senha = "admin";
 
         public static IdFaceProvider Logar() => new IdFaceProvider(Ip, Usuario, Senha);
+
+        /// <summary>
+        /// The terminal's record, saved as SistemaConfig saves one.
+        /// </summary>
+        public static Equipamento Salvar()
+        {
+            using (var session = Config.OpenSession())
+            {
+                var equipamento = new Equipamento { Descricao = "PORTARIA", IP = Ip, Porta = "80", Usuario = Usuario, Senha = Senha, Ativo = true, Facial = "iDFace" };
+                new GestaoService<Equipamento>(session).Salvar(equipamento);
+                return equipamento;
+            }
+        }
+
+        /// <summary>
+        /// Whether the terminal holds a photo for the user (read straight from it, since the
+        /// provider's ObterImagem needs WPF).
+        /// </summary>
+        public static bool TemFoto(IdFaceProvider provider, long userId)
+        {
+            var sessao = typeof(IdFaceProvider).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider);
+            using (var http = new HttpClient())
+            {
+                return http.GetAsync($"http://{Ip}/user_get_image.fcgi?user_id={userId}&session={sessao}").Result.IsSuccessStatusCode;
+            }
+        }
 
         /// <summary>
         /// The smallest JPEG header the terminal takes as an image.

@@ -1985,7 +1985,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 @object = "access_rules",
                 type = "LEFT",
                 fields = new[] { "id", "name", "type", "priority" },
-                match = new[] {
+                where = new[] {
                     new
                     {
                         table = "users",

@@ -11,6 +11,8 @@ using System.Windows.Controls;
 
 namespace BRAVITRA.Views.Cadastro.Empresa
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     /// <summary>
     /// Interaction logic for CriarEmpresa.xaml
     /// </summary>

@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace BRAVITRA.Views.Cadastro.Empresa
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     /// <summary>
     /// Interaction logic for Detalhes.xaml
     /// </summary>

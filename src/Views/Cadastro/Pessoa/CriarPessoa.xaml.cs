@@ -6,7 +6,6 @@ using BRAVITRA.Entities.DTO;
 using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Infraestructure.Provider;
-using BRAVITRA.Models;
 using BRAVITRA.Services;
 using BRAVITRA.Services.Cadastro.Pessoa;
 using BRAVITRA.Views.Cadastro.Horario;
@@ -29,6 +28,8 @@ using System.Windows.Media.Imaging;
 using TimeSpan = System.TimeSpan;
 
 namespace BRAVITRA.Views.Cadastro.Pessoa;
+
+using Empresa = BRAVITRA.Entities.Empresa;
 
 /// <summary>
 ///     Lógica interna para CriarPessoa.xaml
@@ -1158,10 +1159,9 @@ public partial class CriarPessoa : MetroWindow
                 foreach (var accessTimeZone in accessRulesTimeZones)
                 {
                     var regraDeAcesso = idFace.ObterTimeZonesPorId(accessTimeZone.time_zone_id);
-                    // This matches a time zone id against HorarioViewModel.Id, which is the time
-                    // span id, not TimeZoneId. When nothing matches, dt is null and the next
-                    // statement throws.
-                    var dt = _horariosViewModel.Where(x => x.Id == regraDeAcesso.id).FirstOrDefault();
+                    // The time zone is matched against TimeZoneId; HorarioViewModel.Id is the
+                    // time span id.
+                    var dt = _horariosViewModel.Where(x => x.TimeZoneId == regraDeAcesso.id).FirstOrDefault();
 
                     _horariosEquipamentos.Add(new HorarioEquipamentoItem
                     {

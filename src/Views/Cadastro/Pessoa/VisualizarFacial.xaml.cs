@@ -12,7 +12,6 @@ using BRAVITRA.Entities.DTO;
 using BRAVITRA.Services.Cadastro.Pessoa;
 using BRAVITRA.Services;
 using BRAVITRA.Views.Cadastro.Pessoa.PessoaFacial;
-using static BRAVITRA.Views.Filtros.FiltroPessoaGenerica;
 
 namespace BRAVITRA.Views.Cadastro.Pessoa
 {

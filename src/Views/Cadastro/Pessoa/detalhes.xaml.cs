@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace BRAVITRA.Views.Cadastro.Pessoa
 {
+    using Veiculo = BRAVITRA.Entities.Veiculo;
+
     /// <summary>
     /// Lógica interna para detalhes.xaml
     /// </summary>

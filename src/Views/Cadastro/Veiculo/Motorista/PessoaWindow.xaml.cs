@@ -7,6 +7,8 @@ using System.Windows;
 
 namespace BRAVITRA.Views.Cadastro.Veiculo.Motorista
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     public partial class PessoaWindow : Window
     {
         /// <summary>
