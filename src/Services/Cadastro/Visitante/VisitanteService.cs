@@ -94,6 +94,8 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                     NHibernateUtil.Initialize(this._session.Get<Entities.Visitante>(v.Id).Equipamentos);
                 }
             }
+            if (v != null)
+                NHibernateUtil.Initialize(v.Veiculos);
 
             return v;
         }

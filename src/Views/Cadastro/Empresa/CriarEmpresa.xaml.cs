@@ -11,6 +11,7 @@ using System.Windows.Controls;
 
 namespace BRAVITRA.Views.Cadastro.Empresa
 {
+    using Visitante = BRAVITRA.Entities.Visitante;
     using Pessoa = BRAVITRA.Entities.Pessoa;
 
     /// <summary>

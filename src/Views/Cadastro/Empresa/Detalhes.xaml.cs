@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace BRAVITRA.Views.Cadastro.Empresa
 {
+    using Visitante = BRAVITRA.Entities.Visitante;
     using Pessoa = BRAVITRA.Entities.Pessoa;
 
     /// <summary>

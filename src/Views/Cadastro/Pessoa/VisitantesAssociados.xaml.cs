@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace BRAVITRA.Views.Cadastro.Pessoa
 {
+    using Visitante = BRAVITRA.Entities.Visitante;
+
     /// <summary>
     /// Interaction logic for VisitantesAssociados.xaml
     /// </summary>

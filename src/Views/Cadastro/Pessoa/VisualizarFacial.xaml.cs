@@ -15,6 +15,8 @@ using BRAVITRA.Views.Cadastro.Pessoa.PessoaFacial;
 
 namespace BRAVITRA.Views.Cadastro.Pessoa
 {
+    using Visitante = BRAVITRA.Entities.Visitante;
+
     /// <summary>
     /// Interação lógica para VisualizarFacial.xam
     /// </summary>

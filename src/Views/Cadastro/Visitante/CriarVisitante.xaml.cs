@@ -1,21 +1,15 @@
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using BRAVITRA.Entities;
-using BRAVITRA.Entities.Classes;
 using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Entities.DTO;
 using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.Provider;
 using BRAVITRA.Services;
-using BRAVITRA.Services.Cadastro.Equipamentos;
-using BRAVITRA.Services.Cadastro.Horario;
 using BRAVITRA.Services.Cadastro.Veiculo;
 using BRAVITRA.Services.Cadastro.Visitante;
 using BRAVITRA.Views.Cadastro.Horario;
 using BRAVITRA.Views.Cadastro.Veiculo.Motorista;
-using BRAVITRA.Views.Monitoramento.Pessoa.Visitante;
-using BRAVITRA.Views.Monitoramento.Veiculo.Cavalo;
-using BRAVITRA.Views.Shared;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -257,13 +251,13 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 UserAccessRules personPortals = provider.ObterUserAccessRulesPorId(_visitante.Id);
                 if (personPortals != null)
                 {
-                    AcessRulesTimeZones[] accessRulesTimeZones = provider.ObterAccessRulesTimeZones(personPortals.access_rules_id);
+                    var accessRulesTimeZones = provider.ObterAccessRulesTimeZones(personPortals.access_rules_id);
                     foreach (AcessRulesTimeZones regras in accessRulesTimeZones)
                     {
                         TimesZones regraDeAcesso = provider.ObterTimeZonesPorId(regras.time_zone_id);
-                        // The schedule row is matched by comparing the time zone's id with the
-                        // view model's Id, which holds the time span id.
-                        var horarioViewModel = _horariosViewModel.Where(x => x.Id == regraDeAcesso.id).FirstOrDefault();
+                        // The schedule row is matched by the time zone's id against TimeZoneId;
+                        // the view model's Id holds the time span id.
+                        var horarioViewModel = _horariosViewModel.Where(x => x.TimeZoneId == regraDeAcesso.id).FirstOrDefault();
                         _horariosEquipamentos.Add(new Entities.Configuracoes.HorarioEquipamentoItem()
                         {
                             HorarioId = horarioViewModel.Id,

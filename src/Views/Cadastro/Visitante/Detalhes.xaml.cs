@@ -6,6 +6,8 @@ using BRAVITRA.Entities;
 
 namespace BRAVITRA.Views.Cadastro.Visitante
 {
+    using Veiculo = BRAVITRA.Entities.Veiculo;
+
     /// <summary>
     /// Interaction logic for Detalhes.xaml
     /// </summary>

@@ -7,13 +7,10 @@ using MahApps.Metro.Controls;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Entities;
 using BRAVITRA.Entities.Configuracoes;
-using BRAVITRA.Entities.Principal;
 using BRAVITRA.Services.Cadastro.Visitante;
 using System;
 using BRAVITRA.Extensions;
-using BRAVITRA.SDK.IDSecure;
 using BRAVITRA.Services.Cadastro.Pessoa;
-using BRAVITRA.Utils;
 using BRAVITRA.Views.Cadastro.Pessoa;
 using System.Data;
 
@@ -196,7 +193,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                                 {
                                     // The loaded visitor's equipment list is passed along with the
                                     // Id, so removal covers the devices linked to the visitor.
-                                    repository.RemoverVisitante(visitanteId: visitante.Id, 
+                                    repository.RemoverVisitante(id: visitante.Id, 
                                         equipamentos: visitante.Equipamentos.ToList());
                                     MessageBox.Show($"Visitante: {item.Nome} deletada da base de dados.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
@@ -262,7 +259,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                     // A visitor with a photo but no responsible person is refused the facial view.
                     if(item.Responsavel != null)
                     {
-                        VisualizarFacial visualizarFacial = new VisualizarFacial(pessoa: null, visitante: item, adicionarFoto: false);
+                        VisualizarFacial visualizarFacial = new VisualizarFacial(pessoa: null, visitante: item, telaPessoa: false);
                         visualizarFacial.Show();
                     }
                     else
@@ -279,7 +276,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
             {
                 // With no row selected, the facial window opens with neither a person nor a
                 // visitor.
-                VisualizarFacial visualizarFacial = new VisualizarFacial(pessoa: null, visitante: null, adicionarFoto: false);
+                VisualizarFacial visualizarFacial = new VisualizarFacial(pessoa: null, visitante: null, telaPessoa: false);
                 visualizarFacial.Show();
             }
             

@@ -10,6 +10,8 @@ using System.Windows;
 
 namespace BRAVITRA.Views.Cadastro.Veiculo.Motorista
 {
+    using Visitante = BRAVITRA.Entities.Visitante;
+
     public partial class VisitanteWindow : Window
     {
         /// <summary>
