@@ -221,7 +221,7 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                             // The vehicle is saved before the device calls so that its generated
                             // Id exists. That Id becomes the device user Id.
                             _session.SaveOrUpdate(veiculo);
-                            var idFaceProvider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
+                            var idFaceProvider = idfaceProvider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
 
                             if (idFaceProvider == null)
                             {
@@ -253,7 +253,7 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                         }
                         else
                         {
-                            var idFaceProvider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
+                            var idFaceProvider = idfaceProvider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
 
                             if (idFaceProvider == null)
                             {
@@ -288,8 +288,8 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                         }
 
                         // The commit comes only after every device call succeeds. A device failure
-                        // therefore rolls back the database, but device changes already made are
-                        // not undone by the rollback.
+                        // rolls back the database, and the catch removes the terminal user already
+                        // made for the vehicle.
                         tx.Commit();
                     }
                 }
@@ -299,18 +299,19 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                     {
                         if (idfaceProvider != null)
                         {
+                            // The terminal user was created under the vehicle's Id.
                             if (veiculo.Pessoa != null)
                             {
-                                if (idfaceProvider.ObterUsuario(veiculo.Pessoa.Id).users.Any())
+                                if (idfaceProvider.ObterUsuario(veiculo.Id).users.Any())
                                 {
-                                    RemoverFaceIdPessoa(veiculo.Pessoa.Id, idfaceProvider);
+                                    idfaceProvider.DeletarPessoa(veiculo.Id);
                                 }
                             }
                             else
                             {
-                                if (idfaceProvider.ObterVisitante(veiculo.Visitante.Id).users.Any())
+                                if (idfaceProvider.ObterVisitante(veiculo.Id).users.Any())
                                 {
-                                    RemoverFaceIdVisitante(veiculo.Pessoa.Id, idfaceProvider);
+                                    idfaceProvider.DeletarVisitante(veiculo.Id);
                                 }
                             }
                         }

@@ -10,7 +10,6 @@ using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Infraestructure.Provider;
 using BRAVITRA.Services;
 using BRAVITRA.Services.Cadastro.Veiculo;
-using BRAVITRA.Services.Interfaces;
 using NHibernate.Linq;
 using System;
 using System.Collections.Generic;
@@ -239,9 +238,9 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                 {
                     var nomeRegra = provider.ObterTimeZonesPorId(regra.time_zone_id);
 
-                    // Each rule's time zone is matched back to a schedule loaded above by id. A
-                    // time zone with no loaded schedule gives null here.
-                    var horarioNome = _horariosViewModel.Where(x => x.Id == nomeRegra.id).FirstOrDefault();
+                    // Each rule's time zone is matched back to a schedule loaded above by its
+                    // time zone id. A time zone with no loaded schedule gives null here.
+                    var horarioNome = _horariosViewModel.Where(x => x.TimeZoneId == nomeRegra.id).FirstOrDefault();
                     _horariosEquipamentos.Add(new HorarioEquipamentoItem
                     {
                         HorarioId = horarioNome.Id,

@@ -11,6 +11,8 @@ using System.Windows;
 
 namespace BRAVITRA.Views.Cadastro.Veiculo
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     public partial class Detalhes : MetroWindow
     {
         private List<Pessoa> _pessoas = new List<Pessoa>();

@@ -38,7 +38,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
         {
             try
             {
-                ChangeIsEnabled(this, true);
+                this.ChangeIsEnabled(true);
 
                 using (var session = Config.OpenSession())
                 {
@@ -79,7 +79,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
             }
             finally
             {
-                ChangeIsEnabled(this, false);
+                this.ChangeIsEnabled(false);
             }
         }
 
@@ -222,7 +222,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
         {
             try
             {
-                ChangeIsEnabled(this, true);
+                this.ChangeIsEnabled(true);
 
                 using (var session = Config.OpenSession())
                 {
@@ -248,7 +248,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
             }
             finally
             {
-                ChangeIsEnabled(this, false);
+                this.ChangeIsEnabled(false);
             }
 
             return true;
