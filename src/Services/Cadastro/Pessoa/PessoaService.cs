@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace BRAVITRA.Services.Cadastro.Pessoa
 {
+    using Entrega = BRAVITRA.Entities.Entrega;
     using Reserva = BRAVITRA.Entities.Reserva;
     using Veiculo = BRAVITRA.Entities.Veiculo;
     using Visitante = BRAVITRA.Entities.Visitante;

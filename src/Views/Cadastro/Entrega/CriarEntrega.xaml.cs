@@ -3,12 +3,10 @@ using BRAVITRA.Entities;
 using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Enums;
 using BRAVITRA.Extensions;
-using BRAVITRA.Helpers;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services.Administracao;
 using BRAVITRA.Services.Cadastro.Entrega;
 using BRAVITRA.Services.Cadastro.Pessoa;
-using BRAVITRA.Services.Cadastro.PlacaVeiculo;
 using BRAVITRA.Views.Cadastro.Veiculo.Motorista;
 using System;
 using System.Collections.Generic;
@@ -22,6 +20,8 @@ using System.Windows.Controls;
 
 namespace BRAVITRA.Views.Cadastro.Entrega
 {
+    using Pessoa = BRAVITRA.Entities.Pessoa;
+
     public partial class CriarEntrega : Window
     {
         public event Action OnEntregaSalvo;
