@@ -105,7 +105,7 @@ namespace BRAVITRA.Views.Reserva
         {
             // Items are description strings, so SelectedItem.ToString() yields the text that is
             // stored as Area.
-            cbArea.ItemsSource = Enum.GetValues(typeof(Reservas))
+            cbArea.ItemsSource = Enum.GetValues(typeof(Enums.Reservas))
                                     .Cast<Enum>()
                                     .Select(value => GetEnumDescription(value))
                                     .ToList();

@@ -115,7 +115,7 @@ namespace BRAVITRA.Views.Reserva
                 {
                     var ReservaService = new ReservaService(session1);
 
-                    var reservas = ReservaService.ObterTodos()
+                    var reservas = ReservaService.ObterReservas()
                                                           .OrderBy(x => x.DataReserva)
                                                           .ToList();
 
@@ -278,7 +278,7 @@ namespace BRAVITRA.Views.Reserva
                 using (var session = Config.OpenSession())
                 {
                     var ReservaService = new ReservaService(session);
-                    var reservas = ReservaService.ObterTodos().OrderBy(x => x.DataReserva).ToList();
+                    var reservas = ReservaService.ObterReservas().OrderBy(x => x.DataReserva).ToList();
 
                     // Aplica os filtros se houver valores informados
                     if (!string.IsNullOrEmpty(area))
