@@ -85,9 +85,17 @@ namespace IdFace
             foreach (var item in semente["next_ids"]?.AsObject() ?? new JsonObject())
                 _proximoId[item.Key] = item.Value.GetValue<long>();
 
+            // An access log's negative "time" counts seconds back from the terminal's start, so the
+            // seeded accesses are always recent.
+            var agora = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             foreach (var item in semente["tables"]?.AsObject() ?? new JsonObject())
                 foreach (var linha in item.Value.AsArray())
-                    Inserir(item.Key, linha.DeepClone().AsObject());
+                {
+                    var copia = linha.DeepClone().AsObject();
+                    if (item.Key == "access_logs" && copia["time"]?.GetValue<long>() < 0)
+                        copia["time"] = agora + copia["time"].GetValue<long>();
+                    Inserir(item.Key, copia);
+                }
         }
 
         public (int, string, byte[]) Atender(string metodo, Uri url, byte[] corpo)

@@ -127,8 +127,8 @@ namespace BRAVITRA.Services.Reserva
                 foreach (var parteNome in nomeComponentes)
                 {
                     reservas = reservas.Where(x =>
-                        (x.Pessoa != null && x.Pessoa.Nome.Contains(parteNome)) ||
-                        (x.Visitante != null && x.Visitante.Nome.Contains(parteNome))).ToList();
+                        (x.Pessoa != null && x.Pessoa.Nome.ToUpper().Contains(parteNome.ToUpper())) ||
+                        (x.Visitante != null && x.Visitante.Nome.ToUpper().Contains(parteNome.ToUpper()))).ToList();
                 }
             }
 

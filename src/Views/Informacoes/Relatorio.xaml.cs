@@ -383,8 +383,7 @@ namespace BRAVITRA.Views.Informacoes
                     var service = new VisitanteService(session);
 
                     var nome = txtNomeVisitante.Text.Trim().ToUpper();
-                    // One document box feeds both the CPF and the RG parameter, so the service
-                    // gets the same text for each.
+                    // One document box: it is looked up as a CPF first, then as an RG.
                     var cpf = txtDocVisitante.Text.Trim();
                     var rg = txtDocVisitante.Text.Trim();
                     var autorizado = txtAutorizadoPor.Text.Trim().ToUpper();
@@ -393,11 +392,13 @@ namespace BRAVITRA.Views.Informacoes
                     var visitantes = service.ObterVisitantes(
                         nome,
                         cpf,
-                        rg,
+                        null,
                         status,
                         autorizado,
                         limite
                     );
+                    if (!visitantes.Any())
+                        visitantes = service.ObterVisitantes(nome, null, rg, status, autorizado, limite);
 
                     if (visitantes != null && visitantes.Any())
                     {
@@ -1761,7 +1762,7 @@ namespace BRAVITRA.Views.Informacoes
                         dpInicioReserva.SelectedDate,
                         dpFimReserva.SelectedDate,
                         status != "Todos" ? status : null,
-                        pago != "Todos" ? pago : null,
+                        pago != "Todos" ? (pago == "Sim" ? "Pago" : "Não Pago") : null,
                         limite
                     );
 
@@ -1869,8 +1870,8 @@ namespace BRAVITRA.Views.Informacoes
                         case Reservas.OUTROS: display = "OUTROS"; break;
                     }
 
-                    // Display is a friendly label, but the filter always uses the enum name.
-                    listaAreas.Add(new { Display = display, Value = reserva.ToString() });
+                    // The filter sends the label, which is the area as stored (its description).
+                    listaAreas.Add(new { Display = display, Value = display });
                 }
 
                 cbAreaReserva.ItemsSource = listaAreas;

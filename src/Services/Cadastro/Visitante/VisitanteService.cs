@@ -615,7 +615,7 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                 var nomesParaBuscar = nome.Split(' ', '\u0001');
                 foreach (var parteNome in nomesParaBuscar)
                 {
-                    visitante = visitante.Where(x => x.Nome.Contains(parteNome)).ToList();
+                    visitante = visitante.Where(x => x.Nome.ToUpper().Contains(parteNome.ToUpper())).ToList();
                 }
             }
 
@@ -630,7 +630,7 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                 var nomesParaBuscar = pessoa.Split(' ', '\u0001');
                 foreach (var parteNome in nomesParaBuscar)
                 {
-                    visitante = visitante.Where(x => x.Responsavel != null && x.Responsavel.Nome.Contains(parteNome)).ToList();
+                    visitante = visitante.Where(x => x.Responsavel != null && x.Responsavel.Nome.ToUpper().Contains(parteNome.ToUpper())).ToList();
                 }
             }
 
