@@ -1,6 +1,5 @@
 using MahApps.Metro.Controls;
 using BRAVITRA.Infraestructure.NHibernate;
-using BRAVITRA.Services.Operador;
 using BRAVITRA.Views.Administracao;
 using BRAVITRA.Views.Cadastro.Departamento;
 using BRAVITRA.Views.Cadastro.Empresa;
@@ -9,7 +8,6 @@ using BRAVITRA.Views.Cadastro.Horario;
 using BRAVITRA.Views.Cadastro.Pessoa;
 using BRAVITRA.Views.Cadastro.Veiculo;
 using BRAVITRA.Views.Cadastro.Visitante;
-using BRAVITRA.Views.Cliente;
 using BRAVITRA.Views.Configuracao;
 using BRAVITRA.Views.Informacoes;
 using BRAVITRA.Views.Reserva;

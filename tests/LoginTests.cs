@@ -42,6 +42,35 @@ namespace BRAVITRA.Tests
         }
 
         [Fact]
+        public void PrimeiraExecucaoCriaOsDoisOperadoresDeFabrica()
+        {
+            // Login's first run: neither built-in operator is found, so both are saved with a
+            // hashed password and then found again by CPF.
+            using (var session = Config.OpenSession())
+            {
+                var service = new OperadorService(session);
+                foreach (var (cpf, nome, especial) in new[] { ("999.999.999-99", "ADMINISTRADOR", true), ("888.888.888-88", "OPERADOR", false) })
+                {
+                    Assert.Null(service.ObterOperador(cpf));
+                    var operador = NovoOperador(cpf, "senha-" + nome);
+                    operador.Nome = nome;
+                    operador.Administrador = true;
+                    operador.AdministradorEspecial = especial;
+                    service.Salvar(operador);
+                }
+            }
+            using (var session = Config.OpenSession())
+            {
+                var service = new OperadorService(session);
+                var administrador = service.ObterOperador("999.999.999-99");
+                Assert.True(administrador.AdministradorEspecial);
+                Assert.NotEqual("senha-ADMINISTRADOR", administrador.Senha);
+                Assert.True(PasswordHelper.VerifyPasswordHash("senha-ADMINISTRADOR", administrador.Senha, administrador.Salt));
+                Assert.False(service.ObterOperador("888.888.888-88").AdministradorEspecial);
+            }
+        }
+
+        [Fact]
         public void OperadorInativoNaoEEncontrado()
         {
             using (var session = Config.OpenSession())
