@@ -127,7 +127,7 @@ namespace BRAVITRA.Services.Cadastro.Empresa
         /// </summary>
         public void EditarPessoa(long empresaId, Pessoa pessoa)
         {
-            Vincular(() =>
+            EmTransacao(() =>
             {
                 var existente = _session.Get<Pessoa>(pessoa.Id) ?? throw new Exception("Pessoa não encontrada.");
                 existente.Empresa = pessoa.Empresa == null ? null : _session.Get<Entities.Empresa>(empresaId);
@@ -139,7 +139,7 @@ namespace BRAVITRA.Services.Cadastro.Empresa
         /// </summary>
         public void EditarVisitante(long empresaId, Visitante visitante)
         {
-            Vincular(() =>
+            EmTransacao(() =>
             {
                 var existente = _session.Get<Visitante>(visitante.Id) ?? throw new Exception("Visitante não encontrado.");
                 existente.Empresa = visitante.Empresa == null ? null : _session.Get<Entities.Empresa>(empresaId);
@@ -148,12 +148,12 @@ namespace BRAVITRA.Services.Cadastro.Empresa
 
         public void SalvarPessoa(Pessoa pessoa)
         {
-            Vincular(() => _session.SaveOrUpdate(pessoa));
+            EmTransacao(() => _session.SaveOrUpdate(pessoa));
         }
 
         public void SalvarVisitante(Visitante visitante)
         {
-            Vincular(() => _session.SaveOrUpdate(visitante));
+            EmTransacao(() => _session.SaveOrUpdate(visitante));
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace BRAVITRA.Services.Cadastro.Empresa
         /// </summary>
         public void RemoverEmpresa(long empresaId)
         {
-            Vincular(() =>
+            EmTransacao(() =>
             {
                 var empresa = _session.Get<Entities.Empresa>(empresaId) ?? throw new Exception("Cadastro não encontrado.");
 
@@ -188,7 +188,7 @@ namespace BRAVITRA.Services.Cadastro.Empresa
             });
         }
 
-        private void Vincular(Action acao)
+        private void EmTransacao(Action acao)
         {
             using (var transaction = _session.BeginTransaction())
             {
