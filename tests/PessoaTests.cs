@@ -3,6 +3,7 @@ using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services;
 using BRAVITRA.Services.Cadastro.Pessoa;
+using BRAVITRA.Services.Cadastro.Veiculo;
 using BRAVITRA.Services.Cadastro.Visitante;
 using System;
 using System.Collections.Generic;
@@ -143,11 +144,14 @@ namespace BRAVITRA.Tests
         public void ExclusaoLevaVisitantesReservasEntregasVeiculosETerminal()
         {
             var equipamento = Terminal.Salvar();
-            var pessoa = NovaPessoa("Vera Souza", "700.000.000-07", equipamento);
+            var pessoa = NovaPessoa("Vera Souza", "700.000.000-07", equipamento, "5,55");
             using (var session = Config.OpenSession())
             {
                 var service = new PessoaService(session);
                 service.SalvarPessoa(pessoa);
+                session.CreateSQLQuery("select setval('veiculo_id_seq', 4000)").UniqueResult();
+                var comTag = new Veiculo { Pessoa = pessoa, Placa = "TAG1A11", Modelo = "HB20" };
+                new VeiculoService(session).SalvarVeiculo(comTag, new Cartao { NumeroCartao = "6,66", Pessoa = pessoa }, equipamento);
                 var visitante = new Visitante { Nome = "Wagner", RG = "7", Ativo = true, Responsavel = pessoa, DataCadastro = DateTime.Now };
                 new VisitanteService(session).Salvar(visitante);
                 new GestaoService<Reserva>(session).Salvar(new Reserva { Pessoa = pessoa, Area = "Salão de Festas", DataReserva = DateTime.Today, DataCriacao = DateTime.Now, Ativo = true });
@@ -171,8 +175,12 @@ namespace BRAVITRA.Tests
                 Assert.Empty(session.Query<Reserva>().ToList());
                 Assert.Empty(session.Query<Entrega>().ToList());
                 Assert.Empty(session.Query<Veiculo>().ToList());
+                Assert.Empty(session.Query<Cartao>().ToList());
             }
-            Assert.Empty(Terminal.Logar().ObterUsuario(pessoa.Id).users);
+            var provider = Terminal.Logar();
+            Assert.Empty(provider.ObterUsuario(pessoa.Id).users);
+            Assert.Empty(provider.ObterCartao(pessoa.Id));
+            Assert.Empty(provider.ObterUsuario(4001).users);
         }
 
         [Fact]

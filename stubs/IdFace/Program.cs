@@ -202,8 +202,19 @@ namespace IdFace
         private (int, string, byte[]) Destruir(JsonObject pedido)
         {
             var tabela = (string)pedido["object"];
-            var removidas = Tabela(tabela).RemoveAll(x => Atende(tabela, x, pedido["where"]));
-            return Json(new JsonObject { ["changes"] = removidas });
+            var linhas = Tabela(tabela).Where(x => Atende(tabela, x, pedido["where"])).ToList();
+            Tabela(tabela).RemoveAll(linhas.Contains);
+
+            // As on the device, a user's cards, links and photo go with the user.
+            if (tabela == "users")
+            {
+                var ids = linhas.Select(x => Texto(x["id"])).ToHashSet();
+                foreach (var dependente in new[] { "cards", "user_groups", "user_access_rules", "pins", "custom_thresholds" })
+                    Tabela(dependente).RemoveAll(x => ids.Contains(Texto(x["user_id"])));
+                foreach (var id in ids)
+                    _imagens.Remove(long.Parse(id));
+            }
+            return Json(new JsonObject { ["changes"] = linhas.Count });
         }
 
         private (int, string, byte[]) Carregar(JsonObject pedido)
