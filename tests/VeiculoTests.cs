@@ -83,6 +83,27 @@ namespace BRAVITRA.Tests
         }
 
         [Fact]
+        public void RecusaDoTerminalDesfazOVeiculo()
+        {
+            // The terminal refuses a card number another user already has, after the vehicle's
+            // user was created: that user is removed again and nothing is saved.
+            var provider = Terminal.Logar();
+            provider.CriarPessoa(7301, "OUTRO", "1");
+            provider.CriarCartao(7301, CartaoConverter.ConvertToApiValue(8, 888));
+
+            var veiculo = new Veiculo { Pessoa = _pessoa, Modelo = "FOX", Placa = "REC0U51", DataCadastro = DateTime.Now };
+            Assert.ThrowsAny<Exception>(() => Salvar(veiculo, "8,888"));
+
+            Assert.Empty(provider.ObterUsuario(veiculo.Id).users);
+            using (var session = Config.OpenSession())
+            {
+                Assert.Empty(session.Query<Veiculo>().ToList());
+                Assert.Empty(session.Query<Cartao>().ToList());
+            }
+            provider.DeletarPessoa(7301);
+        }
+
+        [Fact]
         public void VeiculoDeVisitanteVaiAoTerminalComoVisitante()
         {
             var veiculo = Salvar(new Veiculo { Visitante = _visitante, Modelo = "CG", Placa = "MOT0A11", DataCadastro = DateTime.Now }, "3");

@@ -184,6 +184,9 @@ namespace IdFace
 
                 if (linha["id"] != null && Tabela(tabela).Any(x => Texto(x["id"]) == Texto(linha["id"])))
                     return Erro(400, $"Id {linha["id"]} já existe em {tabela}.");
+                // As on the device, a card number belongs to one user only.
+                if (tabela == "cards" && Tabela(tabela).Any(x => Texto(x["value"]) == Texto(linha["value"])))
+                    return Erro(400, $"Cartão {linha["value"]} já cadastrado.");
                 ids.Add(Inserir(tabela, linha));
             }
             return Json(new JsonObject { ["ids"] = ids });
