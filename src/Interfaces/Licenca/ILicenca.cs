@@ -29,7 +29,7 @@ namespace BRAVITRA.Interfaces.Licenca
         /// </summary>
         /// <param name="clienteId">Id do cliente.</param>
         /// <param name="idMaquina">ID único da máquina.</param>
-        /// <returns>Tupla com status da licença e dias restantes até expiração.</returns>
+        /// <returns>Tupla com status da licença e meses de atraso.</returns>
         Task<(StatusLicenca Status, int MesesAtraso)> VerificarStatusLicencaHibrido(
             long clienteId,
             string idMaquina);
