@@ -99,8 +99,7 @@ namespace BRAVITRA.Tests
         public void LogsDeAcessoDoTerminalComDataEEvento()
         {
             var provider = Terminal.Logar();
-            var sessao = typeof(BRAVITRA.Infraestructure.Provider.IdFaceProvider)
-                .GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider) as string;
+            var sessao = Terminal.Sessao(provider);
             var json = provider.Send($"http://{Terminal.Ip}/load_objects", "{\"object\":\"access_logs\"}", sessao);
 
             // Relatorio reads them with System.Text.Json and public fields.

@@ -37,12 +37,17 @@ namespace BRAVITRA.Tests
         /// </summary>
         public static bool TemFoto(IdFaceProvider provider, long userId)
         {
-            var sessao = typeof(IdFaceProvider).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider);
             using (var http = new HttpClient())
             {
-                return http.GetAsync($"http://{Ip}/user_get_image.fcgi?user_id={userId}&session={sessao}").Result.IsSuccessStatusCode;
+                return http.GetAsync($"http://{Ip}/user_get_image.fcgi?user_id={userId}&session={Sessao(provider)}").Result.IsSuccessStatusCode;
             }
         }
+
+        /// <summary>
+        /// The token the provider logged in with, for the calls the windows make through Send.
+        /// </summary>
+        public static string Sessao(IdFaceProvider provider) =>
+            (string)typeof(IdFaceProvider).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider);
 
         /// <summary>
         /// The smallest JPEG header the terminal takes as an image.
