@@ -125,10 +125,15 @@ namespace BRAVITRA.Tests
         {
             using (var session = Config.OpenSession())
             {
-                var morador = new Pessoa { Nome = "HELENA", CPF = "555.555.555-55", Ativo = true, Foto = Terminal.Foto, DataCadastro = DateTime.Now };
-                new PessoaService(session).Salvar(morador);
-                new VisitanteService(session).Salvar(new Visitante { Nome = "SEM RESPONSAVEL", RG = "1", Ativo = true, DataCadastro = DateTime.Now });
-                new VisitanteService(session).Salvar(new Visitante { Nome = "IGOR", RG = "12.345.678-9", Ativo = true, Foto = Terminal.Foto, Responsavel = morador, DataCadastro = DateTime.Now });
+                // A fresh database: persons and visitors saved through their services, ids as the schema gives them.
+                var helena = new Pessoa { Nome = "HELENA", CPF = "555.555.555-55", Ativo = true, Foto = Terminal.Foto, DataCadastro = DateTime.Now };
+                var jorge = new Pessoa { Nome = "JORGE", RG = "55.555.555-5", Ativo = true, Foto = Terminal.Foto, DataCadastro = DateTime.Now };
+                new PessoaService(session).Salvar(helena);
+                new PessoaService(session).Salvar(jorge);
+                var visitantes = new VisitanteService(session);
+                visitantes.Salvar(new Visitante { Nome = "IGOR", RG = "12.345.678-9", Ativo = true, Foto = Terminal.Foto, Responsavel = helena, DataCadastro = DateTime.Now });
+                visitantes.Salvar(new Visitante { Nome = "SEM RESPONSAVEL", RG = "1", Ativo = true, DataCadastro = DateTime.Now });
+                visitantes.Salvar(new Visitante { Nome = "KATIA", CPF = "666.666.666-66", Ativo = true, Foto = Terminal.Foto, Responsavel = jorge, DataCadastro = DateTime.Now });
             }
 
             var provider = Terminal.Logar();
@@ -148,17 +153,12 @@ namespace BRAVITRA.Tests
                     Assert.True(provider.CriarImagemUsuario(visitante.Id, DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 0, visitante.Foto));
                 }
 
-                var pessoaId = pessoas.Single().Id;
-                var visitanteId = visitantes.Single().Id;
-                Assert.Equal("555.555.555-55", provider.ObterUsuario(pessoaId).users.Single().registration);
-                Assert.Equal("IGOR", provider.ObterVisitante(visitanteId).users.Single().name);
-                Assert.Equal(2, visitanteId);
-                Assert.DoesNotContain(provider.ObterUsuario(1).users, x => x.name == "SEM RESPONSAVEL");
+                Assert.Equal(new[] { "555.555.555-55", "55.555.555-5" }, pessoas.Select(x => provider.ObterUsuario(x.Id).users.Single().registration));
+                Assert.Equal(new[] { "IGOR", "KATIA" }, visitantes.Select(x => provider.ObterVisitante(x.Id).users.Single().name));
+                Assert.DoesNotContain(provider.ObterUsers(), x => x.name == "SEM RESPONSAVEL");
 
-                provider.DeletarFotoPessoa(pessoaId);
-                provider.DeletarPessoa(pessoaId);
-                provider.DeletarFotoVisitante(visitanteId);
-                provider.DeletarVisitante(visitanteId);
+                foreach (var id in pessoas.Select(x => x.Id).Concat(visitantes.Select(x => x.Id)))
+                    provider.DeletarPessoa(id);
             }
         }
     }

@@ -145,12 +145,11 @@ namespace BRAVITRA.Tests
         {
             var equipamento = Terminal.Salvar();
             var pessoa = NovaPessoa("Vera Souza", "700.000.000-07", equipamento, "5,55");
+            var comTag = new Veiculo { Pessoa = pessoa, Placa = "TAG1A11", Modelo = "HB20" };
             using (var session = Config.OpenSession())
             {
                 var service = new PessoaService(session);
                 service.SalvarPessoa(pessoa);
-                session.CreateSQLQuery("select setval('veiculo_id_seq', 4000)").UniqueResult();
-                var comTag = new Veiculo { Pessoa = pessoa, Placa = "TAG1A11", Modelo = "HB20" };
                 new VeiculoService(session).SalvarVeiculo(comTag, new Cartao { NumeroCartao = "6,66", Pessoa = pessoa }, equipamento);
                 var visitante = new Visitante { Nome = "Wagner", RG = "7", Ativo = true, Responsavel = pessoa, DataCadastro = DateTime.Now };
                 new VisitanteService(session).Salvar(visitante);
@@ -180,7 +179,7 @@ namespace BRAVITRA.Tests
             var provider = Terminal.Logar();
             Assert.Empty(provider.ObterUsuario(pessoa.Id).users);
             Assert.Empty(provider.ObterCartao(pessoa.Id));
-            Assert.Empty(provider.ObterUsuario(4001).users);
+            Assert.Empty(provider.ObterUsuario(comTag.Id).users);
         }
 
         [Fact]

@@ -13,7 +13,6 @@ namespace BRAVITRA.Tests
 {
     public class VeiculoTests
     {
-        private static int _rodada;
         private readonly Equipamento _equipamento;
         private readonly Pessoa _pessoa;
         private readonly Visitante _visitante;
@@ -26,8 +25,6 @@ namespace BRAVITRA.Tests
             _visitante = new Visitante { Nome = "Visita Moto", RG = "12.1", Ativo = true, DataCadastro = DateTime.Now };
             using (var session = Config.OpenSession())
             {
-                // Vehicle ids become terminal user ids, so they stay apart from earlier tests'.
-                session.CreateSQLQuery($"select setval('veiculo_id_seq', {3000 + 100 * ++_rodada})").UniqueResult();
                 new PessoaService(session).Salvar(_pessoa);
                 new VisitanteService(session).Salvar(_visitante);
             }

@@ -13,7 +13,6 @@ namespace BRAVITRA.Tests
 {
     public class VisitanteTests
     {
-        private static int _rodada;
         private readonly Equipamento _equipamento;
         private readonly Pessoa _responsavel;
 
@@ -24,8 +23,6 @@ namespace BRAVITRA.Tests
             _responsavel = new Pessoa { Nome = "Morador Um", CPF = "111.000.000-01", Ativo = true, DataCadastro = DateTime.Now };
             using (var session = Config.OpenSession())
             {
-                // Ids apart from the persons' and from earlier tests', since they become terminal user ids.
-                session.CreateSQLQuery($"select setval('visitante_id_seq', {500 + 100 * ++_rodada})").UniqueResult();
                 new PessoaService(session).Salvar(_responsavel);
             }
         }
@@ -129,6 +126,11 @@ namespace BRAVITRA.Tests
             editado = Carregar("5.556");
             editado.Responsavel = null;
             Assert.Throws<Exception>(() => Editar(editado));
+
+            using (var session = Config.OpenSession())
+            {
+                new VisitanteService(session).RemoverFaceId(visitante.Id, provider);
+            }
         }
 
         [Fact]

@@ -215,6 +215,12 @@ create table Visitante (
        primary key (Id)
     );
 
+-- Persons, visitors and vehicles go to the terminals as users under their own Id, so visitors and
+-- vehicles take ranges of their own, apart from the persons' (truncate ... restart identity keeps
+-- these starts).
+alter sequence Visitante_Id_seq start with 100000001 restart;
+alter sequence Veiculo_Id_seq start with 200000001 restart;
+
 alter table Cartao 
         add constraint FK_CAC8C512 
         foreign key (PessoaId) 
