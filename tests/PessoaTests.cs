@@ -1,5 +1,6 @@
 using BRAVITRA.Entities;
 using BRAVITRA.Entities.Configuracoes;
+using BRAVITRA.Extensions;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services;
 using BRAVITRA.Services.Cadastro.Pessoa;
@@ -97,10 +98,10 @@ namespace BRAVITRA.Tests
         }
 
         [Fact]
-        public void EdicaoDesativaReativaEAtualizaNomeDocumentoEFoto()
+        public void EdicaoDesativaReativaEAtualizaNomeDocumentoFotoECartao()
         {
             var equipamento = Terminal.Salvar();
-            var nova = NovaPessoa("Ulisses Reis", "600.000.000-06", equipamento);
+            var nova = NovaPessoa("Ulisses Reis", "600.000.000-06", equipamento, "6,60");
             using (var session = Config.OpenSession())
             {
                 new PessoaService(session).SalvarPessoa(nova);
@@ -122,16 +123,18 @@ namespace BRAVITRA.Tests
             Editar(pessoa);
             Assert.Equal("Ulisses Reis", provider.ObterUsuario(nova.Id).users.Single().name);
 
-            // Name, document and photo follow to the terminal.
+            // Name, document, photo and a new tag number follow to the terminal.
             pessoa = Carregar(nova.Id);
             pessoa.Nome = "Ulisses Reis Neto";
             pessoa.RG = "60.000.000-6";
             pessoa.Foto = Terminal.Foto.Concat(new byte[] { 0 }).ToArray();
+            pessoa.NumeroTag = "6,61";
             Editar(pessoa);
             var usuario = provider.ObterUsuario(nova.Id).users.Single();
             Assert.Equal("Ulisses Reis Neto", usuario.name);
             Assert.Equal("60.000.000-6", usuario.registration);
             Assert.True(Terminal.TemFoto(provider, nova.Id));
+            Assert.Equal(new[] { CartaoConverter.ConvertToApiValue(6, 61) }, Terminal.Cartoes(provider, nova.Id));
             Assert.Equal(equipamento.Id, Carregar(nova.Id).Equipamentos.Single().Id);
 
             using (var session = Config.OpenSession())
@@ -150,12 +153,13 @@ namespace BRAVITRA.Tests
             {
                 var service = new PessoaService(session);
                 service.SalvarPessoa(pessoa);
+                // An untagged car before a tagged one.
+                new GestaoService<Veiculo>(session).Salvar(new Veiculo { Pessoa = pessoa, Placa = "XYZ9A87", Modelo = "GOL" });
                 new VeiculoService(session).SalvarVeiculo(comTag, new Cartao { NumeroCartao = "6,66", Pessoa = pessoa }, equipamento);
                 var visitante = new Visitante { Nome = "Wagner", RG = "7", Ativo = true, Responsavel = pessoa, DataCadastro = DateTime.Now };
                 new VisitanteService(session).Salvar(visitante);
                 new GestaoService<Reserva>(session).Salvar(new Reserva { Pessoa = pessoa, Area = "Salão de Festas", DataReserva = DateTime.Today, DataCriacao = DateTime.Now, Ativo = true });
                 new GestaoService<Entrega>(session).Salvar(new Entrega { Pessoa = pessoa, Codigo = "E1", Empresa = "Correios", Responsavel = "PORTEIRO", DataCadastro = DateTime.Now });
-                new GestaoService<Veiculo>(session).Salvar(new Veiculo { Pessoa = pessoa, Placa = "XYZ9A87", Modelo = "GOL" });
             }
 
             using (var session = Config.OpenSession())

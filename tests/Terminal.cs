@@ -2,8 +2,11 @@ using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Infraestructure.Provider;
 using BRAVITRA.Services;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 
 namespace BRAVITRA.Tests
 {
@@ -40,6 +43,19 @@ namespace BRAVITRA.Tests
             using (var http = new HttpClient())
             {
                 return http.GetAsync($"http://{Ip}/user_get_image.fcgi?user_id={userId}&session={Sessao(provider)}").Result.IsSuccessStatusCode;
+            }
+        }
+
+        /// <summary>
+        /// The card numbers the terminal holds for the user (the provider's Cards reads no value).
+        /// </summary>
+        public static List<ulong> Cartoes(IdFaceProvider provider, long userId)
+        {
+            using (var http = new HttpClient())
+            {
+                var corpo = new StringContent("{\"object\":\"cards\",\"where\":{\"cards\":{\"user_id\":" + userId + "}}}", Encoding.UTF8, "application/json");
+                var resposta = http.PostAsync($"http://{Ip}/load_objects.fcgi?session={Sessao(provider)}", corpo).Result.Content.ReadAsStringAsync().Result;
+                return JObject.Parse(resposta)["cards"].Select(x => (ulong)x["value"]).ToList();
             }
         }
 

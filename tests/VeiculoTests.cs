@@ -54,9 +54,30 @@ namespace BRAVITRA.Tests
                 Assert.Equal(cartao.Id, new VeiculoService(session).ObterVeiculoPorId(veiculo.Id).Cartao.Id);
             }
 
+            // CriarVeiculo saves an edit with the vehicle's own card: still one card and one link.
+            Veiculo editado;
+            using (var session = Config.OpenSession())
+            {
+                editado = new VeiculoService(session).ObterVeiculoPorId(veiculo.Id);
+            }
+            editado.Modelo = "UNO WAY";
+            using (var session = Config.OpenSession())
+            {
+                var service = new VeiculoService(session);
+                var cartao = session.Get<Cartao>(editado.Cartao.Id);
+                service.SalvarVeiculo(editado, cartao, _equipamento, true);
+                editado.Cartao = cartao;
+                service.Editar(editado, editado.Id);
+            }
+            using (var session = Config.OpenSession())
+            {
+                Assert.Single(session.Query<Cartao>().ToList());
+                Assert.Single(session.Query<CartaoPessoaVisitanteEquipamento>().ToList());
+            }
+
             var provider = Terminal.Logar();
             var usuario = provider.ObterUsuario(veiculo.Id).users.Single();
-            Assert.Equal("UNO", usuario.name);
+            Assert.Equal("UNO WAY", usuario.name);
             Assert.Equal("AAA1B22", usuario.registration);
             Assert.Single(provider.ObterCartao(veiculo.Id));
 

@@ -379,8 +379,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                 if (!string.IsNullOrEmpty(pessoa.NumeroTag))
                                 {
                                     // A card is created only when the device holds none for this
-                                    // person; an existing card is not replaced even if the tag
-                                    // number changed.
+                                    // person.
                                     if (listIdfaceCartaoPessoa.Count == 0)
                                     {
                                         string[] partesFacilidade = pessoa.NumeroTag.Split(',');
@@ -489,7 +488,9 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
 
                                 if (!string.IsNullOrEmpty(pessoa.NumeroTag))
                                 {
-                                    if (listIdfaceCartaoPessoa.Count == 0)
+                                    // A changed tag number replaces the card, so the old tag stops
+                                    // opening the gate.
+                                    if (listIdfaceCartaoPessoa.Count == 0 || pessoa.NumeroTag != pessoaObj.NumeroTag)
                                     {
                                         string[] partesFacilidade = pessoa.NumeroTag.Split(',');
                                         int codFacilidade = int.Parse(partesFacilidade[0]);
@@ -498,6 +499,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                         ulong cardValue = CartaoConverter.ConvertToApiValue(codFacilidade, numeroCartao);
                                         ulong finalRd = ulong.Parse(cardValue.ToString());
 
+                                        idfaceProvider.DeletarCartaoPorPessoaId(pessoa.Id);
                                         idfaceProvider.CriarCartao(pessoa.Id, finalRd);
                                     }
                                 }
@@ -655,7 +657,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
         }
         private void RemoverTagCarrosPessoa(Entities.Pessoa pessoa)
         {
-            foreach (var veiculo in pessoa.Veiculos)
+            foreach (var veiculo in pessoa.Veiculos.ToList())
             {
                 if (veiculo != null)
                 {
@@ -674,6 +676,9 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                     }
                     else
                     {
+                        // Removal from the collection before Delete keeps the cascade from saving
+                        // the vehicle again at the next flush.
+                        pessoa.Veiculos.Remove(veiculo);
                         _session.Delete(veiculo);
                     }
                 }

@@ -211,8 +211,13 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                             Pessoa = veiculo.Pessoa ?? null,
                         };
 
-                        _session.SaveOrUpdate(cartao);
-                        _session.SaveOrUpdate(cartaoPessoaVisitanteEquipamento);
+                        // A card already stored (the vehicle's own, on an edit) keeps its row
+                        // and its link.
+                        if (cartao.Id == 0)
+                        {
+                            _session.SaveOrUpdate(cartao);
+                            _session.SaveOrUpdate(cartaoPessoaVisitanteEquipamento);
+                        }
 
                         veiculo.Cartao = cartao;
 

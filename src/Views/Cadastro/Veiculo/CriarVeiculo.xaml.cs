@@ -329,7 +329,8 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
 
                 foreach (var aggregate in _aggregate)
                 {
-                    Cartao cartao = new Cartao
+                    // An edit keeps the vehicle's own card, so a save does not add another one.
+                    Cartao cartao = _veiculo.Cartao != null ? session.Get<Cartao>(_veiculo.Cartao.Id) : new Cartao
                     {
                         NumeroCartao = aggregate.Numero,
                         Pessoa = _pessoa,
@@ -670,11 +671,11 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                     ulong numeroProtheus = CartaoConverter.ConvertToApiValue(fc, cn);
                     string code = $"{numeroProtheus}";
 
-                    var cartaoExistente = session.Query<Cartao>().FirstOrDefault(x => x.Codigo == code);
+                    var cartaoExistente = _veiculo.Cartao != null ? session.Get<Cartao>(_veiculo.Cartao.Id) : null;
 
-                    // A tag that reaches the database is removed there after confirmation. A tag
-                    // only added in this window is just dropped from the list.
-                    if (cartaoExistente != null)
+                    // The vehicle's own card is removed from the database after confirmation. A
+                    // tag only added in this window is just dropped from the list.
+                    if (cartaoExistente != null && cartaoExistente.Codigo == code)
                     {
 
                         if (this.ValidarRemocao(selectedItem) == MessageBoxResult.Yes)
