@@ -1090,11 +1090,11 @@ public partial class CriarPessoa : MetroWindow
     /// <summary>
     /// For each equipment the device is queried again and _horariosViewModel is replaced, so
     /// cbHorario ends up listing only the time spans of the last equipment in _equipamentos.
-    /// _horariosEquipamentos is never cleared, so calling this again (btnAdicionarEquipamento does)
-    /// appends the existing rows a second time.
+    /// _horariosEquipamentos is rebuilt, since btnAdicionarEquipamento calls this again.
     /// </summary>
     private void ListarHorarios()
     {
+        _horariosEquipamentos.Clear();
         foreach (var equipamento in _equipamentos)
         {
             var idFace = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
@@ -1262,7 +1262,6 @@ public partial class CriarPessoa : MetroWindow
 
             // Extraímos os valores necessários
             var horarioNome = GetPropertyValue(selectedHorario, "Nome")?.ToString();
-            var timeZone = GetPropertyValue(selectedHorario, "TimeZoneId")?.ToString();
             var equipamentoNome = GetPropertyValue(selectedEquipamento, "Descricao")?.ToString();
 
             int horarioId = Convert.ToInt32(GetPropertyValue(selectedHorario, "Id"));
@@ -1292,6 +1291,9 @@ public partial class CriarPessoa : MetroWindow
             var equipamento = _pessoa.Equipamentos.Where(x => x.Id == equipamentoId).FirstOrDefault();
             idFace = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
             long? infos = idFace.InformacaoDoSistema();
+            // cbHorario holds the last equipment's schedules, so the time zone of that name is
+            // taken from the chosen equipment.
+            var timeZone = idFace.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == horarioNome).id;
 
             // Custom e-PINs for this user are deleted on the device before the rules are checked
             // or created.
@@ -1309,15 +1311,17 @@ public partial class CriarPessoa : MetroWindow
                 var portais = idFace.ObterPortalsPorDeviceId(devices.id);
                 portalAccessRule = idFace.CriarPortalAccesRules(portais.id, accessRule);
                 userAccessRule = idFace.CriarUserAccessRules(_pessoa.Id, accessRule);
-                // timeZone comes from the selected item's TimeZoneId through reflection.
-                // long.Parse throws when that property is missing or not numeric.
-                accessTmeZone = idFace.CriarAccessRulesTimeZones(accessRule, long.Parse(timeZone));
+                accessTmeZone = idFace.CriarAccessRulesTimeZones(accessRule, timeZone);
             }
             else
             {
-                accessTmeZone = idFace.CriarAccessRulesTimeZones(teste2.id, long.Parse(timeZone));
+                accessTmeZone = idFace.CriarAccessRulesTimeZones(teste2.id, timeZone);
             }
 
+            // The row keeps the rule and time zone just linked, so it can be removed before
+            // reopening.
+            novoHorarioEquipamento.AcessRules = teste2 != null ? teste2.id : accessRule;
+            novoHorarioEquipamento.TimeZones = timeZone;
             _horariosEquipamentos.Add(novoHorarioEquipamento);
             DataGridHorario.ItemsSource = _horariosEquipamentos;
 
@@ -1437,6 +1441,8 @@ public partial class CriarPessoa : MetroWindow
                             {
                                 if (ValidaRemoverAcesso(acesso))
                                 {
+                                    // On No the equipment goes back to the list that is saved later.
+                                    _equipamentos.Add(acesso);
                                     return;
                                 }
                                 else

@@ -155,8 +155,8 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                         });
 
                         // The provider field is reassigned for every terminal. After the loop it
-                        // points at the last terminal in the list, and btnCriarFacial_Click uses
-                        // that one whatever the combo shows.
+                        // points at the last terminal in the list; btnCriarFacial_Click logs in to
+                        // the one chosen in the combo.
                         idfaceProvider = LogarIdFace(equipamentoDTO.IP, equipamentoDTO.Usuario, equipamentoDTO.Senha);
 
                         if (idfaceProvider == null)
@@ -504,6 +504,10 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                 {
                     if (cbEquipamento.SelectedItem is Equipamento equipamentoSelecionado)
                     {
+                        // The check and the enrolment go to the terminal chosen in the combo, as in
+                        // btnremover_Click.
+                        idfaceProvider = LogarIdFace(equipamentoSelecionado.IP, equipamentoSelecionado.Usuario, equipamentoSelecionado.Senha);
+
                         // A user already found on the terminal under this Id means enrolled. The
                         // duplicate message is shown instead of creating it again.
                         var image = idfaceProvider.ObterUsuario(_pessoa.Id).users.FirstOrDefault();
@@ -536,6 +540,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                 {
                     if (cbEquipamento.SelectedItem is Equipamento equipamentoSelecionado)
                     {
+                        idfaceProvider = LogarIdFace(equipamentoSelecionado.IP, equipamentoSelecionado.Usuario, equipamentoSelecionado.Senha);
 
                         var image = idfaceProvider.ObterVisitante(_visitante.Id).users.FirstOrDefault();
 

@@ -143,17 +143,9 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             {
                 var equipamentoService = new GestaoService<Equipamento>(session);
 
-                if (_veiculo.Pessoa != null)   
-                {
-                    // The reader link is searched by the owner: the person if set, otherwise the
-                    // visitor. FirstOrDefault returning null makes .Equipamento throw, which the
-                    // catch reports.
-                    equipamentoId = session.Query<CartaoPessoaVisitanteEquipamento>().FirstOrDefault(x => x.Pessoa.Id == _veiculo.Pessoa.Id).Equipamento.Id;
-                }
-                else
-                {
-                    equipamentoId = session.Query<CartaoPessoaVisitanteEquipamento>().FirstOrDefault(x => x.Visitante.Id == _veiculo.Visitante.Id).Equipamento.Id;
-                }
+                // The reader link is searched by this vehicle's card, as ValidarEquipamento does.
+                // FirstOrDefault returning null makes .Equipamento throw, which the catch reports.
+                equipamentoId = session.Query<CartaoPessoaVisitanteEquipamento>().FirstOrDefault(x => x.Cartao.Id == _veiculo.Cartao.Id).Equipamento.Id;
 
                 var todosEquipamentos = equipamentoService.ObterTodos().Where(x => x.Ativo).ToList();
 
@@ -777,7 +769,6 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             object selectedItemE = this.cbEquipamentoHorario.SelectedItem;
             // Verifica se é ExpandoObject ou objeto tipado
             var nometimezonesHorario = GetPropertyValue(selectedItemH, "Nome")?.ToString();
-            var timezonesID = GetPropertyValue(selectedItemH, "TimeZoneId")?.ToString();
             var nomeEquipamento = GetPropertyValue(selectedItemE, "Descricao")?.ToString();
             // Ids are read by property name so that both typed items and ExpandoObject items work.
             var horarioId = Convert.ToInt32(GetPropertyValue(selectedItemH, "Id"));
@@ -810,6 +801,9 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                 provider = this.LogarIdFace(equipamentoPoPId.IP, equipamentoPoPId.Usuario, equipamentoPoPId.Senha);
 
                 var infoDeviceId = provider.InformacaoDoSistema();
+                // cbHorario holds the last reader's schedules, so the time zone of that name is
+                // taken from the chosen reader.
+                var timezonesID = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nometimezonesHorario).id;
 
                 // Pins for this vehicle id are cleared on the reader before its access rules are
                 // read or created. The vehicle id is used as the user id on the device.
@@ -830,15 +824,19 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                     var portalId = provider.ObterPortalsPorDeviceId(deviceId.id);
                     novoPortalAccessRules = provider.CriarPortalAccesRules(portalId.id, novoAccesRuleId);
                     novoUserAccesRules = provider.CriarUserAccessRules(_veiculo.Id, novoAccesRuleId);
-                    novosAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(novoAccesRuleId, long.Parse(timezonesID));
+                    novosAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(novoAccesRuleId, timezonesID);
 
                 }
                 else
                 {
                     // An existing rule only gets another time zone link. No portal or user link is
                     // created again.
-                    novosAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(regraDeAcesso.id, long.Parse(timezonesID));
+                    novosAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(regraDeAcesso.id, timezonesID);
                 }
+                // The row keeps the rule and time zone just linked, so it can be removed before
+                // reopening.
+                item.AcessRules = regraDeAcesso != null ? regraDeAcesso.id : novoAccesRuleId;
+                item.TimeZones = timezonesID;
                 _horariosEquipamentos.Add(item);
                 DataGridHorario.ItemsSource = _horariosEquipamentos;
                 System.Windows.MessageBox.Show("Horário adicionado com sucesso.", 

@@ -408,8 +408,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
         }
         /// <summary>
         /// An inactive visitor loses all equipment and its release ends now. Reactivating clears
-        /// the end date. The tag rule is checked against the value after that, so an inactive
-        /// visitor with a tag is refused.
+        /// the end date. The tag rule is checked against the equipment chosen in the window.
         /// </summary>
         private bool AtualizarVisitante(VisitanteService visitanteService)
         {
@@ -426,7 +425,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
             }
             if (!string.IsNullOrEmpty(txtag.Text))
             {
-                if (_visitante.Equipamentos.Count() == 0)
+                if (_equipamentos.Count() == 0)
                 {
                     MessageBox.Show("Não é possível salvar um visitante com tag sem equipamento selecionado.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;
@@ -992,8 +991,8 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 var equipamentoEncontrado = _visitante.Equipamentos.Where(x => x.Id == acesso.Id).FirstOrDefault();
                 if (acesso != null)
                 {
-                    // The device leaves the in-memory list before the confirmation is shown, so
-                    // answering No still drops it from the list that is saved later.
+                    // The device leaves the in-memory list before the confirmation is shown;
+                    // answering No puts it back.
                     _equipamentos.Remove(acesso);
                     using (var session = Infraestructure.NHibernate.Config.OpenSession())
                     {
@@ -1011,6 +1010,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                                 }
                                 if (ValidaRemoverAcesso(acesso))
                                 {
+                                    _equipamentos.Add(acesso);
                                     return;
                                 }
                                 var provider = LogarIdFace(acesso.IP, acesso.Usuario, acesso.Senha);
@@ -1126,7 +1126,6 @@ namespace BRAVITRA.Views.Cadastro.Visitante
 
                 // Usar reflexão para obter as propriedades dos objetos selecionados
                 var nomeHorario = GetPropertyValue(selectedHorario, "Nome")?.ToString();
-                var timeZoneHorarioId = GetPropertyValue(selectedHorario, "TimeZoneId")?.ToString();
                 var nomeEquipamento = GetPropertyValue(selectedEquipamento, "Descricao")?.ToString();
 
                 int horarioId = Convert.ToInt32(GetPropertyValue(selectedHorario, "Id"));
@@ -1156,6 +1155,9 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 // The value returned by this call is the key passed to ObterDevices, which
                 // resolves the device whose portal receives the new rule.
                 long? systeminformation = provider.InformacaoDoSistema();
+                // cbHorario holds the last terminal's schedules, so the time zone of that name is
+                // taken from the chosen terminal.
+                var timeZoneHorarioId = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nomeHorario).id;
                 // Custom pins for the visitor are always deleted before the rule is created or
                 // extended.
                 provider.DeletarCustonEPins(_visitante.Id);
@@ -1167,14 +1169,17 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                     Portals portals = provider.ObterPortalsPorDeviceId(devices.id);
                     criarPortalAccesRules = provider.CriarPortalAccesRules(portals.id, criarAcessRules);
                     criarUserAccessRules = provider.CriarUserAccessRules(_visitante.Id, criarAcessRules);
-                    criarAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(criarAcessRules, long.Parse(timeZoneHorarioId));
+                    criarAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(criarAcessRules, timeZoneHorarioId);
                 }
                 else
                 {
-                    criarAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(accessRule.id, long.Parse(timeZoneHorarioId));
+                    criarAccessRulesTimeZones = provider.CriarAccessRulesTimeZones(accessRule.id, timeZoneHorarioId);
                 }
                 // The grid row is added only after all terminal calls succeed, so a failed grant
-                // never shows as assigned.
+                // never shows as assigned. It keeps the rule and time zone just linked, so it can
+                // be removed before reopening.
+                horarioItem.AcessRules = accessRule != null ? accessRule.id : criarAcessRules;
+                horarioItem.TimeZones = timeZoneHorarioId;
                 _horariosEquipamentos.Add(horarioItem);
                 DataGridHorario.ItemsSource = _horariosEquipamentos;
 

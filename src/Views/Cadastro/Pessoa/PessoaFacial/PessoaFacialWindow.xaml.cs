@@ -142,9 +142,10 @@ namespace BRAVITRA.Views.Cadastro.Pessoa.PessoaFacial
                             foreach (var parteNome in partesNome)
                             {
                                 // Each part narrows the list further, so every part must appear,
-                                // in any order and case-sensitively. For example, "ANA SILVA"
-                                // keeps names that contain both "ANA" and "SILVA".
-                                filteredUsers = filteredUsers.Where(x => x.name.Contains(parteNome)).ToList();
+                                // in any order and in any case, as the grid shows names
+                                // upper-cased. For example, "Ana Silva" keeps names that contain
+                                // both "ANA" and "SILVA".
+                                filteredUsers = filteredUsers.Where(x => x.name.ToUpper().Contains(parteNome.ToUpper())).ToList();
                             }
 
                             if (filteredUsers.Any())
@@ -184,7 +185,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa.PessoaFacial
                             {
                                 // Visitor mode keeps only device users with user_type_id == 1. The
                                 // same check is reapplied on each pass of the loop.
-                                filteredUsers = filteredUsers.Where(x => x.name.Contains(parteNome) && x.user_type_id == 1).ToList();
+                                filteredUsers = filteredUsers.Where(x => x.name.ToUpper().Contains(parteNome.ToUpper()) && x.user_type_id == 1).ToList();
                             }
 
                             if (filteredUsers.Any())
