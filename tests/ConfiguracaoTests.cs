@@ -74,16 +74,15 @@ namespace BRAVITRA.Tests
         }
 
         [Fact]
-        public void TelasSalvasEEditadasPorCliente()
+        public void DuasGravacoesDasTelasDeixamUmaLinhaLidaNoLogin()
         {
-            Toogle salvo;
+            // ConfiguracoesBD keeps the toggle it saved, so its second Concluir edits that row.
+            var salvo = new Toogle { ClienteId = 7, OperadorId = 1, Entregas = true, Reservas = false, Veiculos = true, DataCriacao = DateTime.Now };
             using (var session = Config.OpenSession())
             {
                 var service = new ToogleService(session);
-                service.Salvar(new Toogle { ClienteId = 7, OperadorId = 1, Entregas = true, Reservas = false, Veiculos = true, DataCriacao = DateTime.Now });
-                salvo = service.ObterTooglePorCliente(7);
-                Assert.True(salvo.Entregas);
-                Assert.False(salvo.Reservas);
+                service.Salvar(salvo);
+                Assert.True(service.ObterTooglePorCliente(7).Entregas);
                 Assert.Null(service.ObterTooglePorCliente(8));
             }
 
@@ -95,6 +94,8 @@ namespace BRAVITRA.Tests
 
             using (var session = Config.OpenSession())
             {
+                Assert.Single(session.Query<Toogle>().ToList());
+                // Login reads the client's toggles as LogarToogles does.
                 var toogle = new ToogleService(session).ObterTooglePorCliente(7);
                 Assert.Equal(salvo.Id, toogle.Id);
                 Assert.False(toogle.Entregas);

@@ -197,8 +197,11 @@ namespace BRAVITRA.Views.Administracao
                             _operador.Salt = confirmaSenha;
                         }
                         _operador.DataAtualizacao = DateTime.Now;
-                        // On edit, the birth date is never copied back from the box, so a date
-                        // changed on this form is not saved.
+                        // The birth date is copied from the box as on insert.
+                        if (!string.IsNullOrEmpty(txtDataNascimento.Text))
+                        {
+                            _operador.DataNascimento = DateTime.Parse(txtDataNascimento.Text);
+                        }
                         operadorService.Editar(_operador, _operador.Id);
                         System.Windows.MessageBox.Show("Operador atualizado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
@@ -360,8 +363,8 @@ namespace BRAVITRA.Views.Administracao
             return text;
         }
         /// <summary>
-        /// Takes at most 11 digits. For example, "11987654321" becomes "(11) 9876-54321". The dash
-        /// is placed after the 6th digit, not the 7th.
+        /// Takes at most 11 digits. For example, "11987654321" becomes "(11) 98765-4321", the form
+        /// the validation names.
         /// </summary>
         private string FormatPhone(string text)
         {
@@ -369,9 +372,9 @@ namespace BRAVITRA.Views.Administracao
             {
                 text = text.Substring(0, 11);
             }
-            if (text.Length > 6)
+            if (text.Length > 7)
             {
-                text = text.Insert(6, "-");
+                text = text.Insert(7, "-");
             }
             if (text.Length > 2)
             {

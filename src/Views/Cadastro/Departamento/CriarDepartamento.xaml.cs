@@ -138,8 +138,8 @@ namespace BRAVITRA.Views.Cadastro.Departamento
             _horariosVinculadosOriginal = _horariosVinculados?.ToList();
 
 
-            // An edited department must have at least one linked schedule; an empty or null result
-            // aborts the constructor with an exception, so the window is never shown.
+            // With no linked schedule (the default group, or one saved without any), every time
+            // zone of the terminal is available, as with the users above.
             if (_horariosVinculados != null && _horariosVinculados.Count() > 0)
             {
                 _horariosDisponiveis = idfaceProvider.ObterTimeZonesDisponiveisPorTimeZone(_horariosVinculados.Select(x => x.id).ToList());
@@ -149,7 +149,12 @@ namespace BRAVITRA.Views.Cadastro.Departamento
             }
             else
             {
-                throw new Exception("Ocorreu um erro ao obter horários!");
+                _horariosDisponiveis = idfaceProvider.ObterTodosOsTimeZones().ToList();
+
+                if (_horariosDisponiveis.Count > 0)
+                {
+                    DataGridTimeZoneDisponivel.ItemsSource = _horariosDisponiveis;
+                }
             }
         }
 

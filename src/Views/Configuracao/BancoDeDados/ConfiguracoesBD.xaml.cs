@@ -141,8 +141,7 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
 
             service.Salvar(email);
 
-            // Only the insert branch refreshes the session's SMTP values; an edit is persisted but
-            // the session keeps the old ones until they are reloaded elsewhere.
+            // The session's SMTP values are refreshed, so e-mails use them before the next log-in.
             SessionContext.SetSmtp(email.Host, email.Port, email.UserName, email.Password);
 
             MessageBox.Show("SMTP salvo com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -164,6 +163,7 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
 
             email.Id = smtpExistente.Id;
             service.Editar(email, smtpExistente.Id);
+            SessionContext.SetSmtp(email.Host, email.Port, email.UserName, email.Password);
             MessageBox.Show("SMTP editado com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
           }
           Close();
@@ -290,8 +290,8 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
           throw new Exception("O Equipamento com IP: " + _equipamento.IP + ", não foi encontrado.");
         }
 
-        // The confirmation comes after the provider is built, and the success message below is
-        // shown even when the operator answers No.
+        // The confirmation comes after the provider is built; the success message is shown only
+        // after a load.
         if (ValidarCarga() == MessageBoxResult.Yes)
         {
           // _pessoas and _visitantes are filled only by "Listar Registros"; running the load
@@ -316,8 +316,8 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
             }
           }
 
+          MessageBox.Show("Carga realizada com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
         }
-        MessageBox.Show("Carga realizada com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
 
       }
       catch (Exception ex)
@@ -395,6 +395,8 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
           {
             toogle.DataCriacao = DateTime.Now;
             service.Salvar(toogle);
+            // Kept, so the next Concluir edits this row instead of inserting another.
+            _toogle = toogle;
             MessageBox.Show("Telas salvas com suceso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
           }
         }

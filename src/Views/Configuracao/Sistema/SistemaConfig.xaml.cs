@@ -213,9 +213,14 @@ namespace BRAVITRA.Views.Configuracao.Sistema
             if (selectedEquipamento != null)
             {
                 isActiveCheckBox.IsChecked = selectedEquipamento.Ativo;
-                // Only the checkbox and combo follow the selection. The text boxes keep what was
-                // typed, so an edit saves whatever they currently hold.
+                // Every field follows the selection, so Editar saves the selected terminal's own
+                // values unless they are changed.
                 cbMarca.SelectedItem = selectedEquipamento.Facial;
+                txtDescricao.Text = selectedEquipamento.Descricao;
+                txtIP.Text = selectedEquipamento.IP;
+                txtPorta.Text = selectedEquipamento.Porta;
+                txtUser.Text = selectedEquipamento.Usuario;
+                txtSenha.Text = selectedEquipamento.Senha;
             }
         }
         /// <summary>
