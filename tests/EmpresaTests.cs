@@ -1,9 +1,12 @@
 using BRAVITRA.Entities;
+using BRAVITRA.Entities.Configuracoes;
 using BRAVITRA.Infraestructure.NHibernate;
 using BRAVITRA.Services.Cadastro.Empresa;
 using BRAVITRA.Services.Cadastro.Pessoa;
+using BRAVITRA.Services.Cadastro.Veiculo;
 using BRAVITRA.Services.Cadastro.Visitante;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -101,20 +104,85 @@ namespace BRAVITRA.Tests
             }
         }
 
+        /// <summary>
+        /// A visitor of the company on the terminal, saved as CriarVisitante saves one, with two
+        /// cars whose tags are on the terminal, saved as CriarVeiculo saves them.
+        /// </summary>
+        private static List<Veiculo> SalvarVisitanteComCarrosNoTerminal(long empresaId)
+        {
+            var equipamento = Terminal.Salvar();
+            Visitante visitante;
+            using (var session = Config.OpenSession())
+            {
+                var empresa = session.Get<Empresa>(empresaId);
+                visitante = new Visitante
+                {
+                    Nome = "Rita Lopes", RG = "30.000.000-3", Ativo = true, Empresa = empresa, Responsavel = empresa.Pessoas.Single(),
+                    Foto = Terminal.Foto, DataCadastro = DateTime.Now, Equipamentos = new List<Equipamento> { equipamento }
+                };
+                new VisitanteService(session).SalvarVisitante(visitante, visitante.Equipamentos.ToList());
+            }
+            var veiculos = new List<Veiculo>();
+            foreach (var tag in new[] { "9,98", "9,99" })
+            {
+                var veiculo = new Veiculo { Visitante = visitante, Modelo = "GOL", Placa = "TAG" + tag.Substring(2), DataCadastro = DateTime.Now };
+                using (var session = Config.OpenSession())
+                {
+                    new VeiculoService(session).SalvarVeiculo(veiculo, new Cartao { NumeroCartao = tag, Visitante = visitante }, equipamento);
+                }
+                veiculos.Add(veiculo);
+            }
+            return veiculos;
+        }
+
         [Fact]
-        public void RemoverEmpresaDesvinculaPessoasDesativaVisitantesEApagaSeusCarros()
+        public void RemoverEmpresaDesvinculaPessoasTiraVisitantesETagsDoTerminalEApagaSeusCarros()
         {
             var id = SalvarComVinculos();
+            var veiculos = SalvarVisitanteComCarrosNoTerminal(id);
+            var provider = Terminal.Logar();
+            var usuarios = veiculos.Select(x => x.Id).Prepend(veiculos[0].Visitante.Id).ToList();
+            Assert.All(usuarios, x => Assert.Single(provider.ObterVisitante(x).users));
+
             using (var session = Config.OpenSession())
             {
                 new EmpresaService(session).RemoverEmpresa(id);
             }
+            Assert.All(usuarios, x => Assert.Empty(provider.ObterUsuario(x).users));
             using (var session = Config.OpenSession())
             {
                 Assert.Null(new EmpresaService(session).GetById(id));
                 var pessoa = new PessoaService(session).ObterTodos().Single();
                 Assert.Null(pessoa.Empresa);
                 Assert.True(pessoa.Ativo);
+                var visitantes = new VisitanteService(session).ObterTodos();
+                Assert.Equal(2, visitantes.Count);
+                Assert.All(visitantes, x => Assert.Null(x.Empresa));
+                Assert.All(visitantes, x => Assert.False(x.Ativo));
+                Assert.Empty(session.Query<Veiculo>().ToList());
+                Assert.Empty(session.Query<Cartao>().ToList());
+            }
+        }
+
+        [Fact]
+        public void EmpresaInativaDesativaSeusVisitantesEApagaSeusCarros()
+        {
+            var id = SalvarComVinculos();
+            // CriarEmpresa after the user's Yes: the company saved inactive, then everyone unlinked,
+            // the visitors deactivated first.
+            using (var session = Config.OpenSession())
+            {
+                var service = new EmpresaService(session);
+                service.EditarEmpresa(new Empresa { Id = id, Nome = "Limpa Tudo Servicos", Ativo = false, DataAtualizacao = DateTime.Now }, id);
+                service.DesativarVisitantes(id);
+                foreach (var visitante in service.ObterVisitantesPorEmpresa(id))
+                {
+                    visitante.Empresa = null;
+                    service.EditarVisitante(id, visitante);
+                }
+            }
+            using (var session = Config.OpenSession())
+            {
                 var visitante = new VisitanteService(session).ObterTodos().Single();
                 Assert.Null(visitante.Empresa);
                 Assert.False(visitante.Ativo);

@@ -120,8 +120,8 @@ namespace BRAVITRA.Services.Reserva
             if (!string.IsNullOrWhiteSpace(responsavel))
             {
 
-                // Each name word must match either the Pessoa name or the Visitante name; matching
-                // is ordinal and case-sensitive through string.Contains.
+                // Each name word must match either the Pessoa name or the Visitante name; both sides
+                // are upper-cased, so matching ignores case.
                 var nomeComponentes = responsavel.Split(new[] { ' ', '\u0001' }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var parteNome in nomeComponentes)

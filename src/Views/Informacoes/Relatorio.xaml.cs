@@ -1119,8 +1119,8 @@ namespace BRAVITRA.Views.Informacoes
         }
 
         /// <summary>
-        /// Vehicle counterpart of GerarRelatorioEquipamentos. It applies only the period filter and
-        /// the plate filter, and it takes the plate from the reader user's registration field.
+        /// Vehicle counterpart of GerarRelatorioEquipamentos. It applies the period, event and plate
+        /// filters, and it takes the plate from the reader user's registration field.
         /// </summary>
         private string GerarRelatorioVeiculos(string json, Equipamento equipamento)
         {
@@ -1136,8 +1136,11 @@ namespace BRAVITRA.Views.Informacoes
             var filtrados = _logsOriginais
                 .Where(l => l.Date.Date >= dataInicio && l.Date.Date <= dataFim);
 
-            // The event and date-picker refinements of the person report are not applied in this
-            // mode.
+            // The event filter applies as in the person report.
+            var eventoSelecionado = (cbEvento.SelectedItem as ComboBoxItem)?.Content?.ToString();
+            if (!string.IsNullOrEmpty(eventoSelecionado) && eventoSelecionado != "Todos")
+                filtrados = filtrados.Where(l => TraduzEvento(l.EventType) == eventoSelecionado);
+
             _listaFinal = filtrados.ToList();
             if (_listaFinal.Count > MAX_REGISTROS_RELATORIO)
             {
@@ -1623,9 +1626,9 @@ namespace BRAVITRA.Views.Informacoes
                             var area = linha.Length >= 33 ? linha.Substring(8, 25).Trim() : "";
                             var responsavel = linha.Length >= 68 ? linha.Substring(33, 35).Trim() : "";
                             var data = linha.Length >= 88 ? linha.Substring(68, 20).Trim() : "";
-                            var quantidade = linha.Length >= 98 ? linha.Substring(88, 10).Trim() : "";
-                            var status = linha.Length >= 108 ? linha.Substring(98, 10).Trim() : "";
-                            var pago = linha.Length > 108 ? linha.Substring(108).Trim() : "";
+                            var quantidade = linha.Length >= 103 ? linha.Substring(88, 15).Trim() : "";
+                            var status = linha.Length >= 113 ? linha.Substring(103, 10).Trim() : "";
+                            var pago = linha.Length > 113 ? linha.Substring(113).Trim() : "";
 
                             area = area.Replace("\"", "\"\"");
                             responsavel = responsavel.Replace("\"", "\"\"");

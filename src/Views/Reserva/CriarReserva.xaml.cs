@@ -139,7 +139,7 @@ namespace BRAVITRA.Views.Reserva
 
                 // Checked before any field, so nothing can be saved while no SMTP host is
                 // configured, even on the offline path.
-                if (string.IsNullOrEmpty(SessionContext.Smtp.Host))
+                if (string.IsNullOrEmpty(SessionContext.Smtp?.Host))
                 {
                     MessageBox.Show("Atenção SMTP não configurado, configure.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -237,6 +237,10 @@ namespace BRAVITRA.Views.Reserva
                             {
                                 _service.Editar(_reserva, _reserva.Id);
                             }
+                            else
+                            {
+                                return;
+                            }
                         }
                         else
                         {
@@ -284,10 +288,15 @@ namespace BRAVITRA.Views.Reserva
                             _reserva.DataCriacao = DateTime.Now;
                             _service.Salvar(_reserva);
                         }
+                        else
+                        {
+                            return;
+                        }
                     }
                 }
 
-                // Uses the flag from construction, so the wording matches create versus edit.
+                // Reached only after a save (answering No to "Sem Conexão" returns above). Uses the
+                // flag from construction, so the wording matches create versus edit.
                 MessageBox.Show(_isUpdate ? "Reserva atualizada com sucesso." : "Reserva salva com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
 
                 OnReservaSalvo?.Invoke();

@@ -1,4 +1,5 @@
 using BRAVITRA.Interfaces.Cadastro.Empresa;
+using BRAVITRA.Services.Cadastro.Visitante;
 using NHibernate;
 using System;
 using System.Collections.Generic;
@@ -157,11 +158,34 @@ namespace BRAVITRA.Services.Cadastro.Empresa
         }
 
         /// <summary>
+        /// As the company's confirmations say: its visitors are deactivated as VisitanteService
+        /// deactivates one (taken off its terminals), and their vehicles are deleted as an inactive
+        /// visitor's are, with their tags.
+        /// </summary>
+        public void DesativarVisitantes(long empresaId)
+        {
+            var visitanteService = new VisitanteService(_session);
+            foreach (var visitante in ObterVisitantesPorEmpresa(empresaId))
+            {
+                if (visitante.Ativo)
+                {
+                    visitanteService.DesativarVisitante(visitante.Id, visitante.Equipamentos.ToList());
+                    EmTransacao(() => visitante.Ativo = false);
+                }
+                foreach (var veiculo in visitante.Veiculos.ToList())
+                {
+                    visitanteService.EditarVeiculo(visitante.Id, veiculo);
+                }
+            }
+        }
+
+        /// <summary>
         /// Deletes the company as its confirmation says: its persons are unlinked, its visitors are
-        /// unlinked and deactivated, and the visitors' vehicles are deleted.
+        /// deactivated with their vehicles deleted (DesativarVisitantes), and unlinked.
         /// </summary>
         public void RemoverEmpresa(long empresaId)
         {
+            DesativarVisitantes(empresaId);
             EmTransacao(() =>
             {
                 var empresa = _session.Get<Entities.Empresa>(empresaId) ?? throw new Exception("Cadastro não encontrado.");
@@ -174,12 +198,6 @@ namespace BRAVITRA.Services.Cadastro.Empresa
                 foreach (var visitante in empresa.Visitantes)
                 {
                     visitante.Empresa = null;
-                    visitante.Ativo = false;
-                    foreach (var veiculo in visitante.Veiculos.ToList())
-                    {
-                        visitante.Veiculos.Remove(veiculo);
-                        _session.Delete(veiculo);
-                    }
                 }
 
                 empresa.Pessoas.Clear();

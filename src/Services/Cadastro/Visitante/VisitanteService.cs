@@ -53,7 +53,8 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                     {
                         if (!visitanteEntidade.Ativo && visitanteEntidade.Veiculos.Contains(veiculoExistente))
                         {
-                            RemoverTagCarrosVisitante(visitanteEntidade);
+                            // Only this vehicle's tag: the visitor's other vehicles keep theirs.
+                            RemoverTagCarrosVisitante(new List<Veiculo> { veiculoExistente });
                             visitanteEntidade.Veiculos.Remove(veiculoExistente);
                             _session.Delete(veiculoExistente);
                         }
@@ -374,9 +375,9 @@ namespace BRAVITRA.Services.Cadastro.Visitante
         }
         /// <summary>
         /// Deactivation removes cards, photo and user from each terminal. The database row stays,
-        /// and its Ativo flag is updated later by the caller's property copy.
+        /// and its Ativo flag is updated later by the caller's property copy (or by EmpresaService).
         /// </summary>
-        private void DesativarVisitante(long id, List<Equipamento> equipamentos)
+        public void DesativarVisitante(long id, List<Equipamento> equipamentos)
         {
             if (equipamentos.Count > 0)
             {
@@ -731,7 +732,7 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                     }
                     // Vehicle tags are removed from terminals and the database before the visitor
                     // itself is deleted.
-                    RemoverTagCarrosVisitante(pessoa);
+                    RemoverTagCarrosVisitante(pessoa.Veiculos);
 
                     pessoa.Equipamentos.Clear();
                     _session.Delete(pessoa);
@@ -762,9 +763,9 @@ namespace BRAVITRA.Services.Cadastro.Visitante
         /// Only vehicles that carry a Cartao are processed, once for each distinct terminal the
         /// card was sent to.
         /// </summary>
-        private void RemoverTagCarrosVisitante(Entities.Visitante pessoa)
+        private void RemoverTagCarrosVisitante(IEnumerable<Veiculo> veiculos)
         {
-            foreach (var veiculo in pessoa.Veiculos)
+            foreach (var veiculo in veiculos)
             {
                 if (veiculo != null)
                 {

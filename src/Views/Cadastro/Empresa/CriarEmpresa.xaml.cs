@@ -85,6 +85,12 @@ namespace BRAVITRA.Views.Cadastro.Empresa
                 MessageBox.Show("Nome da empresa deve ser preenchido.", "Campo obrigatório", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            // An inactive company is saved only when the user accepts what happens to its
+            // visitors; on No nothing is saved.
+            if (_isUpdate && !isActiveCheckBox.IsChecked.GetValueOrDefault() && ValidarRemoverVisitante() != MessageBoxResult.Yes)
+            {
+                return;
+            }
             try
             {
                 using (var session = Config.OpenSession())
@@ -145,16 +151,14 @@ namespace BRAVITRA.Views.Cadastro.Empresa
         {
             var pessoasExistentes = empresaService.ObterPessoasPorEmpresa(_empresa.Id);
             var visitantesExistentes = empresaService.ObterVisitantesPorEmpresa(_empresa.Id);
-            // An inactive company unlinks everyone, and only if the user says Yes. On No the
-            // company stays inactive with its links intact. An active company unlinks only those
+            // An inactive company (the user said Yes before the save) unlinks everyone, its
+            // visitors deactivated and their cars deleted. An active company unlinks only those
             // removed from the grids.
             if (!_empresa.Ativo)
             {
-                if (ValidarRemoverVisitante() == MessageBoxResult.Yes)
-                {
-                    DesvincularTodasPessoas(pessoasExistentes, empresaService);
-                    DesvincularTodosVisitantes(visitantesExistentes, empresaService);
-                }
+                DesvincularTodasPessoas(pessoasExistentes, empresaService);
+                empresaService.DesativarVisitantes(_empresa.Id);
+                DesvincularTodosVisitantes(visitantesExistentes, empresaService);
             }
             else
             {

@@ -191,7 +191,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
 
                 // Saving is blocked entirely when no SMTP host is set, even if no e-mail would be
                 // sent.
-                if (string.IsNullOrEmpty(SessionContext.Smtp.Host))
+                if (string.IsNullOrEmpty(SessionContext.Smtp?.Host))
                 {
                     MessageBox.Show("Atenção SMTP não configurado, configure.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -242,11 +242,11 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     }
                 }
 
-                // DataEntrega is reset on every save: re-saving an already collected delivery
-                // stamps the current time, and unchecking clears it.
+                // DataEntrega is stamped the first time the delivery is collected and kept on
+                // later saves; unchecking clears it.
                 if (_entrega.MoradorRecebeu)
                 {
-                    _entrega.DataEntrega = DateTime.Now;
+                    _entrega.DataEntrega = _entrega.DataEntrega ?? DateTime.Now;
                 }
                 else
                 {
@@ -276,12 +276,15 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                             }
                             else
                             {
-                                // Answering No skips the save, yet the success message below still
-                                // appears and the window closes.
+                                // Answering No saves nothing and leaves the window open.
                                 var result = MessageBox.Show("Não há conexão com a internet para informar a pessoa que ela tem entrega recebida. Deseja continuar?", "Sem Conexão", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                                 if (result == MessageBoxResult.Yes)
                                 {
                                     service.Editar(_entrega, _entrega.Id);
+                                }
+                                else
+                                {
+                                    return;
                                 }
                             }
                         }
@@ -316,6 +319,10 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                                 {
                                     service.Salvar(_entrega);
                                 }
+                                else
+                                {
+                                    return;
+                                }
                             }
 
                         }
@@ -334,6 +341,10 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                                 if (result == MessageBoxResult.Yes)
                                 {
                                     service.Salvar(_entrega);
+                                }
+                                else
+                                {
+                                    return;
                                 }
                             }
                         }

@@ -380,7 +380,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
         {
             // The SMTP host is checked before the selection so that a missing configuration is
             // reported even when no row is chosen.
-            if (string.IsNullOrEmpty(SessionContext.Smtp.Host))
+            if (string.IsNullOrEmpty(SessionContext.Smtp?.Host))
             {
                 MessageBox.Show("Atenção SMTP não configurado, configure.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
