@@ -144,6 +144,31 @@ namespace BRAVITRA.Tests
         }
 
         [Fact]
+        public void TrocaDeTagRecusadaPeloTerminalMantemOCartaoAntigo()
+        {
+            var equipamento = Terminal.Salvar();
+            var nova = NovaPessoa("Silvia Prado", "650.000.000-65", equipamento, "6,70");
+            using (var session = Config.OpenSession())
+            {
+                new PessoaService(session).SalvarPessoa(nova);
+                new VeiculoService(session).SalvarVeiculo(new Veiculo { Pessoa = nova, Placa = "TAG6A71", Modelo = "UNO" }, new Cartao { NumeroCartao = "6,71", Pessoa = nova }, equipamento);
+            }
+
+            // The car's card holds that number on the terminal, so the terminal refuses it.
+            var pessoa = Carregar(nova.Id);
+            pessoa.NumeroTag = "6,71";
+            Assert.ThrowsAny<Exception>(() => Editar(pessoa));
+            Assert.Equal("6,70", Carregar(nova.Id).NumeroTag);
+            var provider = Terminal.Logar();
+            Assert.Equal(new[] { CartaoConverter.ConvertToApiValue(6, 70) }, Terminal.Cartoes(provider, nova.Id));
+
+            using (var session = Config.OpenSession())
+            {
+                new PessoaService(session).RemoverPessoa(nova.Id, new List<Equipamento> { equipamento });
+            }
+        }
+
+        [Fact]
         public void ExclusaoLevaVisitantesReservasEntregasVeiculosETerminal()
         {
             var equipamento = Terminal.Salvar();

@@ -489,7 +489,8 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                 if (!string.IsNullOrEmpty(pessoa.NumeroTag))
                                 {
                                     // A changed tag number replaces the card, so the old tag stops
-                                    // opening the gate.
+                                    // opening the gate. The new card is created first, so a card the
+                                    // terminal refuses leaves the old one in place.
                                     if (listIdfaceCartaoPessoa.Count == 0 || pessoa.NumeroTag != pessoaObj.NumeroTag)
                                     {
                                         string[] partesFacilidade = pessoa.NumeroTag.Split(',');
@@ -499,8 +500,14 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                         ulong cardValue = CartaoConverter.ConvertToApiValue(codFacilidade, numeroCartao);
                                         ulong finalRd = ulong.Parse(cardValue.ToString());
 
-                                        idfaceProvider.DeletarCartaoPorPessoaId(pessoa.Id);
                                         idfaceProvider.CriarCartao(pessoa.Id, finalRd);
+                                        foreach (var cartao in listIdfaceCartaoPessoa)
+                                        {
+                                            if (cartao != null)
+                                            {
+                                                idfaceProvider.DeletarCartao(cartao.id);
+                                            }
+                                        }
                                     }
                                 }
                                 else

@@ -1088,13 +1088,14 @@ public partial class CriarPessoa : MetroWindow
 
 
     /// <summary>
-    /// For each equipment the device is queried again and _horariosViewModel is replaced, so
-    /// cbHorario ends up listing only the time spans of the last equipment in _equipamentos.
+    /// For each equipment the device is queried again and _horariosViewModel is replaced; cbHorario
+    /// lists the schedules of every equipment in _equipamentos, one entry a name.
     /// _horariosEquipamentos is rebuilt, since btnAdicionarEquipamento calls this again.
     /// </summary>
     private void ListarHorarios()
     {
         _horariosEquipamentos.Clear();
+        var horariosTodos = new List<HorarioViewModel>();
         foreach (var equipamento in _equipamentos)
         {
             var idFace = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
@@ -1146,7 +1147,7 @@ public partial class CriarPessoa : MetroWindow
             }
 
 
-            cbHorario.ItemsSource = _horariosViewModel;
+            horariosTodos.AddRange(_horariosViewModel.Where(h => horariosTodos.All(x => x.Nome != h.Nome)));
 
             // The person's database Id is used as the user id on the device. Both the lookups here
             // and the creation in btnAdicionarHorario depend on that mapping.
@@ -1178,6 +1179,7 @@ public partial class CriarPessoa : MetroWindow
                 DataGridHorario.ItemsSource = _horariosEquipamentos;
             }
         }
+        cbHorario.ItemsSource = horariosTodos;
     }
 
 
@@ -1269,7 +1271,7 @@ public partial class CriarPessoa : MetroWindow
 
             // Verificar duplicidade
             bool isDuplicate = _horariosEquipamentos.Any(item =>
-                item.HorarioId == horarioId && item.EquipamentoId == equipamentoId);
+                item.HorarioNome == horarioNome && item.EquipamentoId == equipamentoId);
 
             if (isDuplicate)
             {
@@ -1291,8 +1293,8 @@ public partial class CriarPessoa : MetroWindow
             var equipamento = _pessoa.Equipamentos.Where(x => x.Id == equipamentoId).FirstOrDefault();
             idFace = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
             long? infos = idFace.InformacaoDoSistema();
-            // cbHorario holds the last equipment's schedules, so the time zone of that name is
-            // taken from the chosen equipment.
+            // cbHorario holds the schedules of every equipment by name, so the time zone of that
+            // name is taken from the chosen equipment.
             var timeZone = idFace.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == horarioNome).id;
 
             // Custom e-PINs for this user are deleted on the device before the rules are checked

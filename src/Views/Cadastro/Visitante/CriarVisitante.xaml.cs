@@ -204,11 +204,12 @@ namespace BRAVITRA.Views.Cadastro.Visitante
         }
         /// <summary>
         /// Loads the schedules from each of the visitor's terminals and rebuilds the schedule list
-        /// for each one, so the combo box ends up holding the last terminal's schedules. Existing
-        /// rule links are gathered from every terminal into _horariosEquipamentos.
+        /// for each one; the combo box holds the schedules of every terminal, one entry a name.
+        /// Existing rule links are gathered from every terminal into _horariosEquipamentos.
         /// </summary>
         private void ListarHorarios()
         {
+            var horariosTodos = new List<HorarioViewModel>();
             foreach (Equipamento equipamento in _equipamentos)
             {
                 var provider = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
@@ -247,7 +248,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                     };
                     _horariosViewModel.Add(horarioViewModel);
                 }
-                cbHorario.ItemsSource = _horariosViewModel;
+                horariosTodos.AddRange(_horariosViewModel.Where(h => horariosTodos.All(x => x.Nome != h.Nome)));
                 UserAccessRules personPortals = provider.ObterUserAccessRulesPorId(_visitante.Id);
                 if (personPortals != null)
                 {
@@ -271,6 +272,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                     DataGridHorario.ItemsSource = _horariosEquipamentos;
                 }
             }
+            cbHorario.ItemsSource = horariosTodos;
         }
         /// <summary>
         /// Keeps only the visitor's equipment that is still active. Inactive devices are dropped
@@ -1132,7 +1134,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 int equipamentoId = Convert.ToInt32(GetPropertyValue(selectedEquipamento, "Id"));
 
                 // Verificar se a combinação já existe na coleção
-                if (_horariosEquipamentos.Any(item => item.HorarioId == horarioId && item.EquipamentoId == equipamentoId))
+                if (_horariosEquipamentos.Any(item => item.HorarioNome == nomeHorario && item.EquipamentoId == equipamentoId))
                 {
                     MessageBox.Show("Esta combinação de horário e equipamento já foi adicionada!");
                     return;
@@ -1155,8 +1157,8 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 // The value returned by this call is the key passed to ObterDevices, which
                 // resolves the device whose portal receives the new rule.
                 long? systeminformation = provider.InformacaoDoSistema();
-                // cbHorario holds the last terminal's schedules, so the time zone of that name is
-                // taken from the chosen terminal.
+                // cbHorario holds the schedules of every terminal by name, so the time zone of that
+                // name is taken from the chosen terminal.
                 var timeZoneHorarioId = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nomeHorario).id;
                 // Custom pins for the visitor are always deleted before the rule is created or
                 // extended.
