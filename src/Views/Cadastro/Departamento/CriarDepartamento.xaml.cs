@@ -138,8 +138,8 @@ namespace BRAVITRA.Views.Cadastro.Departamento
             _horariosVinculadosOriginal = _horariosVinculados?.ToList();
 
 
-            // With no linked schedule (the default group, or one saved without any), every time
-            // zone of the terminal is available, as with the users above.
+            // With no linked schedule (a group saved without any), every time zone of the
+            // terminal is available, as with the users above.
             if (_horariosVinculados != null && _horariosVinculados.Count() > 0)
             {
                 _horariosDisponiveis = idfaceProvider.ObterTimeZonesDisponiveisPorTimeZone(_horariosVinculados.Select(x => x.id).ToList());
