@@ -156,18 +156,6 @@ namespace BRAVITRA
                         };
 
                         operadorService.Salvar(operadorAdministrador2);
-
-                        // Recarrega para pegar o Id persistido
-                        operador = operadorService.ObterOperador(operadorAdministrador2.CPF);
-
-                        if (ValidarSenha(operador, "<ADMIN_DEFAULT_PASSWORD>"))
-                        {
-                            Logar(operador);
-                        }
-                        else
-                        {
-                            MessageBox.Show("Senha incorreta.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                        }
                     }
 
                     if (operadorNormal == null)
@@ -192,37 +180,24 @@ namespace BRAVITRA
                         };
 
                         operadorService.Salvar(operador2);
+                    }
 
-                        // Recarrega para pegar o Id persistido
-                        operador = operadorService.ObterOperador(operador2.CPF);
+                    // The built-in operators are only created above; every log-in checks the typed CPF and password.
+                    operador = operadorService.ObterOperador(this.txtOperador.Text);
 
-                        if (ValidarSenha(operador, "<OPERATOR_DEFAULT_PASSWORD>"))
-                        {
-                            Logar(operador);
-                        }
-                        else
-                        {
-                            MessageBox.Show("Senha incorreta.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                        }
+                    if (operador == null)
+                    {
+                        MessageBox.Show("Operador não encontrado na base de dados, ou não está ativo.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        return;
+                    }
+                    if (ValidarSenha(operador, this.txtSenha.Password))
+                    {
+                        Logar(operador);
                     }
                     else
                     {
-                        operador = operadorService.ObterOperador(this.txtOperador.Text);
-
-                        if (operador == null)
-                        {
-                            MessageBox.Show("Operador não encontrado na base de dados, ou não está ativo.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Hand);
-                            return;
-                        }
-                        if (ValidarSenha(operador, this.txtSenha.Password))
-                        {
-                            Logar(operador);
-                        }
-                        else
-                        {
-                            MessageBox.Show("Senha incorreta.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                            return;
-                        }
+                        MessageBox.Show("Senha incorreta.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        return;
                     }
 
                     MainWindow mainWindow = new MainWindow();

@@ -111,15 +111,15 @@ namespace BRAVITRA
         }
         /// <summary>
         /// Loads the client logo from the LogoPath app setting. A missing setting, an empty setting
-        /// or a nonexistent file leaves the image empty without raising an error. The path must be
-        /// absolute, because the Uri is built with UriKind.Absolute.
+        /// or a nonexistent file leaves the image empty without raising an error. A relative path is
+        /// taken from the current folder, as File.Exists takes it.
         /// </summary>
         private void AbrirClienteLogo()
         {
             var caminho = ConfigurationManager.AppSettings["LogoPath"];
             if (!string.IsNullOrEmpty(caminho) && File.Exists(caminho))
             {
-                var bitmap = new BitmapImage(new Uri(caminho, UriKind.Absolute));
+                var bitmap = new BitmapImage(new Uri(Path.GetFullPath(caminho), UriKind.Absolute));
                 ClienteLogo.Source = bitmap;
             }
            

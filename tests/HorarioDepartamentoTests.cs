@@ -15,7 +15,9 @@ namespace BRAVITRA.Tests
         {
             var provider = Terminal.Logar();
             // One time zone more than spans, so a span id is never its time zone's id.
-            provider.CriarTimeZone(new TimeSpan { name = "SEM FAIXA" });
+            var semFaixa = provider.CriarTimeZone(new TimeSpan { name = "SEM FAIXA" });
+            // A second zone of the same name gets its own id.
+            Assert.NotEqual(semFaixa, provider.CriarTimeZone(new TimeSpan { name = "SEM FAIXA" }));
             provider.CriarTimeSpans(new TimeSpan { name = "NOTURNO", start = 22 * 3600, end = 23 * 3600 + 1800, sat = 1, sun = 1, hol2 = 1 });
 
             var timeZone = provider.ObterTodosOsTimeZones().Single(x => x.name == "NOTURNO");
@@ -55,6 +57,9 @@ namespace BRAVITRA.Tests
 
             // CriarDepartamento's new group: users, then an access rule with the schedules.
             var grupo = provider.CriarGroups("LIMPEZA");
+            var mesmoNome = provider.CriarGroups("LIMPEZA");
+            Assert.NotEqual(grupo, mesmoNome);
+            provider.DeletarGroup(mesmoNome);
             provider.CadastrarNoUserGroupComUserEGroupId(grupo, 7101);
             provider.CadastrarNoUserGroupComUserEGroupId(grupo, 7102);
             Assert.Null(provider.ObterAccessRulesPorGroupId(grupo));

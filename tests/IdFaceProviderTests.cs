@@ -23,6 +23,11 @@ namespace BRAVITRA.Tests
             var usuario = provider.ObterUsuario(7001).users.Single();
             Assert.Equal("CARLOS", usuario.name);
             Assert.Equal("123.456.789-00", usuario.registration);
+            // A name and a document changed together both reach the terminal.
+            provider.AlterarPessoa("CARLOS NETO", 7001, "12.345.678-9");
+            usuario = provider.ObterUsuario(7001).users.Single();
+            Assert.Equal("CARLOS NETO", usuario.name);
+            Assert.Equal("12.345.678-9", usuario.registration);
 
             Assert.True(provider.CriarImagemUsuario(7001, 1700000000, 1, Terminal.Foto));
             provider.EnviarImagem(Terminal.Foto);

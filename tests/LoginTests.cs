@@ -38,6 +38,8 @@ namespace BRAVITRA.Tests
                 Assert.True(operador.Id > 0);
                 Assert.True(PasswordHelper.VerifyPasswordHash("segredo", operador.Senha, operador.Salt));
                 Assert.False(PasswordHelper.VerifyPasswordHash("errada", operador.Senha, operador.Salt));
+                Assert.Null(new OperadorService(session).ObterOperador("123.456.789-00", "errada"));
+                Assert.NotNull(new OperadorService(session).ObterOperador("123.456.789-00", "segredo"));
             }
         }
 

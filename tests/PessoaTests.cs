@@ -137,6 +137,13 @@ namespace BRAVITRA.Tests
             Assert.Equal(new[] { CartaoConverter.ConvertToApiValue(6, 61) }, Terminal.Cartoes(provider, nova.Id));
             Assert.Equal(equipamento.Id, Carregar(nova.Id).Equipamentos.Single().Id);
 
+            // Photo and terminals both taken off in the window: the edit still goes through.
+            pessoa = Carregar(nova.Id);
+            pessoa.Foto = null;
+            pessoa.Equipamentos = new List<Equipamento>();
+            Editar(pessoa);
+            Assert.Null(Carregar(nova.Id).Foto);
+
             using (var session = Config.OpenSession())
             {
                 new PessoaService(session).RemoverFaceId(nova.Id, provider);

@@ -74,6 +74,14 @@ namespace BRAVITRA.Tests
             Assert.Single(provider.ObterCartao(completo.Id));
 
             var inativo = Salvar(NovoVisitante("Bia Visita", "2.222", ativo: false, responsavel: _responsavel));
+            // A company's visitor goes to the terminal as a person's does.
+            var deEmpresa = NovoVisitante("Duda Visita", "7.777");
+            deEmpresa.Empresa = new Empresa { Nome = "Entregas Rapidas", CNPJ = "55.555.555/0001-55", Ativo = true, DataCadastro = DateTime.Now };
+            using (var session = Config.OpenSession())
+            {
+                new GestaoService<Empresa>(session).Salvar(deEmpresa.Empresa);
+            }
+            Assert.Single(provider.ObterVisitante(Salvar(deEmpresa).Id).users);
             var semResponsavel = Salvar(NovoVisitante("Caio Visita", "3.333"));
             Assert.Empty(provider.ObterUsuario(inativo.Id).users);
             Assert.Empty(provider.ObterUsuario(semResponsavel.Id).users);
@@ -92,6 +100,7 @@ namespace BRAVITRA.Tests
             using (var session = Config.OpenSession())
             {
                 new VisitanteService(session).RemoverFaceId(completo.Id, provider);
+                new VisitanteService(session).RemoverFaceId(deEmpresa.Id, provider);
             }
         }
 
@@ -104,6 +113,9 @@ namespace BRAVITRA.Tests
             var editado = Carregar("5.555");
             editado.Ativo = false;
             Editar(editado);
+            Assert.Empty(provider.ObterUsuario(visitante.Id).users);
+            // Edited again while inactive, the visitor stays off the terminal.
+            Editar(Carregar("5.555"));
             Assert.Empty(provider.ObterUsuario(visitante.Id).users);
 
             editado = Carregar("5.555");

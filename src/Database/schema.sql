@@ -155,8 +155,7 @@ create table Reserva (
        Pago boolean not null,
        PessoaId int8,
        VisitanteId int8,
-       primary key (Id),
-      unique (PessoaId, VisitanteId)
+       primary key (Id)
     );
 
 create table SMTP (

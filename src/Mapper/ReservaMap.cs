@@ -23,17 +23,14 @@ namespace BRAVITRA.Mapper
             Map(x => x.Ativo).Not.Nullable();
             Map(x => x.Pago).Not.Nullable();
 
-            // Pessoa and Visitante share one UniqueKey name, so a generated schema gets a single
-            // unique constraint over (PessoaId, VisitanteId) together, not one on each column.
+            // A person or a visitor may hold many reservations, so neither column is unique.
             References(x => x.Pessoa)
                 .Column("PessoaId")
-                .Nullable()
-                .UniqueKey("UK_Reserva_Pessoa_Visitante"); // Nome da restrição
+                .Nullable();
 
             References(x => x.Visitante)
                 .Column("VisitanteId")
-                .Nullable()
-                .UniqueKey("UK_Reserva_Pessoa_Visitante"); // Mesmo nome para garantir unicidade
+                .Nullable();
         }
     }
 }

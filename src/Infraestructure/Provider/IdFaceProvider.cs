@@ -135,12 +135,13 @@ namespace BRAVITRA.Infraestructure.Provider
                     throw new Exception($"Error during request: {response.StatusCode} - {response.ErrorMessage}");
                 }
 
-                var retorno = ObterTodosOsTimeZones();
-
-                if (retorno != null)
+                // The new zone's id comes from the reply, as another zone may have the same name.
+                var retorno = JsonConvert.DeserializeObject<CreateObjectResponse>(response.Content);
+                if (retorno?.ids == null || retorno.ids.Length == 0)
                 {
-                    tz = retorno.Where(x => x.name == horario.name).FirstOrDefault().id;
-                };
+                    throw new Exception("API não retornou o ID");
+                }
+                tz = retorno.ids[0];
 
                 return tz;
             }
@@ -191,12 +192,13 @@ namespace BRAVITRA.Infraestructure.Provider
                 {
                     throw new Exception($"Error during request: {response.StatusCode} - {response.ErrorMessage}");
                 }
-                var retorno = ObterGroups();
-
-                if (retorno != null)
+                // The new group's id comes from the reply, as another group may have the same name.
+                var retorno = JsonConvert.DeserializeObject<CreateObjectResponse>(response.Content);
+                if (retorno?.ids == null || retorno.ids.Length == 0)
                 {
-                    tz = retorno.groups.Where(x => x.name == name).FirstOrDefault().id;
-                };
+                    throw new Exception("API não retornou o ID");
+                }
+                tz = retorno.ids[0];
                 return tz;
             }
             catch (HttpRequestException e)  // Captura erros de requisição específicos
@@ -2413,13 +2415,14 @@ namespace BRAVITRA.Infraestructure.Provider
                 if (rgCPF != null)
                 {
                     // Criando o corpo da solicitação
+                    // A name given with the document is sent with it; an empty name leaves the name.
                     var body = new
                     {
                         @object = "users",
-                        values = new
+                        values = string.IsNullOrEmpty(newName) ? (object)new
                         {
                             registration = rgCPF
-                        },
+                        } : new { name = newName, registration = rgCPF },
                         where = new
                         {
                             users = new

@@ -1,4 +1,5 @@
 using BRAVITRA.Entities;
+using BRAVITRA.Extensions;
 using BRAVITRA.Interfaces.Administracao;
 using NHibernate;
 using System.Linq;
@@ -14,6 +15,11 @@ namespace BRAVITRA.Services.Administracao
         {
            var obj =_session.Query<Operador>().Where(x => x.CPF == cpf && x.Ativo).FirstOrDefault();
 
+           // A password given must match the stored hash; without one the caller checks it.
+           if (obj != null && !string.IsNullOrEmpty(senha) && !PasswordHelper.VerifyPasswordHash(senha, obj.Senha, obj.Salt))
+           {
+               return null;
+           }
            return obj;
         }
         public Operador ObterPorCpf(string cpf)

@@ -187,6 +187,13 @@ namespace BRAVITRA.Views.Administracao
 
                     if (_isUpdate)
                     {
+                        // A CPF that another operator already has is refused, as on insert.
+                        var operadorCpf = operadorService.ObterPorCpf(txtCpf.Text);
+                        if (operadorCpf != null && operadorCpf.Id != _operador.Id)
+                        {
+                            System.Windows.MessageBox.Show("Já existe um operador com o mesmo CPF cadastrado na base de dados.", "Duplicado", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
+                        }
                         // On edit, a new hash and salt are only written when the box text differs
                         // from the stored hash. This means a password whose text equals the stored
                         // hash would not be re-hashed.
@@ -207,8 +214,7 @@ namespace BRAVITRA.Views.Administracao
                     }
                     else
                     {
-                        // The duplicate CPF check only runs on insert, using the masked text. An
-                        // edit can take a CPF that another operator already has.
+                        // The duplicate CPF check uses the masked text.
                         if (operadorService.ObterPorCpf(txtCpf.Text) != null)
                         {
                             System.Windows.MessageBox.Show("Já existe um operador com o mesmo CPF cadastrado na base de dados.", "Duplicado", MessageBoxButton.OK, MessageBoxImage.Warning);

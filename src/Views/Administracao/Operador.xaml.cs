@@ -315,10 +315,9 @@ namespace BRAVITRA.Views.Administracao
             {
                 using (var session = Infraestructure.NHibernate.Config.OpenSession())
                 {
-                    // Deletes the selected row, which may differ from the row whose Excluir button
-                    // was pressed; the confirmation shows the name of the one that will actually
-                    // be removed.
-                    if (DataGridOperadores.SelectedItem is Entities.Operador item)
+                    // Deletes the row whose Excluir button was pressed; the confirmation shows its
+                    // name.
+                    if (((FrameworkElement)sender).DataContext is Entities.Operador item)
                     {
                         if (ValidarRemocao(item) == MessageBoxResult.Yes)
                         {

@@ -720,50 +720,57 @@ namespace BRAVITRA.Views.Informacoes
         }
         private void btnGerarRelatorioAcessos_Click(object sender, RoutedEventArgs e)
         {
-            // The reader is found by its display text, so two readers with the same Descricao
-            // resolve to the first one.
-            var equipamento = _equipamentos.FirstOrDefault(x => x.Descricao == cbEquipamento.SelectedItem?.ToString());
-            if (equipamento == null)
+            try
             {
-                MessageBox.Show("O leitor deve ser preenchido.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
-
-            // An unset (null) checkbox counts as vehicle mode here, because only an explicit false
-            // selects person mode.
-            bool pessoaMode = veiculoActive.IsChecked == false;
-            if (pessoaMode)
-            {
-                urlDevice = "http://" + equipamento.IP;
-                urlDevice += "/";
-                var responseLogin = _faceProvider.Send($"{urlDevice}login", MontarCorpoLogin(equipamento.Usuario, equipamento.Senha));
-                if (responseLogin.Contains("session"))
+                // The reader is found by its display text, so two readers with the same Descricao
+                // resolve to the first one.
+                var equipamento = _equipamentos.FirstOrDefault(x => x.Descricao == cbEquipamento.SelectedItem?.ToString());
+                if (equipamento == null)
                 {
-                    // This takes the fourth quote-delimited piece of the reply. For
-                    // {"session":"abc"} the pieces are {, session, :, abc, }, so index 3 is abc.
-                    // It relies on session being the first key in the reply.
-                    var split = responseLogin.Split('"');
-                    session = split[3];
+                    MessageBox.Show("O leitor deve ser preenchido.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
                 }
 
-                var jsonResponse = _faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"access_logs\"}", session);
-                // An empty string from the generator, after a refused period or row cap, clears
-                // the report box.
-                txtRelatorioAcessos.Text = GerarRelatorioEquipamentos(jsonResponse, equipamento);
-            }
-            else
-            {
-                urlDevice = urlDevice = "http://" + equipamento.IP;
-                urlDevice += "/";
-                var responseLogin = _faceProvider.Send($"{urlDevice}login", MontarCorpoLogin(equipamento.Usuario, equipamento.Senha));
-                if (responseLogin.Contains("session"))
+                // An unset (null) checkbox counts as vehicle mode here, because only an explicit false
+                // selects person mode.
+                bool pessoaMode = veiculoActive.IsChecked == false;
+                if (pessoaMode)
                 {
-                    var split = responseLogin.Split('"');
-                    session = split[3];
-                }
+                    urlDevice = "http://" + equipamento.IP;
+                    urlDevice += "/";
+                    var responseLogin = _faceProvider.Send($"{urlDevice}login", MontarCorpoLogin(equipamento.Usuario, equipamento.Senha));
+                    if (responseLogin.Contains("session"))
+                    {
+                        // This takes the fourth quote-delimited piece of the reply. For
+                        // {"session":"abc"} the pieces are {, session, :, abc, }, so index 3 is abc.
+                        // It relies on session being the first key in the reply.
+                        var split = responseLogin.Split('"');
+                        session = split[3];
+                    }
 
-                var jsonResponse = _faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"access_logs\"}", session);
-                txtRelatorioAcessos.Text = GerarRelatorioVeiculos(jsonResponse, equipamento);
+                    var jsonResponse = _faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"access_logs\"}", session);
+                    // An empty string from the generator, after a refused period or row cap, clears
+                    // the report box.
+                    txtRelatorioAcessos.Text = GerarRelatorioEquipamentos(jsonResponse, equipamento);
+                }
+                else
+                {
+                    urlDevice = urlDevice = "http://" + equipamento.IP;
+                    urlDevice += "/";
+                    var responseLogin = _faceProvider.Send($"{urlDevice}login", MontarCorpoLogin(equipamento.Usuario, equipamento.Senha));
+                    if (responseLogin.Contains("session"))
+                    {
+                        var split = responseLogin.Split('"');
+                        session = split[3];
+                    }
+
+                    var jsonResponse = _faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"access_logs\"}", session);
+                    txtRelatorioAcessos.Text = GerarRelatorioVeiculos(jsonResponse, equipamento);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Ocorreu um erro inesperado: " + ex.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

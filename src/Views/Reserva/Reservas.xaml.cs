@@ -158,7 +158,7 @@ namespace BRAVITRA.Views.Reserva
             {
                 using (var session = Config.OpenSession())
                 {
-                    var item = DataGridReservas.SelectedItem as Entities.Reserva;
+                    var item = ((FrameworkElement)sender).DataContext as Entities.Reserva;
                     if (item != null)
                     {
                         if (ValidarRemoverReserva(item) == MessageBoxResult.Yes)

@@ -90,8 +90,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
 
         public List<Entities.Pessoa> ObterPessoas()
         {
-            // Fetching Veiculos through a join can repeat a person once per vehicle in the
-            // returned list.
+            // NHibernate returns each person once, even when several vehicles are fetched.
             var result = _session.Query<Entities.Pessoa>().Fetch(x => x.Veiculos).ToList();
             foreach(var item in result)
             {
@@ -438,7 +437,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
 
                                 // Checks the incoming device list, not pessoaObj's, so a user is
                                 // created only when the edit still names devices.
-                                if (pessoa.Equipamentos.Count() > 0)
+                                if (pessoa.Equipamentos != null && pessoa.Equipamentos.Count() > 0)
                                 {
                                     idfaceProvider.EnviarImagem(imagem);
                                     idfaceProvider.CriarPessoa(pessoaId, pessoa.Nome, !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF);
@@ -546,7 +545,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                     }
                                 }
 
-                                else if (!Enumerable.SequenceEqual(pessoa.Foto, pessoaObj.Foto))
+                                else if (pessoa.Foto != null && !Enumerable.SequenceEqual(pessoa.Foto, pessoaObj.Foto))
                                 {
                                     // The old photo is removed first so the device keeps a single
                                     // image for the user.
@@ -902,9 +901,9 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                                     throw new Exception($"O Equipamento com IP: {e.IP}, não foi encontrado. Entre em contato com o suporte técnico.");
                                                 }
 
-                                                // The visitant is looked up on the device with
-                                                // ObterUsuario, the same call used for residents.
-                                                var visitanteIdFaceResult = idfaceProvider.ObterUsuario(visitante.Id);
+                                                // The visitant is looked up on the device as a
+                                                // visitor, as it is deleted.
+                                                var visitanteIdFaceResult = idfaceProvider.ObterVisitante(visitante.Id);
 
                                                 if (visitanteIdFaceResult != null && visitanteIdFaceResult.users != null && visitanteIdFaceResult.users.Any())
                                                 {

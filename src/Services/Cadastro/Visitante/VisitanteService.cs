@@ -169,7 +169,8 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                     // becomes the user id on every terminal and the key later used to find and
                     // delete the user there.
                     _session.Save(visitante);
-                    if (visitante.Ativo == true && visitante.Responsavel != null && equipamentos.Count()>0)
+                    // A visitor linked to a person or to a company goes to the terminals.
+                    if (visitante.Ativo == true && (visitante.Responsavel != null || visitante.Empresa != null) && equipamentos.Count()>0)
                     {
                         foreach (var equipamento in equipamentos)
                         {
@@ -295,7 +296,8 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                     }
                     else
                     {
-                        this.AtualizarVisitante(visitante, entidadeExistente, equipamentos);
+                        // A visitor who stays inactive is kept off the terminals.
+                        this.AtualizarVisitante(visitante, entidadeExistente, visitante.Ativo ? equipamentos : new List<Equipamento>());
                     }
 
 

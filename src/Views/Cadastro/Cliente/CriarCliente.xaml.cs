@@ -233,7 +233,8 @@ namespace BRAVITRA.Views.Cadastro.Cliente
                 return;
             }
 
-            this.RemoveNonNumeric(tb.Text);
+            tb.Text = this.RemoveNonNumeric(tb.Text);
+            tb.SelectionStart = tb.Text.Length;
         }
 
         private void PhoneBox_Pasting(object sender, DataObjectPastingEventArgs e)

@@ -105,7 +105,7 @@ namespace BRAVITRA.Views.Cadastro.Departamento
                 viewModels.Add(new DepartamentoViewModel
                 {
                     GrupoId = group.id,
-                    Nome = group.name.ToUpper(),
+                    Nome = group.name?.ToUpper(),
                     Pessoas = usuariosCount,
                     Horarios = timeZonesCount,
                     EquipamentoIp = equipamento.IP,
@@ -167,7 +167,7 @@ namespace BRAVITRA.Views.Cadastro.Departamento
                 viewModels.Add(new DepartamentoViewModel
                 {
                     GrupoId = group.id,
-                    Nome = group.name.ToUpper(),
+                    Nome = group.name?.ToUpper(),
                     Pessoas = usuariosCount,
                     Horarios = timeZonesCount,
                     EquipamentoIp = equipamento.IP,
@@ -195,10 +195,8 @@ namespace BRAVITRA.Views.Cadastro.Departamento
         {
             try
             {
-                // The delete button sits inside the row, but the row to delete is taken from the
-                // grid selection, which may be a different row than the one whose button was
-                // clicked.
-                var item = DataGridDepartamentos.SelectedItem as DepartamentoViewModel;
+                // The row to delete is the one whose button was clicked.
+                var item = ((FrameworkElement)sender).DataContext as DepartamentoViewModel;
 
                 if (item != null)
                 {
@@ -272,9 +270,8 @@ namespace BRAVITRA.Views.Cadastro.Departamento
 
                     cbEquipamento.ItemsSource = lstEquipamentos;
                     cbEquipamento.DisplayMemberPath = "Descricao";
-                    // Index 1 preselects the second active device; with only one active device
-                    // nothing is selected, and the buttons then ask the user to pick one.
-                    cbEquipamento.SelectedIndex = 1;
+                    // The first active device is preselected.
+                    cbEquipamento.SelectedIndex = 0;
                 }
                 catch (Exception ex)
                 {

@@ -67,9 +67,10 @@ namespace BRAVITRA.Views.Cadastro.Empresa
                 {
                     var empresaService = new EmpresaService(session);
                     var empresas = empresaService.ObterEmpresas().OrderBy(x => x.Nome).ToList();
-                    // An empty result shows an error but leaves the previous rows in the grid.
+                    // An empty result clears the grid and shows an error.
                     if (empresas == null || empresas.Count == 0)
                     {
+                        DataGridEmpresas.ItemsSource = null;
                         MessageBox.Show("Não existem empresas cadastradas na base de dados.", "Não Encontrado", MessageBoxButton.OK, MessageBoxImage.Error);
                         return false;
                     }
@@ -170,8 +171,7 @@ namespace BRAVITRA.Views.Cadastro.Empresa
         }
 
         /// <summary>
-        /// The Deletar button in each row does not select its row. It acts on
-        /// DataGridEmpresas.SelectedItem, which may be a different company.
+        /// The Deletar button in each row acts on its own row's company.
         /// </summary>
         private void delete_Click(object sender, RoutedEventArgs e)
         {
@@ -179,7 +179,7 @@ namespace BRAVITRA.Views.Cadastro.Empresa
             {
                 using (var session = Config.OpenSession())
                 {
-                    var item = DataGridEmpresas.SelectedItem as BRAVITRA.Entities.Empresa;
+                    var item = ((FrameworkElement)sender).DataContext as BRAVITRA.Entities.Empresa;
                     if (item != null)
                     {
                         if (ValidarRemocao(item) == MessageBoxResult.Yes)

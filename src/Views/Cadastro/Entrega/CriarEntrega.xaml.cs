@@ -176,9 +176,9 @@ namespace BRAVITRA.Views.Cadastro.Entrega
 
         private void btnSalvar_Click(object sender, RoutedEventArgs e)
         {
-            // The placeholder item is swapped for an empty string; the validation below rejects
-            // either form.
-            if (cmEmpresa.SelectedItem.ToString() == "SELECIONE")
+            // The placeholder item is swapped for an empty string, which the combo may turn into no
+            // selection; the validation below rejects each form.
+            if (cmEmpresa.SelectedItem?.ToString() == "SELECIONE")
             {
                 cmEmpresa.SelectedItem = "";
             }
@@ -209,7 +209,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     return;
                 }
 
-                if (string.IsNullOrEmpty(cmEmpresa.SelectedItem.ToString()) || cmEmpresa.SelectedItem.ToString() == "SELECIONE")
+                if (string.IsNullOrEmpty(cmEmpresa.SelectedItem?.ToString()) || cmEmpresa.SelectedItem.ToString() == "SELECIONE")
                 {
                     MessageBox.Show("Empresa deve ser preenchida.", "Campo Obrigatório", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;

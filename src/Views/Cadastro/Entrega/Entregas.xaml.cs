@@ -214,7 +214,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
             {
                 using (var session = Config.OpenSession())
                 {
-                    if (DataGridEntregas.SelectedItem is Entities.Entrega selectedEntrega)
+                    if (((FrameworkElement)sender).DataContext is Entities.Entrega selectedEntrega)
                     {
                         if (ValidarRemoverEntrega(selectedEntrega) == MessageBoxResult.Yes)
                         {
@@ -397,15 +397,13 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                         // confirmation; anything else sends the waiting notice.
                         if (selectedEntrega.MoradorRecebeu)
                         {
-                            EnviarEmailRecebimento(selectedEntrega, SessionContext.NomeCliente, SessionContext.EmailCliente, SessionContext.TelefoneCliente, SessionContext.Smtp);
-
-                            MessageBox.Show("E-mail de entrega recebida enviado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
+                            if (EnviarEmailRecebimento(selectedEntrega, SessionContext.NomeCliente, SessionContext.EmailCliente, SessionContext.TelefoneCliente, SessionContext.Smtp))
+                                MessageBox.Show("E-mail de entrega recebida enviado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         else
                         {
-                            EnviarEmailCriacao(selectedEntrega, SessionContext.NomeCliente, SessionContext.EmailCliente, SessionContext.TelefoneCliente, SessionContext.Smtp);
-
-                            MessageBox.Show("E-mail de entrega a receber enviado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
+                            if (EnviarEmailCriacao(selectedEntrega, SessionContext.NomeCliente, SessionContext.EmailCliente, SessionContext.TelefoneCliente, SessionContext.Smtp))
+                                MessageBox.Show("E-mail de entrega a receber enviado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                     }
                 }
@@ -440,7 +438,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
             }
         }
 
-        private void EnviarEmailRecebimento(Entities.Entrega entrega, string nomeCliente, string emailCliente, string telefoneCliente, SMTP config)
+        private bool EnviarEmailRecebimento(Entities.Entrega entrega, string nomeCliente, string emailCliente, string telefoneCliente, SMTP config)
         {
             try
             {
@@ -452,10 +450,12 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                 string destinatario = entrega.Pessoa?.Email;
                 string nomePessoa = entrega.Pessoa?.Nome;
 
-                // When the person has no e-mail address, the method returns without sending and
-                // without showing any message.
+                // When the person has no e-mail address, nothing is sent and the method says so.
                 if (string.IsNullOrEmpty(destinatario))
-                    return;
+                {
+                    MessageBox.Show("Não há um e-mail do responsável válido para envio.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return false;
+                }
 
                 var mensagem = new MailMessage();
                 mensagem.From = new MailAddress("naoresponda@empresa-exemplo.example");
@@ -495,15 +495,17 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     smtp.EnableSsl = true;
                     smtp.Send(mensagem);
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                // Send errors are shown here and are not passed back to the caller.
+                // Send errors are shown here, and the caller is told nothing was sent.
                 MessageBox.Show("Erro ao enviar e-mail: " + ex.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
 
-        private void EnviarEmailCriacao(Entities.Entrega entrega, string nomeCliente, string emailCliente, string telefoneCliente, SMTP config)
+        private bool EnviarEmailCriacao(Entities.Entrega entrega, string nomeCliente, string emailCliente, string telefoneCliente, SMTP config)
         {
             try
             {
@@ -516,7 +518,10 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                 string nomePessoa = entrega.Pessoa?.Nome;
 
                 if (string.IsNullOrEmpty(destinatario))
-                    return;
+                {
+                    MessageBox.Show("Não há um e-mail do responsável válido para envio.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return false;
+                }
 
                 var mensagem = new MailMessage();
                 mensagem.From = new MailAddress("naoresponda@empresa-exemplo.example");
@@ -553,10 +558,12 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     smtp.EnableSsl = true;
                     smtp.Send(mensagem);
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Erro ao enviar e-mail: " + ex.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
 
@@ -692,11 +699,14 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                         _selectedIds.Clear();
 
                         // The list is reloaded only after every id has been tried, so the grid
-                        // reflects what remains in the database. Any individual removal failures
-                        // are absorbed by the loop and never reach this point.
+                        // reflects what remains in the database. Failed removals are counted and
+                        // reported.
                         await this.Dispatcher.InvokeAsync(new Func<bool>(() => ListarEntregas()));
 
-                        MessageBox.Show("Entregas deletadas da base de dados.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Information);
+                        if (errorCount > 0)
+                            MessageBox.Show($"{successCount} entrega(s) deletada(s); {errorCount} não puderam ser deletadas.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        else
+                            MessageBox.Show("Entregas deletadas da base de dados.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
                 catch (Exception ex)

@@ -100,13 +100,11 @@ namespace BRAVITRA.Views.Cadastro.Horario
                 try
                 {
                     var equipamentoService = new GestaoService<Equipamento>(session);
-                    // Only active equipment is offered. SelectedIndex 1 picks the second entry, so
-                    // with a single active device nothing is selected and saving stops at the
-                    // equipment check.
+                    // Only active equipment is offered, the first one preselected.
                     var equipamentos = equipamentoService.ObterTodos().Where(x => x.Ativo == true);
                     cbEquipamento.ItemsSource = equipamentos;
                     cbEquipamento.DisplayMemberPath = "Descricao";
-                    cbEquipamento.SelectedIndex = 1;
+                    cbEquipamento.SelectedIndex = 0;
                 }
                 catch (Exception ex)
                 {

@@ -36,7 +36,7 @@ namespace BRAVITRA.Views.Cadastro.Horario
                     var equipamentos = equipamentoService.ObterTodos().Where(x => x.Ativo == true);
                     cbEquipamento.ItemsSource = equipamentos;
                     cbEquipamento.DisplayMemberPath = "Descricao";
-                    cbEquipamento.SelectedIndex = 1;
+                    cbEquipamento.SelectedIndex = 0;
                 }
                 catch (Exception ex)
                 {
@@ -68,8 +68,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
 
             horariosViewModel = new List<HorarioViewModel>();
             // Time zones are fetched once and matched by time_zone_id for each span. A span whose
-            // time zone is missing or has no name makes FirstOrDefault or ToUpper throw, and this
-            // method has no catch of its own.
+            // time zone is missing or has no name makes FirstOrDefault or ToUpper throw, and the
+            // caller's catch reports it.
             var timeZone = idfaceProvider.ObterTodosOsTimeZones();
             foreach (var horario in horarios)
             {
@@ -90,6 +90,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
                 novoHorario.Nome = timeZone.Where(x => x.id == horario.time_zone_id).FirstOrDefault().name.ToUpper();
                 novoHorario.Inicio = diaStart;
                 novoHorario.Fim = diaEnd;
+                novoHorario.InicioSegundos = horario.start;
+                novoHorario.FimSegundos = horario.end;
                 novoHorario.Domingo = horario.sun == 1 ? true : false;
                 novoHorario.Segunda = horario.mon == 1 ? true : false;
                 novoHorario.Terca = horario.tue == 1 ? true : false;
@@ -129,9 +131,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
             {
                 if (DataGridHorarios.SelectedItem is HorarioViewModel item)
                 {
-                    // Rebuilt from the grid row, not fetched from the terminal. Start and end come
-                    // from the hh:mm text, so any seconds in the stored value are dropped when
-                    // saved.
+                    // Rebuilt from the grid row, not fetched from the terminal. Start and end are
+                    // the stored seconds, not the hh:mm text, so seconds and 24:00 are kept.
                     var horario = new TimeSpan
                     {
                         name = item.Nome,
@@ -147,8 +148,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
                         hol1 = item.FeriadosUm == true ? 1 : 0,
                         hol2 = item.FeriadosDois == true ? 1 : 0,
                         hol3 = item.FeriadosTres == true ? 1 : 0,
-                        start = (int)System.TimeSpan.Parse(item.Inicio).TotalSeconds,
-                        end = (int)System.TimeSpan.Parse(item.Fim).TotalSeconds
+                        start = item.InicioSegundos,
+                        end = item.FimSegundos
                     };
 
                     // Uses the equipment selected now, which may differ from the one the grid was
@@ -180,9 +181,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
         {
             try
             {
-                // The Remover button does not select its own row; it acts on the row currently
-                // selected in the grid.
-                if (DataGridHorarios.SelectedItem is HorarioViewModel selectedItem)
+                // The Remover button acts on its own row.
+                if (((FrameworkElement)sender).DataContext is HorarioViewModel selectedItem)
                 {
                     if (ValidarRemoverHorario(selectedItem) == MessageBoxResult.Yes)
                     {
@@ -290,6 +290,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
             novoHorario.Nome = horario.name.ToUpper();
             novoHorario.Inicio = diaStart;
             novoHorario.Fim = diaEnd;
+            novoHorario.InicioSegundos = timeSpan.start;
+            novoHorario.FimSegundos = timeSpan.end;
             novoHorario.Domingo = timeSpan.sun == 1 ? true : false;
             novoHorario.Segunda = timeSpan.mon == 1 ? true : false;
             novoHorario.Terca = timeSpan.tue == 1 ? true : false;
@@ -319,7 +321,14 @@ namespace BRAVITRA.Views.Cadastro.Horario
 
         private void btnListarHorarios_Click(object sender, RoutedEventArgs e)
         {
-            ListarHorarios();
+            try
+            {
+                ListarHorarios();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Ocorreu um erro inesperado: " + ex.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         #endregion
     }
@@ -330,6 +339,8 @@ namespace BRAVITRA.Views.Cadastro.Horario
         public long TimeZoneId { get; set; }
         public string Inicio { get; set; }
         public string Fim { get; set; }
+        public long InicioSegundos { get; set; }
+        public long FimSegundos { get; set; }
         public bool Domingo { get; set; }
         public bool Segunda { get; set; }
         public bool Terca { get; set; }

@@ -82,20 +82,29 @@ public partial class CriarPessoa : MetroWindow
 
         if (pessoa != null)
         {
-            using (var session = Config.OpenSession())
+            // A person that cannot be loaded stops the webcam started above, as no close follows.
+            try
             {
-                var pessoaService = new PessoaService(session);
-                // Buscar os dados atualizados da pessoa no banco de dados
-                var pessoaAtualizada = pessoaService.ObterPorId(pessoa.Id);
+                using (var session = Config.OpenSession())
+                {
+                    var pessoaService = new PessoaService(session);
+                    // Buscar os dados atualizados da pessoa no banco de dados
+                    var pessoaAtualizada = pessoaService.ObterPorId(pessoa.Id);
 
-                if (pessoaAtualizada == null)
-                    throw new Exception("Pessoa não encontrada na base de dados.");
+                    if (pessoaAtualizada == null)
+                        throw new Exception("Pessoa não encontrada na base de dados.");
 
-                _pessoa = pessoaAtualizada;
-                _isUpdate = true;
+                    _pessoa = pessoaAtualizada;
+                    _isUpdate = true;
 
-                // Preencher os campos com os dados da pessoa
-                PreencherCampos();
+                    // Preencher os campos com os dados da pessoa
+                    PreencherCampos();
+                }
+            }
+            catch
+            {
+                videoSource?.SignalToStop();
+                throw;
             }
         }
         else
@@ -459,6 +468,7 @@ public partial class CriarPessoa : MetroWindow
         imgFoto.Dispatcher.Invoke(() =>
         {
             imgFoto.Source = BitmapToImageSource(frame);
+            frame.Dispose();
         });
     }
 
@@ -507,8 +517,8 @@ public partial class CriarPessoa : MetroWindow
     }
 
     /// <summary>
-    /// Round-trips through a BMP stream into a GDI+ Bitmap. The stream is disposed when the method
-    /// returns, although GDI+ Bitmaps created from a stream expect the stream to stay open.
+    /// Round-trips through a BMP stream into a GDI+ Bitmap. The Bitmap is copied before the stream
+    /// is disposed, as GDI+ Bitmaps created from a stream expect the stream to stay open.
     /// </summary>
     private Bitmap BitmapSourceToBitmap(BitmapSource bitmapSource)
     {
@@ -518,7 +528,8 @@ public partial class CriarPessoa : MetroWindow
             enc.Frames.Add(BitmapFrame.Create(bitmapSource));
             enc.Save(outStream);
             outStream.Position = 0;
-            return new Bitmap(outStream);
+            using (var lido = new Bitmap(outStream))
+                return new Bitmap(lido);
         }
     }
 
@@ -526,12 +537,14 @@ public partial class CriarPessoa : MetroWindow
     {
         if (videoSource != null && videoSource.IsRunning)
         {
+            // The worker stops the device running now, not the one started below.
+            var anterior = videoSource;
             Task.Run(() =>
             {
-                if (videoSource != null && videoSource.IsRunning)
+                if (anterior != null && anterior.IsRunning)
                 {
-                    videoSource.SignalToStop();
-                    videoSource.WaitForStop();
+                    anterior.SignalToStop();
+                    anterior.WaitForStop();
                 }
             });
         }
@@ -1334,25 +1347,32 @@ public partial class CriarPessoa : MetroWindow
             // Rollback happens only when this call created a new access rule. When the time zone
             // was attached to an existing rule (the else branch), nothing is undone. Every delete
             // is passed the accessRule id, not the ids returned by the individual creation steps.
-            if (accessRule > 0)
+            try
             {
-                idFace.DeletarCustonEPins(_pessoa.Id);
-                idFace.DeletarAccessRules(accessRule);
-
-                if (portalAccessRule > 0)
+                if (accessRule > 0)
                 {
-                    idFace.DeletarrPortalAccesRules(accessRule);
-                }
+                    idFace.DeletarCustonEPins(_pessoa.Id);
+                    idFace.DeletarAccessRules(accessRule);
 
-                if (userAccessRule > 0)
-                {
-                    idFace.DeletarUserAccessRules(accessRule);
-                }
+                    if (portalAccessRule > 0)
+                    {
+                        idFace.DeletarrPortalAccesRules(accessRule);
+                    }
 
-                if (accessTmeZone > 0)
-                {
-                    idFace.DeletarAccessRulesTimeZones(accessRule);
+                    if (userAccessRule > 0)
+                    {
+                        idFace.DeletarUserAccessRules(accessRule);
+                    }
+
+                    if (accessTmeZone > 0)
+                    {
+                        idFace.DeletarAccessRulesTimeZones(accessRule);
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                // A reader that cannot be reached keeps what was made; the first error is shown below.
             }
 
             MessageBox.Show("Ocorreu um erro inesperado: " + ex.Message, "Erro", MessageBoxButton.OK,

@@ -177,7 +177,8 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                                 Id = user.id,
                                 Nome = user.name.ToUpper(),
                                 Foto = image,
-                                Equipamentos = equipamentos,
+                                // Each entry carries the terminal it was read from.
+                                Equipamentos = new List<Equipamento> { equipamentoDTO },
                             });
 
                         }
@@ -241,7 +242,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                             Id = user.id,
                             Nome = user.name.ToUpper(),
                             Foto = image,
-                            Equipamentos = equipamentos,
+                            Equipamentos = new List<Equipamento> { equipamentoDTO },
                         });
                     }
                     else
@@ -434,7 +435,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
         {
             if (_pessoaViewModel != null)
             {
-                var equipamentos = _pessoaViewModel.Equipamentos.ToList();
+                var equipamentos = _pessoaViewModel.Equipamentos?.ToList();
 
                 // Combo and removal are enabled only when the picked view model has a terminal
                 // list.
@@ -467,7 +468,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
 
             if (_visitanteViewModel != null)
             {
-                var equipamentos = _visitanteViewModel.Equipamentos.ToList();
+                var equipamentos = _visitanteViewModel.Equipamentos?.ToList();
 
                 if (_visitanteViewModel.Equipamentos != null)
                 {
@@ -585,13 +586,14 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                 var crypto = !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF;
 
                 // The person record is created before the image. If the image upload then fails,
-                // the exception below is thrown after the person already exists on the terminal.
+                // the person is deleted from the terminal again, so enrolment can be retried.
                 idfaceProvider.CriarPessoa(id, pessoa.Nome, crypto);
 
                 // A false return is turned into an exception so the caller's catch shows it and
                 // skips the success message.
                 if (!idfaceProvider.CriarImagemUsuario(id, timestamp, numberPicture, images))
                 {
+                    idfaceProvider.DeletarPessoa(id);
                     throw new Exception("Problema ao inserir imagem!");
                 }
             }
@@ -612,6 +614,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
 
                 if (!idfaceProvider.CriarImagemUsuario(id, timestamp, numberPicture, images))
                 {
+                    idfaceProvider.DeletarVisitante(id);
                     throw new Exception("Problema ao inserir imagem!");
                 }
 

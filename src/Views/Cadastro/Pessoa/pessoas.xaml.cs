@@ -177,7 +177,7 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
             {
                 using (ISession session = Config.OpenSession())
                 {
-                    var selectedPessoa = DataGridPessoas.SelectedItem as Pessoa;
+                    var selectedPessoa = ((FrameworkElement)sender).DataContext as Pessoa;
 
                     if (selectedPessoa != null)
                     {

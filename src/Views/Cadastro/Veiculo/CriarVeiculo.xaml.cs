@@ -852,22 +852,29 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             // (novoAccesRuleId > 0). When an existing rule was reused, nothing created here is
             // undone. Each child record is deleted only if its own id shows it was created, and
             // every delete is keyed by the new rule id.
-            if (novoAccesRuleId > 0)
+            try
             {
-                provider.DeletarCustonEPins(_veiculo.Id);
-                provider.DeletarAccessRules(novoAccesRuleId);
-                if (novoPortalAccessRules > 0)
+                if (novoAccesRuleId > 0)
                 {
-                    provider.DeletarrPortalAccesRules(novoAccesRuleId); 
+                    provider.DeletarCustonEPins(_veiculo.Id);
+                    provider.DeletarAccessRules(novoAccesRuleId);
+                    if (novoPortalAccessRules > 0)
+                    {
+                        provider.DeletarrPortalAccesRules(novoAccesRuleId); 
+                    }
+                    if(novoUserAccesRules > 0)
+                    {
+                        provider.DeletarUserAccessRules(novoAccesRuleId);
+                    }
+                    if (novosAccessRulesTimeZones > 0)
+                    {
+                        provider.DeletarAccessRulesTimeZones(novoAccesRuleId);
+                    }
                 }
-                if(novoUserAccesRules > 0)
-                {
-                    provider.DeletarUserAccessRules(novoAccesRuleId);
-                }
-                if (novosAccessRulesTimeZones > 0)
-                {
-                    provider.DeletarAccessRulesTimeZones(novoAccesRuleId);
-                }
+            }
+            catch (Exception)
+            {
+                // A reader that cannot be reached keeps what was made; the first error is shown below.
             }
 
             System.Windows.MessageBox.Show("Ocorreu um erro inesperado: " + ex.Message, 

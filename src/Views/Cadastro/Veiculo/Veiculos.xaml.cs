@@ -130,7 +130,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
         }
 
         /// <summary>
-        /// Deletes the selected vehicle after confirmation, then relists. A No answer ends silently
+        /// Deletes the row's vehicle after confirmation, then relists. A No answer ends silently
         /// with no message.
         /// </summary>
         private void delete_Click(object sender, RoutedEventArgs e)
@@ -139,7 +139,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo
             {
                 using (var session = Config.OpenSession())
                 {
-                    var item = DataGridVeiculos.SelectedItem as Entities.Veiculo;
+                    var item = ((FrameworkElement)sender).DataContext as Entities.Veiculo;
                     if (item != null)
                     {
                         if (ValidarRemocao(item) == MessageBoxResult.Yes)

@@ -521,6 +521,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 if (validaEmpresa != null)
                 {
                     _visitante.Empresa = _empresa;
+                    _visitante.Equipamentos = _equipamentos;
                 }
                 else
                 {
@@ -591,12 +592,14 @@ namespace BRAVITRA.Views.Cadastro.Visitante
         }
         private void btnTirarOutraFoto_Click(object sender, RoutedEventArgs e)
         {
+            // The worker stops the device running now, not the one started below.
+            var anterior = videoSource;
             var task = Task.Run(() =>
             {
-                if (videoSource != null && videoSource.IsRunning)
+                if (anterior != null && anterior.IsRunning)
                 {
-                    videoSource.SignalToStop();
-                    videoSource.WaitForStop();
+                    anterior.SignalToStop();
+                    anterior.WaitForStop();
                 }
             });
             InicializarWebcam();
@@ -636,7 +639,8 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
                 encoder.Save(stream);
                 stream.Position = 0;
-                return new Bitmap(stream);
+                using (var lido = new Bitmap(stream))
+                    return new Bitmap(lido);
             }
         }
         private void btnFotoDoArquivo_Click(object sender, RoutedEventArgs e)
@@ -732,6 +736,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
             imgFoto.Dispatcher.Invoke(new Action(() =>
             {
                 imgFoto.Source = BitmapToImageSource(frame);
+                frame.Dispose();
             }));
         }
         /// <summary>
@@ -1193,22 +1198,29 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 // Rollback only runs when this call created the access rule. Failures on an
                 // existing rule leave the terminal as it is. Every delete is keyed by the new
                 // access rule id.
-                if (criarAcessRules > 0)
+                try
                 {
-                    provider.DeletarCustonEPins(_visitante.Id);
-                    provider.DeletarAccessRules(criarAcessRules);
-                    if (criarPortalAccesRules > 0)
+                    if (criarAcessRules > 0)
                     {
-                        provider.DeletarrPortalAccesRules(criarAcessRules);
+                        provider.DeletarCustonEPins(_visitante.Id);
+                        provider.DeletarAccessRules(criarAcessRules);
+                        if (criarPortalAccesRules > 0)
+                        {
+                            provider.DeletarrPortalAccesRules(criarAcessRules);
+                        }
+                        if (criarUserAccessRules > 0)
+                        {
+                            provider.DeletarUserAccessRules(criarAcessRules);
+                        }
+                        if (criarAccessRulesTimeZones > 0)
+                        {
+                            provider.DeletarAccessRulesTimeZones(criarAcessRules);
+                        }
                     }
-                    if (criarUserAccessRules > 0)
-                    {
-                        provider.DeletarUserAccessRules(criarAcessRules);
-                    }
-                    if (criarAccessRulesTimeZones > 0)
-                    {
-                        provider.DeletarAccessRulesTimeZones(criarAcessRules);
-                    }
+                }
+                catch (Exception)
+                {
+                    // A reader that cannot be reached keeps what was made; the first error is shown below.
                 }
                 MessageBox.Show("Ocorreu um erro inesperado: " + excessao.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }

@@ -181,7 +181,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
             {
                 using (ISession session = Config.OpenSession())
                 {                    
-                    if (DataGridVisitantes.SelectedItem is Entities.Visitante item)
+                    if (((FrameworkElement)sender).DataContext is Entities.Visitante item)
                     {
                         if (ValidarRemoverVisitante(item: item) == MessageBoxResult.Yes)
                         {

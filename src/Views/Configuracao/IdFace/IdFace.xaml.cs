@@ -276,13 +276,13 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                 if (ValidarIsercao() == MessageBoxResult.Yes)
                 {
                     // An empty ID omits the "id" field entirely, leaving the device to choose one.
-                    // The name and registration are inserted between quotes as typed, so a quote
-                    // or backslash in them changes the JSON sent.
+                    // The name and registration are sent as JSON strings, with quotes and
+                    // backslashes escaped.
                     string response = "{\"object\" : \"users\"," +
                     "\"values\" : [{" +
                         (txtUserID.Text == "" ? "" : "\"id\" :" + txtUserID.Text + ",") +
-                        "\"name\" :\"" + txtUserName.Text + "\"," +
-                        "\"registration\" : \"" + txtUserRegistration.Text + "\"" +
+                        "\"name\" :" + JsonConvert.ToString(txtUserName.Text) + "," +
+                        "\"registration\" : " + JsonConvert.ToString(txtUserRegistration.Text) +
                     "}]}";
                     AddLog(_faceProvider.Send($"{urlDevice}create_objects", response, this.session));
                 }
@@ -310,8 +310,8 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                     string response = "{\"object\" : \"users\"," +
                                       "\"where\":{\"users\":{\"id\":[" + userID + "]}}," +
                                         "\"values\" : {" +
-                                            "\"name\" :\"" + txtUserName.Text + "\"," +
-                                            "\"registration\" : \"" + txtUserRegistration.Text + "\"" +
+                                            "\"name\" :" + JsonConvert.ToString(txtUserName.Text) + "," +
+                                            "\"registration\" : " + JsonConvert.ToString(txtUserRegistration.Text) +
                                         "}}";
                     AddLog(_faceProvider.Send($"{urlDevice}modify_objects", response, this.session));
                 }

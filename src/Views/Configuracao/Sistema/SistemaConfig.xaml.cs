@@ -333,7 +333,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
         }
         private void delete_Click(object sender, RoutedEventArgs e)
         {
-            var item = (DataGridEquipamentos.SelectedItem as Equipamento);
+            var item = (((FrameworkElement)sender).DataContext as Equipamento);
 
             if (item != null)
             {
