@@ -54,8 +54,8 @@ namespace BRAVITRA
             {
                 return;
             }
-            string iD = this.RemoveNonNumeric(textBox.Text);
-            textBox.Text = this.FormatCpf(iD);
+            string digitos = this.RemoveNonNumeric(textBox.Text);
+            textBox.Text = this.FormatCpf(digitos);
             textBox.SelectionStart = textBox.Text.Length;
         }
 
@@ -132,14 +132,9 @@ namespace BRAVITRA
                     var operadorAdministrador = operadorService.ObterOperador("999.999.999-99");
                     var operadorNormal = operadorService.ObterOperador("888.888.888-88");
 
-                    BRAVITRA.Entities.Operador operador;
-
                     if (operadorAdministrador == null)
                     {
                         var (passwordHash, salt) = PasswordHelper.CreatePasswordHash("<ADMIN_DEFAULT_PASSWORD>");
-
-                        string senha = passwordHash;
-                        string saltHash = salt;
 
                         BRAVITRA.Entities.Operador operadorAdministrador2 = new BRAVITRA.Entities.Operador
                         {
@@ -149,9 +144,9 @@ namespace BRAVITRA
                             CPF = "999.999.999-99",
                             DataCadastro = DateTime.Now,
                             Nome = "ADMINISTRADOR",
-                            Senha = senha,
-                            ConfirmaSenha = senha,
-                            Salt = saltHash,
+                            Senha = passwordHash,
+                            ConfirmaSenha = passwordHash,
+                            Salt = salt,
                             Endereco = "Fornecedor Exemplo"
                         };
 
@@ -162,9 +157,6 @@ namespace BRAVITRA
                     {
                         var (passwordHash, salt) = PasswordHelper.CreatePasswordHash("<OPERATOR_DEFAULT_PASSWORD>");
 
-                        string senha = passwordHash;
-                        string saltHash = salt;
-
                         BRAVITRA.Entities.Operador operador2 = new BRAVITRA.Entities.Operador
                         {
                             Administrador = true,
@@ -173,9 +165,9 @@ namespace BRAVITRA
                             CPF = "888.888.888-88",
                             DataCadastro = DateTime.Now,
                             Nome = "OPERADOR",
-                            Senha = senha,
-                            ConfirmaSenha = senha,
-                            Salt = saltHash,
+                            Senha = passwordHash,
+                            ConfirmaSenha = passwordHash,
+                            Salt = salt,
                             Endereco = "Fornecedor Exemplo"
                         };
 
@@ -183,7 +175,7 @@ namespace BRAVITRA
                     }
 
                     // The built-in operators are only created above; every log-in checks the typed CPF and password.
-                    operador = operadorService.ObterOperador(this.txtOperador.Text);
+                    BRAVITRA.Entities.Operador operador = operadorService.ObterOperador(this.txtOperador.Text);
 
                     if (operador == null)
                     {
@@ -379,7 +371,7 @@ namespace BRAVITRA
 
         #region trata eventos clique botoes
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ValidaLicenca_Click(object sender, RoutedEventArgs e)
         {
             ValidaLicenca validaLicenca = new ValidaLicenca();
             validaLicenca.Show();

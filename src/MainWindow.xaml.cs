@@ -38,7 +38,7 @@ namespace BRAVITRA
         private static Reservas _reservasWindowInstance;
 		private static Operador _operadorWindowInstance;
         private static Veiculos _veiculosWindowInstance;
-        private static Visitantes _visistantesWindowInstance;
+        private static Visitantes _visitantesWindowInstance;
         private static Configuracoes _configuracoesWindowInstance;
         private static SobreSistema _sobreWindowInstance;
         private static Horarios _horariosWindowInstance;
@@ -88,24 +88,24 @@ namespace BRAVITRA
             {
                 if (toggle.Entregas == false)
                 {
-                    (entregas as HamburgerMenuItem).IsEnabled = false;
+                    entregas.IsEnabled = false;
                 }
 
                 if (toggle.Reservas == false)
                 {
-                    (reservas as HamburgerMenuItem).IsEnabled = false;
+                    reservas.IsEnabled = false;
                 }
 
                 if (toggle.Veiculos == false)
                 {
-                    (veiculos as HamburgerMenuItem).IsEnabled = false;
+                    veiculos.IsEnabled = false;
                 }
             }
             else
             {
-                (entregas as HamburgerMenuItem).IsEnabled = false;
-                (reservas as HamburgerMenuItem).IsEnabled = false;
-                (veiculos as HamburgerMenuItem).IsEnabled = false;
+                entregas.IsEnabled = false;
+                reservas.IsEnabled = false;
+                veiculos.IsEnabled = false;
 
             }
         }
@@ -167,15 +167,15 @@ namespace BRAVITRA
                 }
                 if (item.Label == "Visitantes")
                 {
-                    if (_visistantesWindowInstance == null || !_visistantesWindowInstance.IsVisible)
+                    if (_visitantesWindowInstance == null || !_visitantesWindowInstance.IsVisible)
                     {
-                        _visistantesWindowInstance = new Visitantes();
-                        _visistantesWindowInstance.Closed += (s, args) => { _visistantesWindowInstance = null; };
-                        _visistantesWindowInstance.Show();
+                        _visitantesWindowInstance = new Visitantes();
+                        _visitantesWindowInstance.Closed += (s, args) => { _visitantesWindowInstance = null; };
+                        _visitantesWindowInstance.Show();
                     }
                     else
                     {
-                        _visistantesWindowInstance.Activate();
+                        _visitantesWindowInstance.Activate();
                     }
                 }
                 if (item.Label == "Empresas")
@@ -311,10 +311,9 @@ namespace BRAVITRA
         }
 
         /// <summary>
-        /// Bound to Closing, not Closed, which is why it can cancel. Answering No keeps the window
-        /// open.
+        /// Answering No keeps the window open.
         /// </summary>
-        private void Window_Closed(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             MessageBoxResult result = MessageBox.Show("Deseja encerrar o sistema?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.No)

@@ -23,15 +23,14 @@ namespace BRAVITRA.Views.Sobre
             string version = ObterVersao();
             txtVersao.Text = $"Versão do Sistema: {version}";
 
-            ObterChaave();
+            ObterChave();
             
 
         }
 
         private string ObterVersao()
         {
-            var m_version = Assembly.GetExecutingAssembly().GetName().Version;
-            return m_version.ToString();
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
         }
 
@@ -40,7 +39,7 @@ namespace BRAVITRA.Views.Sobre
         /// licences, Max throws InvalidOperationException, which is rethrown unchanged and makes
         /// the constructor fail.
         /// </summary>
-        private void ObterChaave()
+        private void ObterChave()
         {
             try
             {
