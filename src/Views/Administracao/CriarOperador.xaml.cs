@@ -52,7 +52,7 @@ namespace BRAVITRA.Views.Administracao
                 _operador = operador;
                 _isUpdate = true;
 
-                PrencherCampos();
+                PreencherCampos();
             }
             else
             {
@@ -66,7 +66,7 @@ namespace BRAVITRA.Views.Administracao
         /// _isUpdate is set here as well, so this method marks the form as editing whenever it is
         /// called.
         /// </summary>
-        private void PrencherCampos()
+        private void PreencherCampos()
         {
             _isUpdate = true;
 
@@ -166,9 +166,7 @@ namespace BRAVITRA.Views.Administracao
                 }
 
                 // The hash is computed on every save, even when an edit keeps the old password.
-                // senha holds the hash and confirmaSenha holds the salt.
                 var (passwordHash, salt) = PasswordHelper.CreatePasswordHash(txtSenha.Password);
-                var (senha, confirmaSenha) = (passwordHash, salt);
                 _operador.Nome = txtNome.Text;
                 _operador.Ativo = isActiveCheckBox.IsChecked.GetValueOrDefault();
                 _operador.Telefone = txtTelefone.Text;
@@ -199,9 +197,9 @@ namespace BRAVITRA.Views.Administracao
                         // hash would not be re-hashed.
                         if (txtSenha.Password != _operador.Senha)
                         {
-                            _operador.Senha = senha;
-                            _operador.ConfirmaSenha = senha;
-                            _operador.Salt = confirmaSenha;
+                            _operador.Senha = passwordHash;
+                            _operador.ConfirmaSenha = passwordHash;
+                            _operador.Salt = salt;
                         }
                         _operador.DataAtualizacao = DateTime.Now;
                         // The birth date is copied from the box as on insert.
@@ -226,9 +224,9 @@ namespace BRAVITRA.Views.Administracao
                             // 31/02/2000 throws, and the error is shown by the catch below.
                             _operador.DataNascimento = DateTime.Parse(txtDataNascimento.Text);
                         }
-                        _operador.Senha = senha;
-                        _operador.ConfirmaSenha = senha;
-                        _operador.Salt = confirmaSenha;
+                        _operador.Senha = passwordHash;
+                        _operador.ConfirmaSenha = passwordHash;
+                        _operador.Salt = salt;
                         _operador.DataCadastro = DateTime.Now;
                         operadorService.Salvar(_operador);
                         System.Windows.MessageBox.Show("Operador salvo com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);

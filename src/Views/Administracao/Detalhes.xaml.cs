@@ -5,24 +5,24 @@ namespace BRAVITRA.Views.Administracao
     public partial class Detalhes : MetroWindow
     {
         /// <summary>
-        /// The operator argument is optional, but PreencherDetalhePessoa reads it without a null
+        /// The operator argument is optional, but PreencherDetalheOperador reads it without a null
         /// check, so passing null throws.
         /// </summary>
         public Detalhes(Entities.Operador operador = null)
         {
             InitializeComponent();
 
-            PreencherDetalhePessoa(operador);
+            PreencherDetalheOperador(operador);
         }
-        private void PreencherDetalhePessoa(Entities.Operador pessoa)
+        private void PreencherDetalheOperador(Entities.Operador operador)
         {
-            txtEndereco.Text = pessoa.Endereco;
-            txtCidade.Text = pessoa.Cidade;
-            txtBairro.Text = pessoa.Bairro;
-            txtCep.Text = pessoa.Cep;
-            txtEstado.Text = pessoa.Estado;
-            txtDataNascimento.Text = pessoa.DataNascimento.HasValue
-            ? pessoa.DataNascimento.Value.ToString("dd/MM/yyyy")
+            txtEndereco.Text = operador.Endereco;
+            txtCidade.Text = operador.Cidade;
+            txtBairro.Text = operador.Bairro;
+            txtCep.Text = operador.Cep;
+            txtEstado.Text = operador.Estado;
+            txtDataNascimento.Text = operador.DataNascimento.HasValue
+            ? operador.DataNascimento.Value.ToString("dd/MM/yyyy")
             : string.Empty;
         }
 
