@@ -36,7 +36,7 @@ namespace BRAVITRA.Views.Configuracao
         private static Clientes _clienteWindowInstance;
         private static ConfiguracoesBD _configuracaoBDWindowInstance;
         private static IdFace.IdFace _idFaceWindowInstance;
-        private static SistemaConfig _idSistemaWindowInstance;
+        private static SistemaConfig _sistemaWindowInstance;
         public Configuracoes()
         {
             InitializeComponent();
@@ -123,20 +123,20 @@ namespace BRAVITRA.Views.Configuracao
 
                 if (item.Label == "Sistema")
                 {
-                    if (_idSistemaWindowInstance == null || !_idSistemaWindowInstance.IsVisible)
+                    if (_sistemaWindowInstance == null || !_sistemaWindowInstance.IsVisible)
                     {
-                        _idSistemaWindowInstance = new SistemaConfig();
+                        _sistemaWindowInstance = new SistemaConfig();
 
-                        _idSistemaWindowInstance.Closed += (s, args) =>
+                        _sistemaWindowInstance.Closed += (s, args) =>
                         {
-                            _idSistemaWindowInstance = null;
+                            _sistemaWindowInstance = null;
                         };
 
-                        _idSistemaWindowInstance.Show();
+                        _sistemaWindowInstance.Show();
                     }
                     else
                     {
-                        _idSistemaWindowInstance.Activate();
+                        _sistemaWindowInstance.Activate();
                     }
                 }
             }

@@ -303,7 +303,7 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
             {
               // RG is sent as the terminal's registration number, falling back to CPF when RG is
               // empty; a null user type marks a registered person.
-              CadastrarIdFace((IdFaceProvider)idFace, pessoa.Id, pessoa.Foto, pessoa.Nome, !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF, null);
+              CadastrarIdFace(idFace, pessoa.Id, pessoa.Foto, pessoa.Nome, !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF, null);
             }
           }
           if (_visitantes.Count() > 0)
@@ -312,7 +312,7 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
             {
               // Passing 1 as the user type routes the record to CriarVisitante instead of
               // CriarPessoa.
-              CadastrarIdFace((IdFaceProvider)idFace, visitante.Id, visitante.Foto, visitante.Nome, !string.IsNullOrEmpty(visitante.RG) ? visitante.RG : visitante.CPF, 1);
+              CadastrarIdFace(idFace, visitante.Id, visitante.Foto, visitante.Nome, !string.IsNullOrEmpty(visitante.RG) ? visitante.RG : visitante.CPF, 1);
             }
           }
 
@@ -329,30 +329,28 @@ namespace BRAVITRA.Views.Configuracao.BancoDeDados
     /// Creates the user on the terminal and then its face image; if the image is rejected the user
     /// is deleted and an exception stops the whole load, leaving earlier records in place.
     /// </summary>
-    private void CadastrarIdFace(IdFaceProvider idfaceProvider, long id, byte[] foto, string nome, string matricula, int? userTipe)
+    private void CadastrarIdFace(IdFaceProvider idfaceProvider, long id, byte[] foto, string nome, string matricula, int? userType)
     {
-      var imagem = foto;
-      long userId = id;
       // The same Unix-seconds timestamp is sent with the image, e.g. 1700000000 for a time in late
       // 2023.
       long timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
       int imagemtype = 0;
 
-      if (userTipe != null)
+      if (userType != null)
       {
         //Cria o visitante
-        idfaceProvider.CriarVisitante((long)userId, nome, matricula, userTipe);
+        idfaceProvider.CriarVisitante(id, nome, matricula, userType);
       }
       else
       {
         //Cria o usuario
-        idfaceProvider.CriarPessoa((long)userId, nome, matricula);
+        idfaceProvider.CriarPessoa(id, nome, matricula);
       }
       //Cria o vetor facial do usuario
-      var imagemCriada = idfaceProvider.CriarImagemUsuario((long)userId, timestamp, imagemtype, imagem);
+      var imagemCriada = idfaceProvider.CriarImagemUsuario(id, timestamp, imagemtype, foto);
       if (!imagemCriada)
       {
-        idfaceProvider.DeletarPessoa((long)userId);
+        idfaceProvider.DeletarPessoa(id);
         throw new Exception("Problema ao inserir imagem!");
       }
     }

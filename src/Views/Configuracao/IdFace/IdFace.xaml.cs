@@ -160,7 +160,7 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                     // The device receives the date and time as separate numeric fields rather than
                     // one string, e.g. 05/03/2024 : 14:07:09 gives day 5, month 3, year 2024, hour
                     // 14, minute 7, second 9.
-                    string response = JsonConvert.SerializeObject(new
+                    string request = JsonConvert.SerializeObject(new
                     {
                         day = outData.Day,
                         month = outData.Month,
@@ -169,7 +169,7 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                         minute = outData.Minute,
                         second = outData.Second
                     });
-                    AddLog(_faceProvider.Send($"{urlDevice}set_system_time", response, this.session));
+                    AddLog(_faceProvider.Send($"{urlDevice}set_system_time", request, this.session));
                 }
                 else
                 {
@@ -204,8 +204,8 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                 long userID = long.Parse(txtUserID.Text);
                 // Parsing the ID as a long first keeps the filter a numeric array, e.g. ID 12
                 // gives {"object":"users","where":{"users":{"id":[12]}}}.
-                string response = $"{{\"object\":\"users\",\"where\":{{\"users\":{{\"id\":[{userID}]}}}}}}";
-                ResultList resultado = _faceProvider.Send<ResultList>($"{urlDevice}load_objects", response, this.session);
+                string request = $"{{\"object\":\"users\",\"where\":{{\"users\":{{\"id\":[{userID}]}}}}}}";
+                ResultList resultado = _faceProvider.Send<ResultList>($"{urlDevice}load_objects", request, this.session);
 
                 // Exactly one match is treated as found; zero matches report that the person does
                 // not exist.
@@ -246,8 +246,8 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                 if (ValidarExclusao() == MessageBoxResult.Yes)
                 {
                     long userID = long.Parse(txtUserID.Text);
-                    string response = $"{{\"object\":\"users\",\"where\":{{\"users\":{{\"id\":[{userID}]}}}}}}";
-                    AddLog(_faceProvider.Send($"{urlDevice}destroy_objects", response, this.session));
+                    string request = $"{{\"object\":\"users\",\"where\":{{\"users\":{{\"id\":[{userID}]}}}}}}";
+                    AddLog(_faceProvider.Send($"{urlDevice}destroy_objects", request, this.session));
                 }
             }
             catch (Exception ex)
@@ -256,7 +256,7 @@ namespace BRAVITRA.Views.Configuracao.IdFace
             }
         }
 
-        public MessageBoxResult ValidarIsercao()
+        public MessageBoxResult ValidarInsercao()
         {
             return MessageBox.Show("Atenção essa ação é somente para fins de testes, " +
                                                     "não esqueça de excluir o registro do Id Face após os testes, pois poderá resultar em conflito com a base de dados. " +
@@ -273,18 +273,18 @@ namespace BRAVITRA.Views.Configuracao.IdFace
             }
             try
             {
-                if (ValidarIsercao() == MessageBoxResult.Yes)
+                if (ValidarInsercao() == MessageBoxResult.Yes)
                 {
                     // An empty ID omits the "id" field entirely, leaving the device to choose one.
                     // The name and registration are sent as JSON strings, with quotes and
                     // backslashes escaped.
-                    string response = "{\"object\" : \"users\"," +
+                    string request = "{\"object\" : \"users\"," +
                     "\"values\" : [{" +
                         (txtUserID.Text == "" ? "" : "\"id\" :" + txtUserID.Text + ",") +
                         "\"name\" :" + JsonConvert.ToString(txtUserName.Text) + "," +
                         "\"registration\" : " + JsonConvert.ToString(txtUserRegistration.Text) +
                     "}]}";
-                    AddLog(_faceProvider.Send($"{urlDevice}create_objects", response, this.session));
+                    AddLog(_faceProvider.Send($"{urlDevice}create_objects", request, this.session));
                 }
             }
             catch (Exception ex)
@@ -301,19 +301,19 @@ namespace BRAVITRA.Views.Configuracao.IdFace
             try
             {
                 // Modifying asks for the same confirmation as inserting.
-                if (ValidarIsercao() == MessageBoxResult.Yes)
+                if (ValidarInsercao() == MessageBoxResult.Yes)
                 {
                     long userID = long.Parse(txtUserID.Text);
 
                     // The "where" clause selects the user by ID and "values" is a single object
                     // here, unlike the array used for create_objects.
-                    string response = "{\"object\" : \"users\"," +
+                    string request = "{\"object\" : \"users\"," +
                                       "\"where\":{\"users\":{\"id\":[" + userID + "]}}," +
                                         "\"values\" : {" +
                                             "\"name\" :" + JsonConvert.ToString(txtUserName.Text) + "," +
                                             "\"registration\" : " + JsonConvert.ToString(txtUserRegistration.Text) +
                                         "}}";
-                    AddLog(_faceProvider.Send($"{urlDevice}modify_objects", response, this.session));
+                    AddLog(_faceProvider.Send($"{urlDevice}modify_objects", request, this.session));
                 }
             }
             catch (Exception ex)
@@ -369,15 +369,14 @@ namespace BRAVITRA.Views.Configuracao.IdFace
                 // Same request as btnListarTodos_Click, but the reply is deserialized into
                 // ResultList and printed one user per line as "id: name - registration".
                 string response = _faceProvider.Send($"{urlDevice}load_objects", "{\"object\":\"users\"}", this.session);
-                BRAVITRA.Entities.DTO.ResultList jsonString;
-                var serializer = new DataContractJsonSerializer(typeof(BRAVITRA.Entities.DTO.ResultList));
+                var serializer = new DataContractJsonSerializer(typeof(ResultList));
                 MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(response));
-                jsonString = serializer.ReadObject(ms) as BRAVITRA.Entities.DTO.ResultList;
+                ResultList resultado = serializer.ReadObject(ms) as ResultList;
 
                 StringBuilder builder = new StringBuilder();
-                for (int i = 0; i < jsonString.users.Length; i++)
+                for (int i = 0; i < resultado.users.Length; i++)
                 {
-                    builder.AppendFormat("{0}: {1} - {2}\r\n", jsonString.users[i].id, jsonString.users[i].name, jsonString.users[i].registration);
+                    builder.AppendFormat("{0}: {1} - {2}\r\n", resultado.users[i].id, resultado.users[i].name, resultado.users[i].registration);
                 }
                 AddLog(builder.ToString());
             }

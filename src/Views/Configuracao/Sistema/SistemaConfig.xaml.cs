@@ -80,9 +80,9 @@ namespace BRAVITRA.Views.Configuracao.Sistema
             {
                 try
                 {
-                    var equipamentos = new GestaoService<Equipamento>(session);
+                    var equipamentoService = new GestaoService<Equipamento>(session);
 
-                    Equipamentos = equipamentos.ObterTodos();
+                    Equipamentos = equipamentoService.ObterTodos();
                     // Setting ItemsSource to null first makes the grid rebind even when the same
                     // list reference comes back.
                     DataGridEquipamentos.ItemsSource = null;
@@ -167,7 +167,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                     }
                     #endregion
 
-                    var equipamentos = new GestaoService<Equipamento>(session);
+                    var equipamentoService = new GestaoService<Equipamento>(session);
                     var equipamento = new Equipamento()
                     {
                         Ativo = isActiveCheckBox.IsChecked.GetValueOrDefault(),
@@ -190,7 +190,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
 
                         }
                     }
-                    equipamentos.Salvar(equipamento);
+                    equipamentoService.Salvar(equipamento);
 
                     MessageBox.Show("Equipamento salvo com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -288,7 +288,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                     }
                     #endregion
 
-                    var equipamentos = new GestaoService<Equipamento>(session);
+                    var equipamentoService = new GestaoService<Equipamento>(session);
                     // The device test runs before the confirmation prompt, so a device that cannot
                     // be reached ends the edit before the user is asked.
                     if (MessageBox.Show("Alterar Equipamento?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -314,7 +314,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                             Ativo = isActiveCheckBox.IsChecked.GetValueOrDefault(),
                             Facial = cbMarca.SelectedItem.ToString()
                         };
-                        equipamentos.Editar(equipamento, item.Id);
+                        equipamentoService.Editar(equipamento, item.Id);
 
                         MessageBox.Show("Equipamento alterado com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -341,7 +341,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                 {
                     using (var session = Config.OpenSession())
                     {
-                        var equipamentos = new GestaoService<Equipamento>(session);
+                        var equipamentoService = new GestaoService<Equipamento>(session);
                         if (MessageBox.Show("Excluir Equipamento?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
                             // Deletion is blocked while a person or visitor is linked to this device.
@@ -350,7 +350,7 @@ namespace BRAVITRA.Views.Configuracao.Sistema
                                 MessageBox.Show("Equipamento não pode ser excluído porque existem informações de cadastros associados a ele.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
                             }
-                            equipamentos.Remover(item.Id);
+                            equipamentoService.Remover(item.Id);
 
                             MessageBox.Show("Equipamento excluido com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
 
