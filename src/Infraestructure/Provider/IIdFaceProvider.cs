@@ -42,12 +42,12 @@ namespace BRAVITRA.Infraestructure.Provider
         void AlterarTimeZone(string name, long id);
         void DeletarFotoPessoa(long pessoaId);
         void DeletarUserAccessRules(long accessRulesId);
-        void DeletarrPortalAccesRules(long accessRulesId);
+        void DeletarPortalAccesRules(long accessRulesId);
         /// <summary>
         /// Removes only the link for one rule and one time zone, unlike the overload taking just
         /// the rule.
         /// </summary>
-        void DeletarAccessRulesTimeZonesPorAcessRulesETimezone(long accessRuleId, long timeZoneIds);
+        void DeletarAccessRulesTimeZonesPorAcessRulesETimezone(long accessRuleId, long timeZoneId);
         void DeletarPessoa(long pessoaId);
         void DeletarFotoVisitante(long visitanteId);
         void DeletarAccessRuleTimeZonePorId(long accessRuleId, long timeZoneId, long pessoaId);
@@ -61,7 +61,7 @@ namespace BRAVITRA.Infraestructure.Provider
         void DeletarPins(long pessoaId);
         void DeletarTimeZone(long timeZoneId);        
         void DeletarUserGroup(long groupId, long userId);
-        void DeletarCustonEPins(long pessoaId);
+        void DeletarCustomEPins(long pessoaId);
         void DeletarCartao(long id);
         void EnviarImagem(byte[] imagemBytes);        
         void CadastrarNoUserGroup(long userId);
@@ -84,10 +84,7 @@ namespace BRAVITRA.Infraestructure.Provider
         List<CountResult> ContarUsuariosPorGrupo(long groupId);
         List<CountResult> ContarTimeZonesPorGrupo(long groupId);
         List<TimesZones> ObterTimeZonesPorGrupoVinculados(long groupId);
-        /// <summary>
-        /// Takes a list of ids despite the singular parameter name.
-        /// </summary>
-        List<TimesZones> ObterTimeZonesDisponiveisPorTimeZone(List<long> groupId);
+        List<TimesZones> ObterTimeZonesDisponiveisPorTimeZone(List<long> timeZoneIds);
         List<User> ObterUsers();
         List<User> ObterUsersVinculados(long groupId);
         List<User> ObterUsersDisponivel(List<long> usuarioId);

@@ -48,9 +48,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 throw new Exception("Uri da IdFace não configurado");
             }
 
-            string session = IdFaceSession(login, password);
-
-            _session = session;
+            _session = IdFaceSession(login, password);
         }
 
         public string Send(string uri, string data, string session = null)
@@ -115,7 +113,6 @@ namespace BRAVITRA.Infraestructure.Provider
                 var client = new RestClient(_uri);
                 var request = new RestRequest("create_objects.fcgi", Method.Post);
                 request.AddHeader("Content-Type", "application/json");
-                var tz = 0L;
                 // Criando o corpo da requisição
                 var body = new
                 {
@@ -141,9 +138,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 {
                     throw new Exception("API não retornou o ID");
                 }
-                tz = retorno.ids[0];
-
-                return tz;
+                return retorno.ids[0];
             }
             catch (HttpRequestException e)  // Captura erros de requisição específicos
             {
@@ -169,7 +164,6 @@ namespace BRAVITRA.Infraestructure.Provider
                 var client = new RestClient(_uri);
                 var request = new RestRequest("create_objects.fcgi", Method.Post);
                 request.AddHeader("Content-Type", "application/json");
-                var tz = 0L;
                 // Criando o corpo da requisição
                 var body = new
                 {
@@ -198,8 +192,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 {
                     throw new Exception("API não retornou o ID");
                 }
-                tz = retorno.ids[0];
-                return tz;
+                return retorno.ids[0];
             }
             catch (HttpRequestException e)  // Captura erros de requisição específicos
             {
@@ -1193,7 +1186,7 @@ namespace BRAVITRA.Infraestructure.Provider
             }
 
         }
-        public List<TimesZones> ObterTimeZonesDisponiveisPorTimeZone(List<long> timeZoneId)
+        public List<TimesZones> ObterTimeZonesDisponiveisPorTimeZone(List<long> timeZoneIds)
         {
             try
             {
@@ -1218,7 +1211,7 @@ namespace BRAVITRA.Infraestructure.Provider
                         {
                             table = "time_zones",
                             column = "id",
-                            values = timeZoneId.ToArray(),
+                            values = timeZoneIds.ToArray(),
                             modifier ="NOT IN",
                             extra = ") AND ("
                         }
@@ -2925,8 +2918,6 @@ namespace BRAVITRA.Infraestructure.Provider
             var client = new RestClient(_uri);
             var request = new RestRequest("destroy_objects.fcgi", Method.Post);
 
-            request = new RestRequest("destroy_objects.fcgi", Method.Post);
-
             // Construindo e adicionando a URL com a sessão
             request.Resource = "destroy_objects.fcgi?session=" + _session;
 
@@ -2946,7 +2937,7 @@ namespace BRAVITRA.Infraestructure.Provider
             // Executando a solicitação e obtendo a resposta
             var response = client.Execute(request);
         }
-        public void DeletarCustonEPins(long pessoaId)
+        public void DeletarCustomEPins(long pessoaId)
         {
             var client = new RestClient(_uri);
             var request = new RestRequest("destroy_objects.fcgi", Method.Post);
@@ -3309,7 +3300,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 throw new Exception("Ocorreu um erro inesperado durante a requisição.", e);
             }
         }
-        public void DeletarAccessRulesTimeZonesPorAcessRulesETimezone(long accessRuleId, long timeZoneIds)
+        public void DeletarAccessRulesTimeZonesPorAcessRulesETimezone(long accessRuleId, long timeZoneId)
         {
             try
             {
@@ -3333,7 +3324,7 @@ namespace BRAVITRA.Infraestructure.Provider
                         {
                             table = "access_rule_time_zones",
                             column = "time_zone_id",
-                            values = timeZoneIds
+                            values = timeZoneId
                         }
                     }
 
@@ -3369,7 +3360,7 @@ namespace BRAVITRA.Infraestructure.Provider
                 throw new Exception("Ocorreu um erro inesperado durante a requisição.", e);
             }
         }
-        public void DeletarrPortalAccesRules(long accessRulesId)
+        public void DeletarPortalAccesRules(long accessRulesId)
         {
             try
             {

@@ -1312,7 +1312,7 @@ public partial class CriarPessoa : MetroWindow
 
             // Custom e-PINs for this user are deleted on the device before the rules are checked
             // or created.
-            idFace.DeletarCustonEPins(_pessoa.Id);
+            idFace.DeletarCustomEPins(_pessoa.Id);
             var teste2 = idFace.ObterAccesRulesPessoa(_pessoa.Id);
             // With no existing access rule for the user, the full chain is created in order,
             // because each step needs the id returned by the step before it. With an existing
@@ -1351,12 +1351,12 @@ public partial class CriarPessoa : MetroWindow
             {
                 if (accessRule > 0)
                 {
-                    idFace.DeletarCustonEPins(_pessoa.Id);
+                    idFace.DeletarCustomEPins(_pessoa.Id);
                     idFace.DeletarAccessRules(accessRule);
 
                     if (portalAccessRule > 0)
                     {
-                        idFace.DeletarrPortalAccesRules(accessRule);
+                        idFace.DeletarPortalAccesRules(accessRule);
                     }
 
                     if (userAccessRule > 0)

@@ -856,11 +856,11 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             {
                 if (novoAccesRuleId > 0)
                 {
-                    provider.DeletarCustonEPins(_veiculo.Id);
+                    provider.DeletarCustomEPins(_veiculo.Id);
                     provider.DeletarAccessRules(novoAccesRuleId);
                     if (novoPortalAccessRules > 0)
                     {
-                        provider.DeletarrPortalAccesRules(novoAccesRuleId); 
+                        provider.DeletarPortalAccesRules(novoAccesRuleId); 
                     }
                     if(novoUserAccesRules > 0)
                     {

@@ -1167,7 +1167,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 var timeZoneHorarioId = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nomeHorario).id;
                 // Custom pins for the visitor are always deleted before the rule is created or
                 // extended.
-                provider.DeletarCustonEPins(_visitante.Id);
+                provider.DeletarCustomEPins(_visitante.Id);
                 AccessRules accessRule = provider.ObterAccesRulesPessoa(_visitante.Id);
                 if (accessRule == null)
                 {
@@ -1202,11 +1202,11 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 {
                     if (criarAcessRules > 0)
                     {
-                        provider.DeletarCustonEPins(_visitante.Id);
+                        provider.DeletarCustomEPins(_visitante.Id);
                         provider.DeletarAccessRules(criarAcessRules);
                         if (criarPortalAccesRules > 0)
                         {
-                            provider.DeletarrPortalAccesRules(criarAcessRules);
+                            provider.DeletarPortalAccesRules(criarAcessRules);
                         }
                         if (criarUserAccessRules > 0)
                         {
