@@ -138,8 +138,8 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                         {
                             // Duplicate-tag check runs only when the person has devices; a person
                             // saved without devices is not checked against existing tags.
-                            var existenCartao = _session.Query<Entities.Pessoa>().Where(x => x.NumeroTag == pessoa.NumeroTag).FirstOrDefault();
-                            if (existenCartao != null)
+                            var existeCartao = _session.Query<Entities.Pessoa>().Where(x => x.NumeroTag == pessoa.NumeroTag).FirstOrDefault();
+                            if (existeCartao != null)
                                 throw new Exception("Esse número de tag já está cadastrada no banco de dados!");
                         }
                         // The person is saved before the device calls because the device user is
@@ -255,8 +255,8 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
 
                     if (!string.IsNullOrEmpty(pessoa.NumeroTag) && pessoa.NumeroTag != pessoaObj.NumeroTag)
                     {
-                        var existenCartao = _session.Query<Entities.Pessoa>().Where(x => x.NumeroTag == pessoa.NumeroTag).FirstOrDefault();
-                        if (existenCartao != null)
+                        var existeCartao = _session.Query<Entities.Pessoa>().Where(x => x.NumeroTag == pessoa.NumeroTag).FirstOrDefault();
+                        if (existeCartao != null)
                             throw new System.Exception("Esse número de tag já está cadastrada no banco de dados!");
                     }
 
@@ -530,11 +530,11 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
 
                                 // The document compared is RG when filled, else CPF, matching what
                                 // CriarPessoa sends as the identity card.
-                                var n1 = !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF;
-                                var n2 = !string.IsNullOrEmpty(pessoaObj.RG) ? pessoaObj.RG : pessoaObj.CPF;
-                                if (n1 != n2)
+                                var documentoNovo = !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF;
+                                var documentoAntigo = !string.IsNullOrEmpty(pessoaObj.RG) ? pessoaObj.RG : pessoaObj.CPF;
+                                if (documentoNovo != documentoAntigo)
                                 {
-                                    idfaceProvider.AlterarPessoa("", id, n1);
+                                    idfaceProvider.AlterarPessoa("", id, documentoNovo);
                                 }
 
                                 if (pessoaObj.Foto == null && pessoa.Foto != null)
@@ -947,8 +947,8 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                 if (veiculo?.Cartao != null)
                                 {
                                     // pegando os equipamentos vinculados ao veiculo
-                                    var equipamentos1 = _session.Query<CartaoPessoaVisitanteEquipamento>().Where(x => x.Cartao == veiculo.Cartao).Select(x => x.Equipamento).Distinct().ToList();
-                                    if (equipamentos1.Any())
+                                    var equipamentosCartao = _session.Query<CartaoPessoaVisitanteEquipamento>().Where(x => x.Cartao == veiculo.Cartao).Select(x => x.Equipamento).Distinct().ToList();
+                                    if (equipamentosCartao.Any())
                                     {
                                         if (visitanteDb.Veiculos.Contains(veiculo))
                                         {
@@ -958,7 +958,7 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
                                             _session.Delete(veiculo);
                                         }
 
-                                        foreach (var item in equipamentos1)
+                                        foreach (var item in equipamentosCartao)
                                         {
                                             RemoverTag(_session, veiculo.Cartao.Id, veiculo, item);
                                         }

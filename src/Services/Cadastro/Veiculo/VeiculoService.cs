@@ -198,17 +198,17 @@ namespace BRAVITRA.Services.Cadastro.Veiculo
                         // non-numeric part makes int.Parse throw, and the transaction is rolled
                         // back.
                         var values = cartao.NumeroCartao.Split(',');
-                        int valor1 = int.Parse(values[0]);
-                        int valor2 = values.Length > 1 ? int.Parse(values[1]) : 0;
-                        ulong apiValue = CartaoConverter.ConvertToApiValue(valor1, valor2);
+                        int codFacilidade = int.Parse(values[0]);
+                        int numeroCartao = values.Length > 1 ? int.Parse(values[1]) : 0;
+                        ulong apiValue = CartaoConverter.ConvertToApiValue(codFacilidade, numeroCartao);
                         cartao.Codigo = apiValue.ToString();
 
                         var cartaoPessoaVisitanteEquipamento = new CartaoPessoaVisitanteEquipamento
                         {
-                            Visitante = veiculo.Visitante ?? null,
+                            Visitante = veiculo.Visitante,
                             Cartao = cartao,
                             Equipamento = equipamento,
-                            Pessoa = veiculo.Pessoa ?? null,
+                            Pessoa = veiculo.Pessoa,
                         };
 
                         // A card already stored (the vehicle's own, on an edit) keeps its row

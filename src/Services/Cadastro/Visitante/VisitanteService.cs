@@ -237,13 +237,13 @@ namespace BRAVITRA.Services.Cadastro.Visitante
             var foto = _visitante.Foto;
             long id = _visitante.Id;
             long epoch = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            int timeout = 0;
+            int match = 0;
 
             idfaceProvider.EnviarImagem(_visitante.Foto);
 
             idfaceProvider.CriarVisitante(id, _visitante.Nome, !string.IsNullOrEmpty(_visitante.RG) ? _visitante.RG : _visitante.CPF, 1);
             idfaceProvider.CadastrarNoUserGroup(id);
-            var retorno = idfaceProvider.CriarImagemUsuario(id, epoch, timeout, foto);
+            var retorno = idfaceProvider.CriarImagemUsuario(id, epoch, match, foto);
             if (!retorno)
                 throw new Exception("Problema ao inserir imagem!");
 
@@ -834,8 +834,8 @@ namespace BRAVITRA.Services.Cadastro.Visitante
                 var visitante = api.ObterUsuario(veiculo.Id);
                 if (visitante.users.Count() > 0)
                 {
-                    var teste = visitante.users.First().id;
-                    api.DeletarVisitante(teste);
+                    var id = visitante.users.First().id;
+                    api.DeletarVisitante(id);
                 }
             }
 
