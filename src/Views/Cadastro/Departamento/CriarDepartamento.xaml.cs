@@ -309,13 +309,13 @@ namespace BRAVITRA.Views.Cadastro.Departamento
 
                         // New groups are stored with an upper-cased name, while renames on edit
                         // keep the text exactly as typed.
-                        long groudeId = facebox.CriarGroups(txtNome.Text.ToUpper());
+                        long groupId = facebox.CriarGroups(txtNome.Text.ToUpper());
 
                         if (listDeUsuarios.Count > 0)
                         {
                             foreach (var id in listDeUsuarios)
                             {
-                                facebox.CadastrarNoUserGroupComUserEGroupId(groudeId, id);
+                                facebox.CadastrarNoUserGroupComUserEGroupId(groupId, id);
 
                             }
                         }
@@ -323,18 +323,18 @@ namespace BRAVITRA.Views.Cadastro.Departamento
                         // The access rule, its portal link, its group link and its time zones are
                         // only created when the new group has no rule yet; if one already exists,
                         // the linked schedules are not written at all.
-                        if (facebox.ObterAccessRulesPorGroupId(groudeId) == null)
+                        if (facebox.ObterAccessRulesPorGroupId(groupId) == null)
                         {
-                            accessId = facebox.CriarAccesRulesPorGroup(groudeId);
+                            accessId = facebox.CriarAccesRulesPorGroup(groupId);
                             // Chain of lookups: the system info gives the device id, the device
                             // gives its record, and that record's id gives the portal the new rule
                             // is attached to. A null Value or null result here throws and is
                             // reported by the catch.
                             var deviceId = facebox.InformacaoDoSistema();
-                            var getDeviceId = facebox.ObterDevices(deviceId.Value);
-                            var getPortalsByDeviceId = facebox.ObterPortalsPorDeviceId(getDeviceId.id);
-                            facebox.CriarPortalAccesRules(getPortalsByDeviceId.id, accessId);
-                            facebox.CriarGroupAccesRules(groudeId, accessId);
+                            var device = facebox.ObterDevices(deviceId.Value);
+                            var portal = facebox.ObterPortalsPorDeviceId(device.id);
+                            facebox.CriarPortalAccesRules(portal.id, accessId);
+                            facebox.CriarGroupAccesRules(groupId, accessId);
 
                             foreach (var id in listHorarioOriginal)
                             {

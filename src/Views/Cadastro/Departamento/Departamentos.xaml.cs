@@ -262,11 +262,11 @@ namespace BRAVITRA.Views.Cadastro.Departamento
             {
                 try
                 {
-                    var _equipamentoService = new GestaoService<Equipamento>(session);
+                    var equipamentoService = new GestaoService<Equipamento>(session);
 
                     // Only active devices are offered; the query stays deferred until the combo
                     // enumerates it, which happens inside this using block.
-                    var lstEquipamentos = _equipamentoService.ObterTodos().Where(x => x.Ativo == true);
+                    var lstEquipamentos = equipamentoService.ObterTodos().Where(x => x.Ativo == true);
 
                     cbEquipamento.ItemsSource = lstEquipamentos;
                     cbEquipamento.DisplayMemberPath = "Descricao";

@@ -49,11 +49,11 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                 {
                     var service = new EntregaService(session);
 
-                    var getEntrega = service.GetById(entrega.Id);
+                    var entregaExistente = service.GetById(entrega.Id);
 
                     // A stale or deleted Id aborts construction with an exception instead of
                     // opening an empty form.
-                    _entrega = getEntrega ?? throw new Exception("Entrega não encontrada na base de dados."); ;
+                    _entrega = entregaExistente ?? throw new Exception("Entrega não encontrada na base de dados.");
 
                     _isUpdate = true;
                     // In edit mode the code cannot be regenerated, since the duplicate-code check
@@ -258,7 +258,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     var service = new EntregaService(session);
                     // Looked up on both paths but used only for inserts; edits do not check
                     // whether the code collides with another delivery.
-                    var getCodigo = service.ObterPorCodigoEntrega(txtCodigo.Text);
+                    var entregaComCodigo = service.ObterPorCodigoEntrega(txtCodigo.Text);
 
                     if (_isUpdate)
                     {
@@ -295,7 +295,7 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     }
                     else
                     {
-                        if (getCodigo != null)
+                        if (entregaComCodigo != null)
                         {
                             MessageBox.Show("Código de entrega já existe na base de dados.", "Duplicado", MessageBoxButton.OK, MessageBoxImage.Warning);
                             return;

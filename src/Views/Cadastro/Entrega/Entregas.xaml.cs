@@ -47,9 +47,9 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                     // Rows are sorted newest first by registration date, and ties are ordered by
                     // the person's name. A row whose Pessoa is null would throw here and land in
                     // the catch block.
-                    var listArmas = entregaService.ObterEntregas(null, null, null, null, null, quantidadeRegistro, true).OrderByDescending(x => x.DataCadastro).ThenBy(x => x.Pessoa.Nome).ToList();
+                    var entregas = entregaService.ObterEntregas(null, null, null, null, null, quantidadeRegistro, true).OrderByDescending(x => x.DataCadastro).ThenBy(x => x.Pessoa.Nome).ToList();
 
-                    if (listArmas == null || listArmas.Count == 0)
+                    if (entregas == null || entregas.Count == 0)
                     {
                         this.DataGridEntregas.ItemsSource = null;
                         this.txtTotalRegistros.Text = "Total: 0 registros";
@@ -57,8 +57,8 @@ namespace BRAVITRA.Views.Cadastro.Entrega
                         return false;
                     }
 
-                    this.DataGridEntregas.ItemsSource = listArmas;
-                    this.txtTotalRegistros.Text = $"Total: {listArmas.Count} registro(s)";
+                    this.DataGridEntregas.ItemsSource = entregas;
+                    this.txtTotalRegistros.Text = $"Total: {entregas.Count} registro(s)";
                 }
                 return true;
 
