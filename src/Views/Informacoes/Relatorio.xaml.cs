@@ -109,10 +109,10 @@ namespace BRAVITRA.Views.Informacoes
         {
             try
             {
-                using (var sessionNH = Config.OpenSession())
+                using (var session = Config.OpenSession())
                 {
-                    var _operadorService = new OperadorService(sessionNH);
-                    var listaOperadores = _operadorService.ObterTodos().OrderBy(x => x.Nome).ToList();
+                    var operadorService = new OperadorService(session);
+                    var listaOperadores = operadorService.ObterTodos().OrderBy(x => x.Nome).ToList();
 
                     // Remove operadores específicos do sistema
                     var admin = listaOperadores.Find(user => user.Nome == "ADMINISTRADOR");
@@ -1809,17 +1809,17 @@ namespace BRAVITRA.Views.Informacoes
             {
                 try
                 {
-                    var _service = new GestaoService<Equipamento>(session);
+                    var equipamentoService = new GestaoService<Equipamento>(session);
                     if (tag)
                     {
-                        _equipamentos = _service.ObterTodos()
+                        _equipamentos = equipamentoService.ObterTodos()
                             .Where(x => x.Ativo && x.Descricao.StartsWith("ANTENA", StringComparison.OrdinalIgnoreCase))
                             .ToList();
                         cbEquipamento.ItemsSource = _equipamentos.Select(x => x.Descricao);
                     }
                     else
                     {
-                        _equipamentos = _service.ObterTodos()
+                        _equipamentos = equipamentoService.ObterTodos()
                             .Where(x => x.Ativo && x.Descricao.StartsWith("PORTARIA", StringComparison.OrdinalIgnoreCase))
                             .ToList();
                         cbEquipamento.ItemsSource = _equipamentos.Select(x => x.Descricao);

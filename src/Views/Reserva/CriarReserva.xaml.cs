@@ -53,11 +53,11 @@ namespace BRAVITRA.Views.Reserva
             {
                 using (ISession session = Config.OpenSession())
                 {
-                    var _service = new ReservaService(session);
+                    var reservaService = new ReservaService(session);
                     // Reload the booking through a fresh session so the window edits the stored
                     // state rather than the caller's copy. If the row no longer exists, the
                     // constructor throws and the window is never shown.
-                    _reserva = _service.GetById(reserva.Id) ?? throw new Exception("Reserva não encontrada na base de dados.");
+                    _reserva = reservaService.GetById(reserva.Id) ?? throw new Exception("Reserva não encontrada na base de dados.");
                     _isUpdate = true;
                     PreencherCampos();
                 }
@@ -167,7 +167,7 @@ namespace BRAVITRA.Views.Reserva
 
                 using (ISession session = Config.OpenSession())
                 {
-                    var _service = new ReservaService(session);
+                    var reservaService = new ReservaService(session);
                     string obs = txtObservacao.Text;
                     // Parse uses the current culture. Text the DatePicker cannot turn into a date
                     // ends in the generic error message.
@@ -199,7 +199,7 @@ namespace BRAVITRA.Views.Reserva
                         // with the new ones. Only Area, Observacao and DataReserva are compared.
                         // Changing Quantidade, Ativo, Pago or the person saves without any notice
                         // being sent.
-                        _reservaAnterior = _service.GetById(_reserva.Id);
+                        _reservaAnterior = reservaService.GetById(_reserva.Id);
 
                         if (_reservaAnterior.Area != _reserva.Area ||
                             _reservaAnterior.Observacao != _reserva.Observacao ||
@@ -230,12 +230,12 @@ namespace BRAVITRA.Views.Reserva
                                                     SessionContext.TelefoneCliente,
                                                     SessionContext.Smtp);
 
-                                _service.Editar(_reserva, _reserva.Id);
+                                reservaService.Editar(_reserva, _reserva.Id);
                             }
                             else if (MessageBox.Show("Não há conexão com a internet para informar a pessoa que ela tem uma reserva alterada. Deseja continuar?",
                                                      "Sem Conexão", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                             {
-                                _service.Editar(_reserva, _reserva.Id);
+                                reservaService.Editar(_reserva, _reserva.Id);
                             }
                             else
                             {
@@ -244,14 +244,14 @@ namespace BRAVITRA.Views.Reserva
                         }
                         else
                         {
-                            _service.Editar(_reserva, _reserva.Id);
+                            reservaService.Editar(_reserva, _reserva.Id);
                         }
                     }
                     else
                     {
                         // The duplicate check runs only when creating a booking. It matches area,
                         // observation and date, so an edit can still move onto an occupied date.
-                        if (_service.VerificarReservaExistente(area, obs, dataReserva))
+                        if (reservaService.VerificarReservaExistente(area, obs, dataReserva))
                         {
                             MessageBox.Show("Já existe uma reserva cadastrada para esta data e área.", "Duplicado", MessageBoxButton.OK, MessageBoxImage.Warning);
                             return;
@@ -280,13 +280,13 @@ namespace BRAVITRA.Views.Reserva
                                                    SessionContext.EmailCliente,
                                                    SessionContext.TelefoneCliente,
                                                    SessionContext.Smtp);
-                            _service.Salvar(_reserva);
+                            reservaService.Salvar(_reserva);
                         }
                         else if (MessageBox.Show("Não há conexão com a internet para informar a pessoa que ela tem uma reserva cadastrada. Deseja continuar?",
                                                  "Sem Conexão", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                         {
                             _reserva.DataCriacao = DateTime.Now;
-                            _service.Salvar(_reserva);
+                            reservaService.Salvar(_reserva);
                         }
                         else
                         {

@@ -38,8 +38,8 @@ namespace BRAVITRA.Views.Reserva
             {
                 using (var session = Config.OpenSession())
                 {
-                    var ReservaService = new ReservaService(session);
-                    ReservaService.VerificarEAtualizarReservas();
+                    var reservaService = new ReservaService(session);
+                    reservaService.VerificarEAtualizarReservas();
                 }
             }
             catch (Exception ex)
@@ -111,11 +111,11 @@ namespace BRAVITRA.Views.Reserva
                 this.ChangeIsEnabled(true);
 
                 // Abrir sessão com o NHibernate
-                using (var session1 = Config.OpenSession())
+                using (var session = Config.OpenSession())
                 {
-                    var ReservaService = new ReservaService(session1);
+                    var reservaService = new ReservaService(session);
 
-                    var reservas = ReservaService.ObterReservas()
+                    var reservas = reservaService.ObterReservas()
                                                           .OrderBy(x => x.DataReserva)
                                                           .ToList();
 
@@ -163,13 +163,13 @@ namespace BRAVITRA.Views.Reserva
                     {
                         if (ValidarRemoverReserva(item) == MessageBoxResult.Yes)
                         {
-                            var ReservaService = new ReservaService(session);
+                            var reservaService = new ReservaService(session);
                             if (item != null)
                             {
-                                var produto = ReservaService.GetById(item.Id);
-                                if (produto != null)
+                                var reserva = reservaService.GetById(item.Id);
+                                if (reserva != null)
                                 {
-                                    ReservaService.Remover(produto.Id);
+                                    reservaService.Remover(reserva.Id);
                                     MessageBox.Show("Reserva deletada da base de dados.",
                                                     "Atenção",
                                                     MessageBoxButton.OK,
@@ -277,8 +277,8 @@ namespace BRAVITRA.Views.Reserva
 
                 using (var session = Config.OpenSession())
                 {
-                    var ReservaService = new ReservaService(session);
-                    var reservas = ReservaService.ObterReservas().OrderBy(x => x.DataReserva).ToList();
+                    var reservaService = new ReservaService(session);
+                    var reservas = reservaService.ObterReservas().OrderBy(x => x.DataReserva).ToList();
 
                     // Aplica os filtros se houver valores informados
                     if (!string.IsNullOrEmpty(area))
