@@ -823,10 +823,10 @@ public partial class CriarPessoa : MetroWindow
                 }
                 else
                 { // Pessoa ativada SIM tem equipamento associado
-                    var ExisteEquipamento = veiculosExistentes.FirstOrDefault(v => v.Id == veiculo.Id);
-                    if (ExisteEquipamento != null)
+                    var veiculoExistente = veiculosExistentes.FirstOrDefault(v => v.Id == veiculo.Id);
+                    if (veiculoExistente != null)
                     {
-                        if (!VeiculoIgual(ExisteEquipamento, veiculo))
+                        if (!VeiculoIgual(veiculoExistente, veiculo))
                         {
                             veiculo.DataAtualizacao = DateTime.Now;
                             pessoaService.EditarVeiculo(_pessoa.Id, veiculo);
@@ -1115,7 +1115,7 @@ public partial class CriarPessoa : MetroWindow
             var horarios = idFace.ObterTimeSpans();
             _horariosViewModel = new();
 
-            var timeListZone = idFace.ObterTodosOsTimeZones();
+            var timeZones = idFace.ObterTodosOsTimeZones();
 
             foreach (var horario in horarios)
             {
@@ -1136,7 +1136,7 @@ public partial class CriarPessoa : MetroWindow
 
                 // FirstOrDefault() is dereferenced directly. A time span whose time_zone_id has no
                 // matching time zone on the device throws a NullReferenceException here.
-                novoHorario.Nome = timeListZone.Where(x => x.id == horario.time_zone_id).FirstOrDefault().name.ToUpper();
+                novoHorario.Nome = timeZones.Where(x => x.id == horario.time_zone_id).FirstOrDefault().name.ToUpper();
                 novoHorario.Inicio = inicioFormatado;
                 novoHorario.Fim = fimFormatado;
 
@@ -1212,10 +1212,10 @@ public partial class CriarPessoa : MetroWindow
                     return;
 
                 // The equipment is resolved from the saved _pessoa.Equipamentos. A row whose
-                // equipment is not in that list leaves vE null, and the catch block below reports
-                // the error.
-                var vE = _pessoa.Equipamentos.Where(x => x.Id == acesso.EquipamentoId).FirstOrDefault();
-                var idface = LogarIdFace(vE.IP, vE.Usuario, vE.Senha);
+                // equipment is not in that list leaves equipamento null, and the catch block below
+                // reports the error.
+                var equipamento = _pessoa.Equipamentos.Where(x => x.Id == acesso.EquipamentoId).FirstOrDefault();
+                var idface = LogarIdFace(equipamento.IP, equipamento.Usuario, equipamento.Senha);
                 //pega accees rules
                 var acessRules = idface.ObterAccesRulesPessoa(_pessoa.Id);
                 //deletar accessRuleTimeZone
@@ -1256,7 +1256,7 @@ public partial class CriarPessoa : MetroWindow
         long accessRule = 0;
         long userAccessRule = 0;
         long portalAccessRule = 0;
-        long accessTmeZone = 0;
+        long accessTimeZone = 0;
 
         try
         {
@@ -1313,11 +1313,11 @@ public partial class CriarPessoa : MetroWindow
             // Custom e-PINs for this user are deleted on the device before the rules are checked
             // or created.
             idFace.DeletarCustomEPins(_pessoa.Id);
-            var teste2 = idFace.ObterAccesRulesPessoa(_pessoa.Id);
+            var regraExistente = idFace.ObterAccesRulesPessoa(_pessoa.Id);
             // With no existing access rule for the user, the full chain is created in order,
             // because each step needs the id returned by the step before it. With an existing
             // rule, only the time zone link is added to it.
-            if (teste2 == null)
+            if (regraExistente == null)
             {
                 accessRule = idFace.CriarAccesRules(_pessoa.Id);
                 // infos.Value throws if InformacaoDoSistema returned null, and the rollback below
@@ -1326,16 +1326,16 @@ public partial class CriarPessoa : MetroWindow
                 var portais = idFace.ObterPortalsPorDeviceId(devices.id);
                 portalAccessRule = idFace.CriarPortalAccesRules(portais.id, accessRule);
                 userAccessRule = idFace.CriarUserAccessRules(_pessoa.Id, accessRule);
-                accessTmeZone = idFace.CriarAccessRulesTimeZones(accessRule, timeZone);
+                accessTimeZone = idFace.CriarAccessRulesTimeZones(accessRule, timeZone);
             }
             else
             {
-                accessTmeZone = idFace.CriarAccessRulesTimeZones(teste2.id, timeZone);
+                accessTimeZone = idFace.CriarAccessRulesTimeZones(regraExistente.id, timeZone);
             }
 
             // The row keeps the rule and time zone just linked, so it can be removed before
             // reopening.
-            novoHorarioEquipamento.AcessRules = teste2 != null ? teste2.id : accessRule;
+            novoHorarioEquipamento.AcessRules = regraExistente != null ? regraExistente.id : accessRule;
             novoHorarioEquipamento.TimeZones = timeZone;
             _horariosEquipamentos.Add(novoHorarioEquipamento);
             DataGridHorario.ItemsSource = _horariosEquipamentos;
@@ -1364,7 +1364,7 @@ public partial class CriarPessoa : MetroWindow
                         idFace.DeletarUserAccessRules(accessRule);
                     }
 
-                    if (accessTmeZone > 0)
+                    if (accessTimeZone > 0)
                     {
                         idFace.DeletarAccessRulesTimeZones(accessRule);
                     }

@@ -579,19 +579,19 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
                 // Unix time in whole seconds, passed with the image upload.
                 var timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-                // The single photo is always sent as picture index 0.
-                var numberPicture = 0;
+                // The single photo is always sent with match 0.
+                var match = 0;
 
                 // RG is sent when present. CPF is used when RG is null or empty.
-                var crypto = !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF;
+                var documento = !string.IsNullOrEmpty(pessoa.RG) ? pessoa.RG : pessoa.CPF;
 
                 // The person record is created before the image. If the image upload then fails,
                 // the person is deleted from the terminal again, so enrolment can be retried.
-                idfaceProvider.CriarPessoa(id, pessoa.Nome, crypto);
+                idfaceProvider.CriarPessoa(id, pessoa.Nome, documento);
 
                 // A false return is turned into an exception so the caller's catch shows it and
                 // skips the success message.
-                if (!idfaceProvider.CriarImagemUsuario(id, timestamp, numberPicture, images))
+                if (!idfaceProvider.CriarImagemUsuario(id, timestamp, match, images))
                 {
                     idfaceProvider.DeletarPessoa(id);
                     throw new Exception("Problema ao inserir imagem!");
@@ -606,13 +606,13 @@ namespace BRAVITRA.Views.Cadastro.Pessoa
 
                 var timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-                var numberPicture = 0;
+                var match = 0;
 
-                var crypto = !string.IsNullOrEmpty(visitante.RG) ? visitante.RG : visitante.CPF;
+                var documento = !string.IsNullOrEmpty(visitante.RG) ? visitante.RG : visitante.CPF;
 
-                idfaceProvider.CriarVisitante(id, visitante.Nome, crypto, 1);
+                idfaceProvider.CriarVisitante(id, visitante.Nome, documento, 1);
 
-                if (!idfaceProvider.CriarImagemUsuario(id, timestamp, numberPicture, images))
+                if (!idfaceProvider.CriarImagemUsuario(id, timestamp, match, images))
                 {
                     idfaceProvider.DeletarVisitante(id);
                     throw new Exception("Problema ao inserir imagem!");
