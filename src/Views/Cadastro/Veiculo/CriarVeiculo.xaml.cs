@@ -595,13 +595,13 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                 var gestaoEquipamento = new GestaoService<Equipamento>(session);
                 var todosEquipamentos = gestaoEquipamento.ObterTodos();
                 var equipamento = todosEquipamentos.FirstOrDefault(x => x.Descricao == txtEquipamento.Text);
-                // The tag text is "facility,card", for example "12,345", which gives fc = 12 and
-                // cn = 345. Text without a comma gives cn = 0. Non-numeric parts make int.Parse
-                // throw, and the catch below shows that error.
+                // The tag text is "facility,card", for example "12,345", which gives codFacilidade =
+                // 12 and numeroCartao = 345. Text without a comma gives numeroCartao = 0.
+                // Non-numeric parts make int.Parse throw, and the catch below shows that error.
                 var numerosApi = this.txtCartao.Text.Split(',');
-                int fc = int.Parse(numerosApi[0]);
-                int cn = numerosApi.Length > 1 ? int.Parse(numerosApi[1]) : 0;
-                ulong numeroProtheus = CartaoConverter.ConvertToApiValue(fc, cn);
+                int codFacilidade = int.Parse(numerosApi[0]);
+                int numeroCartao = numerosApi.Length > 1 ? int.Parse(numerosApi[1]) : 0;
+                ulong numeroProtheus = CartaoConverter.ConvertToApiValue(codFacilidade, numeroCartao);
                 string code = $"{numeroProtheus}";
 
                 // The duplicate check compares the converted numeric code, not the typed text. So
@@ -658,9 +658,9 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
                 if (DataGridTag.SelectedItem is EquipamentoCartaoAggregateDTO selectedItem)
                 {
                     var numerosApi = selectedItem.Numero.Split(',');
-                    int fc = int.Parse(numerosApi[0]);
-                    int cn = numerosApi.Length > 1 ? int.Parse(numerosApi[1]) : 0;
-                    ulong numeroProtheus = CartaoConverter.ConvertToApiValue(fc, cn);
+                    int codFacilidade = int.Parse(numerosApi[0]);
+                    int numeroCartao = numerosApi.Length > 1 ? int.Parse(numerosApi[1]) : 0;
+                    ulong numeroProtheus = CartaoConverter.ConvertToApiValue(codFacilidade, numeroCartao);
                     string code = $"{numeroProtheus}";
 
                     var cartaoExistente = _veiculo.Cartao != null ? session.Get<Cartao>(_veiculo.Cartao.Id) : null;
@@ -768,19 +768,19 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             object selectedItemH = this.cbHorario.SelectedItem;
             object selectedItemE = this.cbEquipamentoHorario.SelectedItem;
             // Verifica se é ExpandoObject ou objeto tipado
-            var nometimezonesHorario = GetPropertyValue(selectedItemH, "Nome")?.ToString();
+            var nomeHorario = GetPropertyValue(selectedItemH, "Nome")?.ToString();
             var nomeEquipamento = GetPropertyValue(selectedItemE, "Descricao")?.ToString();
             // Ids are read by property name so that both typed items and ExpandoObject items work.
             var horarioId = Convert.ToInt32(GetPropertyValue(selectedItemH, "Id"));
             var equipamentoId = Convert.ToInt32(GetPropertyValue(selectedItemE, "Id"));
 
             // A schedule-reader pair can be added only once in this window's list.
-            var hojaExiste = _horariosEquipamentos.Any(item =>
+            var horarioExiste = _horariosEquipamentos.Any(item =>
                                                         item.HorarioId == horarioId &&
                                                         item.EquipamentoId == equipamentoId);
 
 
-            if (hojaExiste)
+            if (horarioExiste)
             {
                 System.Windows.MessageBox.Show("Esta combinação de horário e equipamento já foi adicionada!");
                 return;
@@ -789,21 +789,21 @@ public partial class CriarVeiculo : MahApps.Metro.Controls.MetroWindow
             item = new HorarioEquipamentoItem
             {
                 HorarioId = horarioId,
-                HorarioNome = nometimezonesHorario,
+                HorarioNome = nomeHorario,
                 EquipamentoId = equipamentoId,
                 EquipamentoNome = nomeEquipamento
             };
 
             using (var session = Config.OpenSession())
             {
-                var equipamentoPoPId = session.Query<Equipamento>().FirstOrDefault(x => x.Id == equipamentoId);
+                var equipamentoPorId = session.Query<Equipamento>().FirstOrDefault(x => x.Id == equipamentoId);
 
-                provider = this.LogarIdFace(equipamentoPoPId.IP, equipamentoPoPId.Usuario, equipamentoPoPId.Senha);
+                provider = this.LogarIdFace(equipamentoPorId.IP, equipamentoPorId.Usuario, equipamentoPorId.Senha);
 
                 var infoDeviceId = provider.InformacaoDoSistema();
                 // cbHorario holds the last reader's schedules, so the time zone of that name is
                 // taken from the chosen reader.
-                var timezonesID = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nometimezonesHorario).id;
+                var timezonesID = provider.ObterTodosOsTimeZones().First(x => x.name?.ToUpper() == nomeHorario).id;
 
                 // Pins for this vehicle id are cleared on the reader before its access rules are
                 // read or created. The vehicle id is used as the user id on the device.

@@ -979,8 +979,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
         }
         IdFaceProvider? LogarIdFace(string url, string login, string password)
         {
-            var IdFaceProvider = new IdFaceProvider(url, login, password);
-            return IdFaceProvider;
+            return new IdFaceProvider(url, login, password);
         }
         // Métodos para remover acesso e atualizar o grid
         private void RemoverAcesso_Click(object sender, RoutedEventArgs e)

@@ -29,7 +29,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo.Motorista
 
                 using (var session = Config.OpenSession())
                 {
-                    var empresaService = new PessoaService(session);
+                    var pessoaService = new PessoaService(session);
 
                     // Either the document or the name is enough, and both are passed to the
                     // service even when one is empty.
@@ -39,7 +39,7 @@ namespace BRAVITRA.Views.Cadastro.Veiculo.Motorista
                         return;
                     }
 
-                    var pessoaServiceResult = empresaService.ObterPessoas(txtPesquisaPessoa.Text, txtNome.Text);
+                    var pessoaServiceResult = pessoaService.ObterPessoas(txtPesquisaPessoa.Text, txtNome.Text);
 
                     // An empty result keeps the previous grid rows, so an earlier search can still
                     // be selected.
