@@ -224,7 +224,10 @@ namespace BRAVITRA.Tests
             using (var session = Config.OpenSession())
             {
                 var service = new PessoaService(session);
-                service.SalvarPessoa(NovaPessoa("Xavier Alves", "800.000.000-08", null));
+                var xavier = NovaPessoa("Xavier Alves", "800.000.000-08", null);
+                service.SalvarPessoa(xavier);
+                new GestaoService<Veiculo>(session).Salvar(new Veiculo { Pessoa = xavier, Placa = "ONX1A23", Modelo = "ONIX" });
+                new GestaoService<Veiculo>(session).Salvar(new Veiculo { Pessoa = xavier, Placa = "HBV2B34", Modelo = "HB20" });
                 var inativa = NovaPessoa("Yara Alves", "900.000.000-09", null);
                 inativa.Ativo = false;
                 inativa.Bloco = "B";
@@ -245,6 +248,12 @@ namespace BRAVITRA.Tests
                 // ObterDocumento finds active persons by CPF or RG only.
                 Assert.Equal("Xavier Alves", service.ObterDocumento("800.000.000-08").Nome);
                 Assert.Null(service.ObterDocumento("90.000.000-9"));
+            }
+
+            using (var session = Config.OpenSession())
+            {
+                // A person found by document carries all their cars.
+                Assert.Equal(2, new PessoaService(session).ObterDocumento("800.000.000-08").Veiculos.Count);
             }
         }
 

@@ -105,10 +105,10 @@ namespace BRAVITRA.Services.Cadastro.Pessoa
         {
             // CPF is tried before RG, and only active people are returned; null when neither
             // matches.
-            var cpfCadastrado = _session.Query<Entities.Pessoa>().Fetch(x => x.Veiculos).FirstOrDefault(x => x.CPF == documento && x.Ativo);
+            var cpfCadastrado = _session.Query<Entities.Pessoa>().Fetch(x => x.Veiculos).Where(x => x.CPF == documento && x.Ativo).ToList().FirstOrDefault();
             if (cpfCadastrado == null)
             {
-                cpfCadastrado = _session.Query<Entities.Pessoa>().Fetch(x => x.Veiculos).FirstOrDefault(x => x.RG == documento && x.Ativo);
+                cpfCadastrado = _session.Query<Entities.Pessoa>().Fetch(x => x.Veiculos).Where(x => x.RG == documento && x.Ativo).ToList().FirstOrDefault();
             }
 
             if (cpfCadastrado != null)

@@ -644,7 +644,7 @@ public partial class CriarPessoa : MetroWindow
         //validações pos update
 
         _pessoa.DataAtualizacao = DateTime.Now;
-        _pessoa.Equipamentos = _equipamentos;
+        _pessoa.Equipamentos = _equipamentos.ToList();
 
 
         if (!string.IsNullOrEmpty(txtag.Text))
@@ -766,7 +766,7 @@ public partial class CriarPessoa : MetroWindow
         }
 
 
-        _pessoa.Equipamentos = _equipamentos;
+        _pessoa.Equipamentos = _equipamentos.ToList();
         if (!string.IsNullOrEmpty(txtag.Text))
         {
             if (_pessoa.Equipamentos.Count == 0) // Caso tenha um Tag preenchido, obriga o cliente a selecionar um equipamento, pois sem um equipamento não é possivel associar uma tag a nenhuma pessoa

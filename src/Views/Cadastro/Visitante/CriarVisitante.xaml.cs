@@ -415,7 +415,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
         private bool AtualizarVisitante(VisitanteService visitanteService)
         {
             _visitante.DataAtualizacao = DateTime.Now;
-            _visitante.Equipamentos = _equipamentos;
+            _visitante.Equipamentos = _equipamentos.ToList();
             if (_visitante.Ativo == false)
             {
                 _visitante.Equipamentos = null;
@@ -507,7 +507,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 if (validaPessoa != null)
                 {
                     _visitante.Responsavel = _pessoa;
-                    _visitante.Equipamentos = _equipamentos;
+                    _visitante.Equipamentos = _equipamentos.ToList();
                 }
                 else
                 {
@@ -521,7 +521,7 @@ namespace BRAVITRA.Views.Cadastro.Visitante
                 if (validaEmpresa != null)
                 {
                     _visitante.Empresa = _empresa;
-                    _visitante.Equipamentos = _equipamentos;
+                    _visitante.Equipamentos = _equipamentos.ToList();
                 }
                 else
                 {
