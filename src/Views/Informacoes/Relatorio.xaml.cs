@@ -294,7 +294,7 @@ namespace BRAVITRA.Views.Informacoes
             sb.Add("=".PadRight(130, '='));
             sb.Add("");
             sb.Add(
-                "ID".PadRight(8) +
+                "ID".PadRight(10) +
                 "Nome".PadRight(35) +
                 "CPF".PadRight(15) +
                 "RG".PadRight(15) +
@@ -326,7 +326,7 @@ namespace BRAVITRA.Views.Informacoes
                     if (responsavel.Length > 20) responsavel = responsavel.Substring(0, 20) + "...";
                 }
 
-                var id = v.Id.ToString().PadRight(8);
+                var id = v.Id.ToString().PadRight(10);
                 var nomeFormatado = nome.PadRight(35);
                 var cpf = (v.CPF ?? "").PadRight(15);
                 var rg = (v.RG ?? "").PadRight(15);
@@ -1008,15 +1008,15 @@ namespace BRAVITRA.Views.Informacoes
 
                         try
                         {
-                            // Offsets 0/8/43/58/73/103/118 follow the 8/35/15/15/30/15 widths of
+                            // Offsets 0/10/45/60/75/105/120 follow the 10/35/15/15/30/15 widths of
                             // ExibirRelatorioVisitantes.
-                            var id = linha.Length >= 8 ? linha.Substring(0, 8).Trim() : "";
-                            var nome = linha.Length >= 43 ? linha.Substring(8, 35).Trim() : "";
-                            var cpf = linha.Length >= 58 ? linha.Substring(43, 15).Trim() : "";
-                            var rg = linha.Length >= 73 ? linha.Substring(58, 15).Trim() : "";
-                            var responsavel = linha.Length >= 103 ? linha.Substring(73, 30).Trim() : "";
-                            var telefone = linha.Length >= 118 ? linha.Substring(103, 15).Trim() : "";
-                            var status = linha.Length > 118 ? linha.Substring(118).Trim() : "";
+                            var id = linha.Length >= 10 ? linha.Substring(0, 10).Trim() : "";
+                            var nome = linha.Length >= 45 ? linha.Substring(10, 35).Trim() : "";
+                            var cpf = linha.Length >= 60 ? linha.Substring(45, 15).Trim() : "";
+                            var rg = linha.Length >= 75 ? linha.Substring(60, 15).Trim() : "";
+                            var responsavel = linha.Length >= 105 ? linha.Substring(75, 30).Trim() : "";
+                            var telefone = linha.Length >= 120 ? linha.Substring(105, 15).Trim() : "";
+                            var status = linha.Length > 120 ? linha.Substring(120).Trim() : "";
 
                             nome = nome.Replace("\"", "\"\"");
                             responsavel = responsavel.Replace("\"", "\"\"");
